@@ -102,7 +102,7 @@ namespace RENNOTIA
 				// Only ranged weapon types show a count, since the count is meaningless for the
 				// others.
 				if (settings.weaponType == PlayerWeapon.WeaponType.GUN ||
-				    settings.weaponType == PlayerWeapon.WeaponType.RANGED ||
+				    settings.weaponType == PlayerWeapon.WeaponType.RIFLE ||
 				    settings.weaponType == PlayerWeapon.WeaponType.THROWABLE) {
 					return string.Format("{0} ({1})", settings.name_en, bulletsLeft.val);
 				} else {

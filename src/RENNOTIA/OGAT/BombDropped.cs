@@ -58,7 +58,7 @@ namespace RENNOTIA.OGAT
                     {
                         // Reported as if from the host's own player, with the touching player's
                         // uid as the payload.
-                        Game.instance.gameMode.S_handleMsg(NetPlayer.myNetPlayer, "overDroppedBomb", player.profile.uid);
+                        Game.instance.gameMode.S_handleMsg(NetPlayer.myNetPlayer, "overDroppedBomb", player.profile.uid, string.Empty, string.Empty);
                     }
                 }
             }

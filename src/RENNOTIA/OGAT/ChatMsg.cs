@@ -15,7 +15,7 @@ namespace RENNOTIA.OGAT
 		
 		public bool confirmed;
 		
-		public int CompareTo( Object obj )
+		public int CompareTo( System.Object obj )
 		{
 			// Throws if obj is not a ChatUser.
 			ChatUser cu = (ChatUser)obj;

@@ -569,7 +569,7 @@ namespace RENNOTIA.OGAT
                     float damageMultiplier = 1f / inspectWpn.minTimeBetweenShots.val;
                     // Bullet weapons show this as rate of fire, other weapons as attack rate, and
                     // shields show neither.
-                    if (inspectWpn.weaponType == PlayerWeapon.WeaponType.BULLET)
+                    if (inspectWpn.weaponType == PlayerWeapon.WeaponType.RIFLE)
                     {
                         GUI.Label(r, string.Format("Rate of fire: <color={0}>{1:0.0} per sec</color>", "#d57801", damageMultiplier), "Paragraph");
                         r.y += 20;

@@ -85,7 +85,7 @@ namespace RENNOTIA.OGAT
 				var lct = new PlayerLapTime();
 				lct.player = p;
 				// -1 stands for no lap recorded yet; it is shown as 0.
-				lct.lapTime = p.getProperty<float>("LapTime", -1f);
+				lct.lapTime = p.getProperty("LapTime", -1f);
 				times.Add(lct);
 			}
 

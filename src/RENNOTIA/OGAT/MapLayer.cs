@@ -9,9 +9,8 @@ using System.Linq;
 
 using System.Xml.Schema;
 
-using fastJSON;
 
-using SG.Util;
+using RENNOTIA.Util;
 
 namespace RENNOTIA.OGAT {
 /// <summary>

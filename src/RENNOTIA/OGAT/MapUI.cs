@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using SG.Util;
 
 namespace RENNOTIA.OGAT {
 /// <summary>

@@ -2,11 +2,9 @@ using UnityEngine;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using assecor.tcp.client;
-using fastJSON;
 using System.Xml;
 using System.Xml.Schema;
-using SG.Util;
+using RENNOTIA.Util;
 
 namespace RENNOTIA.OGAT {
 [System.Serializable]

@@ -1,6 +1,5 @@
 using UnityEngine;
-using Exit.Games.Common_Code;
-using SG.Util;
+using RENNOTIA.Util;
 
 namespace RENNOTIA.OGAT {
 public class MatchObjectiveUI : MonoBehaviour {

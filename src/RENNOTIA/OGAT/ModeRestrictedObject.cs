@@ -1,5 +1,4 @@
 using UnityEngine;
-using SG.Util;
 
 namespace RENNOTIA.OGAT {
 /// <summary>

@@ -2,9 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using OpenSpace;
 using RENNOTIA.OGATMOD;
-using RENNOTIA.OGAT.HookableMethods;
 
 namespace RENNOTIA.OGAT
 {

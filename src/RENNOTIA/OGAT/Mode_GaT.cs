@@ -127,7 +127,7 @@ namespace RENNOTIA.OGAT
 				//se lascia cadere tutto
 				if (victim.stolenObjects.Count > 0) {
 					_sendSysChatMsg(string.Format("<color={0}>{1}</color> loses all stolen objects", 
-					                              redColor, victim.profile.username), true, true);
+					                              COLOR_RED, victim.profile.username), true, true);
 				}
 				
 				//se era il carrier resetto lo stato
@@ -185,7 +185,7 @@ namespace RENNOTIA.OGAT
 				}
 				if (leaver.stolenObjects.Count > 0) {
 					_sendSysChatMsg(string.Format("<color={0}>{1}</color> loses all stolen objects", 
-					                              redColor, leaver.profile.username), true, true);
+					                              COLOR_RED, leaver.profile.username), true, true);
 				}
 				
 				leaver.stolenObjects.Clear();
@@ -240,7 +240,7 @@ namespace RENNOTIA.OGAT
 			}
 
 			_sendSysChatMsg(string.Format("<color={0}>{1}</color> stole {2}", 
-			                              redColor, thief.profile.username, objectName), false, true);
+			                              COLOR_RED, thief.profile.username, objectName), false, true);
 			_sendSysChatMsg(string.Format("A thief stole something"), true, false);
 			
 			_sendGameMsgToAll("stolenObj", thief.profile.uid, objectName, string.Empty);
@@ -268,7 +268,7 @@ namespace RENNOTIA.OGAT
 
 			_addTeamScore(false);
 			_sendSysChatMsg(string.Format("<color={0}>{1}</color> escaped with the {2}", 
-			                              redColor, thief.profile.username, thiefObjectiveName), true, true);
+			                              COLOR_RED, thief.profile.username, thiefObjectiveName), true, true);
 
 			//end of match
 			endMatch(false);

@@ -116,7 +116,7 @@ namespace RENNOTIA.OGAT
 			_respawnPlayer(victim, shooter);
 			
 			if (kills_red >= max_kills || (goldenKillActive && victim.team == NetPlayer.team_blue)) {
-				string victoryMsg = string.Format("The <color={0}>{1}</color> is victorious! {2} - {3}", redColor, config.redTeamLabel, kills_blue, kills_red);
+				string victoryMsg = string.Format("The <color={0}>{1}</color> is victorious! {2} - {3}", COLOR_RED, config.redTeamLabel, kills_blue, kills_red);
 
 				matchEnded = true;
 				StartCoroutine(S_victory());
@@ -125,7 +125,7 @@ namespace RENNOTIA.OGAT
 				setMatchObjectiveMsg(NetPlayer.team_blue, victoryMsg, 5);
 				setMatchObjectiveMsg(NetPlayer.team_red, victoryMsg, 5);
 			} else if (kills_blue >= max_kills || (goldenKillActive && victim.team == NetPlayer.team_red)) {
-				string victoryMsg = string.Format("The <color={0}>{1}</color> is victorious! {2} - {3}", blueColor, config.blueTeamLabel, kills_blue, kills_red);
+				string victoryMsg = string.Format("The <color={0}>{1}</color> is victorious! {2} - {3}", COLOR_BLUE, config.blueTeamLabel, kills_blue, kills_red);
 
 				matchEnded = true;
 				StartCoroutine(S_victory());

@@ -93,7 +93,7 @@ namespace RENNOTIA.OGAT
 		{
 			// No TK between zombies on stab
 			_log("stab player");
-			if (shooter.team == (int)Game.Team.RED && victim.team == (int)Game.Team.RED) {
+			if (shooter.team == (int)Team.TEAM.RED && victim.team == (int)Team.TEAM.RED) {
 				Debug.LogError("Devo evitare il teamkill tra zombie");
 				return false;
 			}
@@ -176,7 +176,7 @@ namespace RENNOTIA.OGAT
 				ZombieObjective zObj = ZombieObjective.findByUID(arg1);
 
 				// Only a zombie can eat the brain of this match's objective, once its dome is broken
-				if (caller.team != (int)Game.Team.RED || zObj == null || zObjList == null
+				if (caller.team != (int)Team.TEAM.RED || zObj == null || zObjList == null
 				    || zObj != zObjList[selectedObject] || zObj.hp > 0) {
 					return;
 				}
@@ -257,7 +257,7 @@ namespace RENNOTIA.OGAT
 		protected override void gm_GUI()
 		{
 			GUI.depth = -100;
-			if (NetPlayer.myNetPlayer.team == (int)Game.Team.BLUE) {
+			if (NetPlayer.myNetPlayer.team == (int)Team.TEAM.BLUE) {
 				_drawBrainArrow();
 			}
 		}

@@ -89,7 +89,7 @@ namespace RENNOTIA.OGAT
                 return;
             }
 
-			if (victim.team == (int)Game.Team.BLUE) {
+			if (victim.team == (int)Team.TEAM.BLUE) {
 				kills_red++;
 			}
 			else {
@@ -98,12 +98,12 @@ namespace RENNOTIA.OGAT
 
 			_sendGameMsgToAll("kills", kills_blue.ToString(), kills_red.ToString(), string.Empty);
 
-			if (kills_red >= max_kills || (goldenKillActive && victim.team == (int)Game.Team.BLUE)) {
+			if (kills_red >= max_kills || (goldenKillActive && victim.team == (int)Team.TEAM.BLUE)) {
 				matchEnded = true;
 				StartCoroutine(S_victory());
 				_sendSysChatMsg(string.Format("The {0} team is victorious!", this.config.redTeamLabel), true, true);
 			}
-			else if (kills_blue >= max_kills || (goldenKillActive && victim.team == (int)Game.Team.RED)) {
+			else if (kills_blue >= max_kills || (goldenKillActive && victim.team == (int)Team.TEAM.RED)) {
 				matchEnded = true;
 				StartCoroutine(S_victory());
 				_sendSysChatMsg(string.Format("The {0} team is victorious!", this.config.blueTeamLabel), true, true);

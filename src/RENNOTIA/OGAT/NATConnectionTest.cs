@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using SG.Util;
 
 namespace RENNOTIA.OGAT {
 public class NATConnectionTest : MonoBehaviour {

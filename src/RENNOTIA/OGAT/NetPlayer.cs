@@ -10,6 +10,7 @@ public class NetPlayer : MonoBehaviour, IComparable
 {	
 	static public NetPlayer myNetPlayer = null;
 	static public List<NetPlayer> players = new List<NetPlayer>();
+	public const int team_blue = (int)Team.TEAM.BLUE, team_red = (int)Team.TEAM.RED;
 	
 	/// <summary>
 	/// Car velocities are clamped to these limits when packed into one byte; faster motion arrives

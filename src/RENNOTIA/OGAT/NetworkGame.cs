@@ -312,7 +312,8 @@ namespace RENNOTIA.OGAT
             _errorMsg = errorMsg;
         }
 
-        public void beginWindow(bool withHeader)
+        // No background is drawn in either case; News and Profile pass hideBackground: true.
+        public void beginWindow(bool withHeader = true, bool hideBackground = false)
         {
             // The window is always 960 wide and 720 or 640 high, centred; on screens narrower than
             // 960 x becomes negative and the sides are clipped.

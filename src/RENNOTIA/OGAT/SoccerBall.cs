@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using RENNOTIA.Util;
-using RENNOTIA.SGNet;
 
 namespace RENNOTIA.OGAT
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RENNOTIA.SGNet;
 
 namespace RENNOTIA.OGAT
 {

@@ -1,5 +1,4 @@
 using RENNOTIA.Util;
-using RENNOTIA.SGNet;
 using UnityEngine;
 
 namespace RENNOTIA.OGAT

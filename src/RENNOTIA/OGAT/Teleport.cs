@@ -36,10 +36,10 @@ namespace RENNOTIA.OGAT
 				NetPlayer player = other.gameObject.transform.parent.GetComponent<NetPlayer>();
 				if (player != null)
 				{
-					if (teamAllowed == 0 && player.team != TEAM.A)
+					if (teamAllowed == 0 && player.team != (int)Team.TEAM.BLUE)
 						return;
 
-					if (teamAllowed == 1 && player.team != TEAM.B)
+					if (teamAllowed == 1 && player.team != (int)Team.TEAM.RED)
 						return;
 
 					// If self local player -> teleport to outTeleport position

@@ -187,7 +187,7 @@ namespace RENNOTIA.OGAT
 		/// val of zero forces an empty bar even when max is zero, avoiding 0/0 = NaN. A nonzero val
 		/// with max zero still divides by zero.
 		/// </summary>
-		public static void LayoutProgressbar(string textDescription, float val, float max, bool isPercent, bool noMax)
+		public static void LayoutProgressbar(string textDescription, float val, float max, bool isPercent = true, bool noMax = false)
 		{
 			float nVal = val / max;
 			if (val == 0) {

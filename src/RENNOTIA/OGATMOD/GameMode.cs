@@ -7,6 +7,8 @@ namespace RENNOTIA.OGATMOD{
 	public abstract class GameMode : MonoBehaviour {
 		
 		public Game game;
+		protected const int TEAM_BLUE = (int)Team.TEAM.BLUE, TEAM_RED = (int)Team.TEAM.RED;
+		protected const string COLOR_BLUE = Config.color_blue_team, COLOR_RED = Config.color_red_team, objColor = Config.color_orangeText;
 		
 		[System.Serializable]
 		public class Option{
@@ -900,13 +902,13 @@ namespace RENNOTIA.OGATMOD{
 		protected void setMatchObjectiveMsg(NetPlayer player, string msg_color, float duration) {
 			_sendGameMsgToPlayer(player, "_SetMatchObjMsg", msg_color, duration.ToString(), string.Empty);
 		}
-		protected void setMatchObjectiveMsg(int team, string msg_color, float duration) {
+		protected void setMatchObjectiveMsg(int team, string msg_color, float duration = 10f) {
 			_sendGameMsgToTeam(team, "_SetMatchObjMsg", msg_color, duration.ToString(), string.Empty);
 		}
 		protected void setMatchObjectiveSmallMsg(NetPlayer player, string msg_color, string iconName) {
 			_sendGameMsgToPlayer(player, "_SetMatchObjSmallMsg", msg_color, iconName, string.Empty);
 		}
-		protected void setMatchObjectiveSmallMsg(int team, string msg_color, string iconName) {
+		protected void setMatchObjectiveSmallMsg(int team, string msg_color, string iconName = "") {
 			_sendGameMsgToTeam(team, "_SetMatchObjSmallMsg", msg_color, iconName, string.Empty);
 		}
 		

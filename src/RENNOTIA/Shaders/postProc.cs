@@ -7,7 +7,7 @@ namespace RENNOTIA.Shaders{
 	/// </summary>
 	[ExecuteInEditMode]
 	[AddComponentMenu("Image Effects/Studio/PostProc")]
-	public class PostProc: ImageEffectBase
+	public class PostProc: CC_Base
 	{
 		[System.Serializable]
 		public class PPSettings

@@ -20,6 +20,7 @@ namespace RENNOTIA.OGAT.Platforms
         {
             // Stays disabled until FB init completes.
             enabled = false;
+            FB.Init(OnInitComplete, OnHideUnity);
         }
         
         //*************************************

@@ -1,5 +1,4 @@
 using UnityEngine;
-using RENNOTIA.OGAT.Network;
 using RENNOTIA.OGAT.Platforms;
 using RENNOTIA.Util;
 

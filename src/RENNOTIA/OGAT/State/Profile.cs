@@ -1,5 +1,4 @@
 using UnityEngine;
-using RENNOTIA.OGAT.Network;
 
 
 namespace RENNOTIA.OGAT.State {

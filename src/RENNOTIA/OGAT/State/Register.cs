@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using RENNOTIA.OGAT.Network;
 using RENNOTIA.Util;
 
 

@@ -9,6 +9,10 @@ namespace RENNOTIA.OGAT.State
 	{
 		public Game game;
 		
+		protected StateBase() { }
+		
+		protected StateBase(string stateName) { }
+		
 		public abstract void OnEnterState(string prevStateName);
 		
 		public abstract void OnExitState(string nextStateName);

@@ -1,0 +1,310 @@
+using System.Collections.Generic;
+
+namespace RENNOTIA.OGAT
+{
+	/// <summary>
+	/// ISO 3166-1 alpha-2 country codes with their names and approximate centroids (lat, lon in
+	/// degrees), for the country shown on profiles and the server list's distance sort.
+	/// </summary>
+	public static class CountryCodes
+	{
+		/// <summary>
+		/// Given for an unknown code: farther than any two places on Earth, so such servers sort last.
+		/// </summary>
+		const float unknownDistance = 20038f;
+
+		class Row
+		{
+			public string code, name;
+			public float lat, lon;
+			public Row(string code, string name, float lat, float lon)
+			{
+				this.code = code; this.name = name; this.lat = lat; this.lon = lon;
+			}
+		}
+
+		static Dictionary<string, Row> _byCode;
+
+		static Row _find(string cc)
+		{
+			if (_byCode == null) {
+				_byCode = new Dictionary<string, Row>();
+				foreach (Row r in _table) _byCode[r.code] = r;
+			}
+			Row row;
+			if (cc == null || !_byCode.TryGetValue(cc.Trim().ToUpperInvariant(), out row)) return null;
+			return row;
+		}
+
+		/// <summary>
+		/// Distance in km between the two countries' centroids; unknownDistance if either is unknown.
+		/// </summary>
+		public static float distance(string cc1, string cc2)
+		{
+			Row a = _find(cc1), b = _find(cc2);
+			if (a == null || b == null) return unknownDistance;
+			return GeoUtils.distance(a.lat, a.lon, b.lat, b.lon);
+		}
+
+		/// <summary>
+		/// The country's name, or the code itself when it is not in the table.
+		/// </summary>
+		public static string getFullCountryName(string cc)
+		{
+			Row r = _find(cc);
+			return r != null ? r.name : cc;
+		}
+
+		static readonly Row[] _table = {
+			new Row("AD", "Andorra", 42.55f, 1.58f),
+			new Row("AE", "United Arab Emirates", 23.42f, 53.85f),
+			new Row("AF", "Afghanistan", 33.94f, 67.71f),
+			new Row("AG", "Antigua and Barbuda", 17.06f, -61.80f),
+			new Row("AI", "Anguilla", 18.22f, -63.07f),
+			new Row("AL", "Albania", 41.15f, 20.17f),
+			new Row("AM", "Armenia", 40.07f, 45.04f),
+			new Row("AO", "Angola", -11.20f, 17.87f),
+			new Row("AQ", "Antarctica", -75.25f, -0.07f),
+			new Row("AR", "Argentina", -38.42f, -63.62f),
+			new Row("AS", "American Samoa", -14.27f, -170.13f),
+			new Row("AT", "Austria", 47.52f, 14.55f),
+			new Row("AU", "Australia", -25.27f, 133.78f),
+			new Row("AW", "Aruba", 12.52f, -69.97f),
+			new Row("AX", "Åland Islands", 60.18f, 19.92f),
+			new Row("AZ", "Azerbaijan", 40.14f, 47.58f),
+			new Row("BA", "Bosnia and Herzegovina", 43.92f, 17.68f),
+			new Row("BB", "Barbados", 13.19f, -59.54f),
+			new Row("BD", "Bangladesh", 23.68f, 90.36f),
+			new Row("BE", "Belgium", 50.50f, 4.47f),
+			new Row("BF", "Burkina Faso", 12.24f, -1.56f),
+			new Row("BG", "Bulgaria", 42.73f, 25.49f),
+			new Row("BH", "Bahrain", 26.07f, 50.56f),
+			new Row("BI", "Burundi", -3.37f, 29.92f),
+			new Row("BJ", "Benin", 9.31f, 2.32f),
+			new Row("BL", "Saint Barthélemy", 17.90f, -62.83f),
+			new Row("BM", "Bermuda", 32.32f, -64.76f),
+			new Row("BN", "Brunei Darussalam", 4.54f, 114.73f),
+			new Row("BO", "Bolivia", -16.29f, -63.59f),
+			new Row("BQ", "Bonaire, Sint Eustatius and Saba", 12.18f, -68.24f),
+			new Row("BR", "Brazil", -14.24f, -51.93f),
+			new Row("BS", "Bahamas", 25.03f, -77.40f),
+			new Row("BT", "Bhutan", 27.51f, 90.43f),
+			new Row("BV", "Bouvet Island", -54.42f, 3.41f),
+			new Row("BW", "Botswana", -22.33f, 24.68f),
+			new Row("BY", "Belarus", 53.71f, 27.95f),
+			new Row("BZ", "Belize", 17.19f, -88.50f),
+			new Row("CA", "Canada", 56.13f, -106.35f),
+			new Row("CC", "Cocos (Keeling) Islands", -12.16f, 96.87f),
+			new Row("CD", "Congo (Democratic Republic)", -4.04f, 21.76f),
+			new Row("CF", "Central African Republic", 6.61f, 20.94f),
+			new Row("CG", "Congo", -0.23f, 15.83f),
+			new Row("CH", "Switzerland", 46.82f, 8.23f),
+			new Row("CI", "Côte d'Ivoire", 7.54f, -5.55f),
+			new Row("CK", "Cook Islands", -21.24f, -159.78f),
+			new Row("CL", "Chile", -35.68f, -71.54f),
+			new Row("CM", "Cameroon", 7.37f, 12.35f),
+			new Row("CN", "China", 35.86f, 104.20f),
+			new Row("CO", "Colombia", 4.57f, -74.30f),
+			new Row("CR", "Costa Rica", 9.75f, -83.75f),
+			new Row("CU", "Cuba", 21.52f, -77.78f),
+			new Row("CV", "Cabo Verde", 16.00f, -24.01f),
+			new Row("CW", "Curaçao", 12.17f, -68.99f),
+			new Row("CX", "Christmas Island", -10.45f, 105.69f),
+			new Row("CY", "Cyprus", 35.13f, 33.43f),
+			new Row("CZ", "Czechia", 49.82f, 15.47f),
+			new Row("DE", "Germany", 51.17f, 10.45f),
+			new Row("DJ", "Djibouti", 11.83f, 42.59f),
+			new Row("DK", "Denmark", 56.26f, 9.50f),
+			new Row("DM", "Dominica", 15.41f, -61.37f),
+			new Row("DO", "Dominican Republic", 18.74f, -70.16f),
+			new Row("DZ", "Algeria", 28.03f, 1.66f),
+			new Row("EC", "Ecuador", -1.83f, -78.18f),
+			new Row("EE", "Estonia", 58.60f, 25.01f),
+			new Row("EG", "Egypt", 26.82f, 30.80f),
+			new Row("EH", "Western Sahara", 24.22f, -12.89f),
+			new Row("ER", "Eritrea", 15.18f, 39.78f),
+			new Row("ES", "Spain", 40.46f, -3.75f),
+			new Row("ET", "Ethiopia", 9.15f, 40.49f),
+			new Row("FI", "Finland", 61.92f, 25.75f),
+			new Row("FJ", "Fiji", -16.58f, 179.41f),
+			new Row("FK", "Falkland Islands", -51.80f, -59.52f),
+			new Row("FM", "Micronesia", 7.43f, 150.55f),
+			new Row("FO", "Faroe Islands", 61.89f, -6.91f),
+			new Row("FR", "France", 46.23f, 2.21f),
+			new Row("GA", "Gabon", -0.80f, 11.61f),
+			new Row("GB", "United Kingdom", 55.38f, -3.44f),
+			new Row("GD", "Grenada", 12.26f, -61.60f),
+			new Row("GE", "Georgia", 42.32f, 43.36f),
+			new Row("GF", "French Guiana", 3.93f, -53.13f),
+			new Row("GG", "Guernsey", 49.47f, -2.59f),
+			new Row("GH", "Ghana", 7.95f, -1.02f),
+			new Row("GI", "Gibraltar", 36.14f, -5.35f),
+			new Row("GL", "Greenland", 71.71f, -42.60f),
+			new Row("GM", "Gambia", 13.44f, -15.31f),
+			new Row("GN", "Guinea", 9.95f, -9.70f),
+			new Row("GP", "Guadeloupe", 16.27f, -61.55f),
+			new Row("GQ", "Equatorial Guinea", 1.65f, 10.27f),
+			new Row("GR", "Greece", 39.07f, 21.82f),
+			new Row("GS", "South Georgia and the South Sandwich Islands", -54.43f, -36.59f),
+			new Row("GT", "Guatemala", 15.78f, -90.23f),
+			new Row("GU", "Guam", 13.44f, 144.79f),
+			new Row("GW", "Guinea-Bissau", 11.80f, -15.18f),
+			new Row("GY", "Guyana", 4.86f, -58.93f),
+			new Row("HK", "Hong Kong", 22.40f, 114.11f),
+			new Row("HM", "Heard Island and McDonald Islands", -53.08f, 73.50f),
+			new Row("HN", "Honduras", 15.20f, -86.24f),
+			new Row("HR", "Croatia", 45.10f, 15.20f),
+			new Row("HT", "Haiti", 18.97f, -72.29f),
+			new Row("HU", "Hungary", 47.16f, 19.50f),
+			new Row("ID", "Indonesia", -0.79f, 113.92f),
+			new Row("IE", "Ireland", 53.41f, -8.24f),
+			new Row("IL", "Israel", 31.05f, 34.85f),
+			new Row("IM", "Isle of Man", 54.24f, -4.55f),
+			new Row("IN", "India", 20.59f, 78.96f),
+			new Row("IO", "British Indian Ocean Territory", -6.34f, 71.88f),
+			new Row("IQ", "Iraq", 33.22f, 43.68f),
+			new Row("IR", "Iran", 32.43f, 53.69f),
+			new Row("IS", "Iceland", 64.96f, -19.02f),
+			new Row("IT", "Italy", 41.87f, 12.57f),
+			new Row("JE", "Jersey", 49.21f, -2.13f),
+			new Row("JM", "Jamaica", 18.11f, -77.30f),
+			new Row("JO", "Jordan", 30.59f, 36.24f),
+			new Row("JP", "Japan", 36.20f, 138.25f),
+			new Row("KE", "Kenya", -0.02f, 37.91f),
+			new Row("KG", "Kyrgyzstan", 41.20f, 74.77f),
+			new Row("KH", "Cambodia", 12.57f, 104.99f),
+			new Row("KI", "Kiribati", -3.37f, -168.73f),
+			new Row("KM", "Comoros", -11.88f, 43.87f),
+			new Row("KN", "Saint Kitts and Nevis", 17.36f, -62.78f),
+			new Row("KP", "North Korea", 40.34f, 127.51f),
+			new Row("KR", "South Korea", 35.91f, 127.77f),
+			new Row("KW", "Kuwait", 29.31f, 47.48f),
+			new Row("KY", "Cayman Islands", 19.51f, -80.57f),
+			new Row("KZ", "Kazakhstan", 48.02f, 66.92f),
+			new Row("LA", "Laos", 19.86f, 102.50f),
+			new Row("LB", "Lebanon", 33.85f, 35.86f),
+			new Row("LC", "Saint Lucia", 13.91f, -60.98f),
+			new Row("LI", "Liechtenstein", 47.17f, 9.56f),
+			new Row("LK", "Sri Lanka", 7.87f, 80.77f),
+			new Row("LR", "Liberia", 6.43f, -9.43f),
+			new Row("LS", "Lesotho", -29.61f, 28.23f),
+			new Row("LT", "Lithuania", 55.17f, 23.88f),
+			new Row("LU", "Luxembourg", 49.82f, 6.13f),
+			new Row("LV", "Latvia", 56.88f, 24.60f),
+			new Row("LY", "Libya", 26.34f, 17.23f),
+			new Row("MA", "Morocco", 31.79f, -7.09f),
+			new Row("MC", "Monaco", 43.75f, 7.41f),
+			new Row("MD", "Moldova", 47.41f, 28.37f),
+			new Row("ME", "Montenegro", 42.71f, 19.37f),
+			new Row("MF", "Saint Martin", 18.08f, -63.05f),
+			new Row("MG", "Madagascar", -18.77f, 46.87f),
+			new Row("MH", "Marshall Islands", 7.13f, 171.18f),
+			new Row("MK", "North Macedonia", 41.61f, 21.75f),
+			new Row("ML", "Mali", 17.57f, -4.00f),
+			new Row("MM", "Myanmar", 21.91f, 95.96f),
+			new Row("MN", "Mongolia", 46.86f, 103.85f),
+			new Row("MO", "Macao", 22.20f, 113.54f),
+			new Row("MP", "Northern Mariana Islands", 17.33f, 145.38f),
+			new Row("MQ", "Martinique", 14.64f, -61.02f),
+			new Row("MR", "Mauritania", 21.01f, -10.94f),
+			new Row("MS", "Montserrat", 16.74f, -62.19f),
+			new Row("MT", "Malta", 35.94f, 14.38f),
+			new Row("MU", "Mauritius", -20.35f, 57.55f),
+			new Row("MV", "Maldives", 3.20f, 73.22f),
+			new Row("MW", "Malawi", -13.25f, 34.30f),
+			new Row("MX", "Mexico", 23.63f, -102.55f),
+			new Row("MY", "Malaysia", 4.21f, 101.98f),
+			new Row("MZ", "Mozambique", -18.67f, 35.53f),
+			new Row("NA", "Namibia", -22.96f, 18.49f),
+			new Row("NC", "New Caledonia", -20.90f, 165.62f),
+			new Row("NE", "Niger", 17.61f, 8.08f),
+			new Row("NF", "Norfolk Island", -29.04f, 167.95f),
+			new Row("NG", "Nigeria", 9.08f, 8.68f),
+			new Row("NI", "Nicaragua", 12.87f, -85.21f),
+			new Row("NL", "Netherlands", 52.13f, 5.29f),
+			new Row("NO", "Norway", 60.47f, 8.47f),
+			new Row("NP", "Nepal", 28.39f, 84.12f),
+			new Row("NR", "Nauru", -0.52f, 166.93f),
+			new Row("NU", "Niue", -19.05f, -169.87f),
+			new Row("NZ", "New Zealand", -40.90f, 174.89f),
+			new Row("OM", "Oman", 21.51f, 55.92f),
+			new Row("PA", "Panama", 8.54f, -80.78f),
+			new Row("PE", "Peru", -9.19f, -75.02f),
+			new Row("PF", "French Polynesia", -17.68f, -149.41f),
+			new Row("PG", "Papua New Guinea", -6.31f, 143.96f),
+			new Row("PH", "Philippines", 12.88f, 121.77f),
+			new Row("PK", "Pakistan", 30.38f, 69.35f),
+			new Row("PL", "Poland", 51.92f, 19.15f),
+			new Row("PM", "Saint Pierre and Miquelon", 46.94f, -56.27f),
+			new Row("PN", "Pitcairn", -24.70f, -127.44f),
+			new Row("PR", "Puerto Rico", 18.22f, -66.59f),
+			new Row("PS", "Palestine", 31.95f, 35.23f),
+			new Row("PT", "Portugal", 39.40f, -8.22f),
+			new Row("PW", "Palau", 7.51f, 134.58f),
+			new Row("PY", "Paraguay", -23.44f, -58.44f),
+			new Row("QA", "Qatar", 25.35f, 51.18f),
+			new Row("RE", "Réunion", -21.12f, 55.54f),
+			new Row("RO", "Romania", 45.94f, 24.97f),
+			new Row("RS", "Serbia", 44.02f, 21.01f),
+			new Row("RU", "Russia", 61.52f, 105.32f),
+			new Row("RW", "Rwanda", -1.94f, 29.87f),
+			new Row("SA", "Saudi Arabia", 23.89f, 45.08f),
+			new Row("SB", "Solomon Islands", -9.65f, 160.16f),
+			new Row("SC", "Seychelles", -4.68f, 55.49f),
+			new Row("SD", "Sudan", 12.86f, 30.22f),
+			new Row("SE", "Sweden", 60.13f, 18.64f),
+			new Row("SG", "Singapore", 1.35f, 103.82f),
+			new Row("SH", "Saint Helena, Ascension and Tristan da Cunha", -15.97f, -5.70f),
+			new Row("SI", "Slovenia", 46.15f, 14.99f),
+			new Row("SJ", "Svalbard and Jan Mayen", 77.55f, 23.67f),
+			new Row("SK", "Slovakia", 48.67f, 19.70f),
+			new Row("SL", "Sierra Leone", 8.46f, -11.78f),
+			new Row("SM", "San Marino", 43.94f, 12.46f),
+			new Row("SN", "Senegal", 14.50f, -14.45f),
+			new Row("SO", "Somalia", 5.15f, 46.20f),
+			new Row("SR", "Suriname", 3.92f, -56.03f),
+			new Row("SS", "South Sudan", 6.88f, 31.31f),
+			new Row("ST", "Sao Tome and Principe", 0.19f, 6.61f),
+			new Row("SV", "El Salvador", 13.79f, -88.90f),
+			new Row("SX", "Sint Maarten", 18.04f, -63.07f),
+			new Row("SY", "Syria", 34.80f, 38.99f),
+			new Row("SZ", "Eswatini", -26.52f, 31.47f),
+			new Row("TC", "Turks and Caicos Islands", 21.69f, -71.80f),
+			new Row("TD", "Chad", 15.45f, 18.73f),
+			new Row("TF", "French Southern Territories", -49.28f, 69.35f),
+			new Row("TG", "Togo", 8.62f, 0.82f),
+			new Row("TH", "Thailand", 15.87f, 100.99f),
+			new Row("TJ", "Tajikistan", 38.86f, 71.28f),
+			new Row("TK", "Tokelau", -8.97f, -171.86f),
+			new Row("TL", "Timor-Leste", -8.87f, 125.73f),
+			new Row("TM", "Turkmenistan", 38.97f, 59.56f),
+			new Row("TN", "Tunisia", 33.89f, 9.54f),
+			new Row("TO", "Tonga", -21.18f, -175.20f),
+			new Row("TR", "Turkey", 38.96f, 35.24f),
+			new Row("TT", "Trinidad and Tobago", 10.69f, -61.22f),
+			new Row("TV", "Tuvalu", -7.11f, 177.65f),
+			new Row("TW", "Taiwan", 23.70f, 120.96f),
+			new Row("TZ", "Tanzania", -6.37f, 34.89f),
+			new Row("UA", "Ukraine", 48.38f, 31.17f),
+			new Row("UG", "Uganda", 1.37f, 32.29f),
+			new Row("UM", "United States Minor Outlying Islands", 19.28f, 166.65f),
+			new Row("US", "United States", 37.09f, -95.71f),
+			new Row("UY", "Uruguay", -32.52f, -55.77f),
+			new Row("UZ", "Uzbekistan", 41.38f, 64.59f),
+			new Row("VA", "Holy See", 41.90f, 12.45f),
+			new Row("VC", "Saint Vincent and the Grenadines", 12.98f, -61.29f),
+			new Row("VE", "Venezuela", 6.42f, -66.59f),
+			new Row("VG", "Virgin Islands (British)", 18.42f, -64.64f),
+			new Row("VI", "Virgin Islands (U.S.)", 18.34f, -64.90f),
+			new Row("VN", "Viet Nam", 14.06f, 108.28f),
+			new Row("VU", "Vanuatu", -15.38f, 166.96f),
+			new Row("WF", "Wallis and Futuna", -13.77f, -177.16f),
+			new Row("WS", "Samoa", -13.76f, -172.10f),
+			new Row("YE", "Yemen", 15.55f, 48.52f),
+			new Row("YT", "Mayotte", -12.83f, 45.17f),
+			new Row("ZA", "South Africa", -30.56f, 22.94f),
+			new Row("ZM", "Zambia", -13.13f, 27.85f),
+			new Row("ZW", "Zimbabwe", -19.02f, 29.15f),
+		};
+	}
+}
