@@ -7,10 +7,18 @@ namespace RENNOTIA.UPnP
     class GatewayRetriever
     {
         /// <summary>
-        /// Always throws; callers get an exception rather than a gateway address.
+        /// The first IPv4 gateway of an interface that is up; throws when there is none.
         /// </summary>
         public static string retrieveDefaultGatewayMac()
         {
+            foreach( NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces() )
+            {
+                if( ni.OperationalStatus != OperationalStatus.Up )
+                    continue;
+                foreach( GatewayIPAddressInformation gw in ni.GetIPProperties().GatewayAddresses )
+                    if( gw.Address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork && !gw.Address.Equals( System.Net.IPAddress.Any ) )
+                        return gw.Address.ToString();
+            }
             throw new Exception("Can't find default gateway");
         }
     }

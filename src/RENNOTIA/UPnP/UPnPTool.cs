@@ -22,6 +22,23 @@ namespace RENNOTIA.UPnP
         public void OpenFirewallPort( int port )
         {
             Debug.Log( "[UPnP.OpenFirewallPort] port: " + port );
+            try
+            {
+                // The setting OGAT_GATEWAY ("ip:port") replaces the default gateway and its SSDP port 1900.
+                string firewallIP = Environment.GetEnvironmentVariable( "OGAT_GATEWAY" );
+                if( string.IsNullOrEmpty( firewallIP ) )
+                    firewallIP = GatewayRetriever.retrieveDefaultGatewayMac() + ":1900";
+                // This machine's address is the local end of the route to the gateway.
+                using( Socket route = new Socket( AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp ) )
+                {
+                    route.Connect( IPEndPoint.Parse( firewallIP ) );
+                    _openFirewallPort( ( (IPEndPoint)route.LocalEndPoint ).Address.ToString(), firewallIP, port );
+                }
+            }
+            catch( Exception ex )
+            {
+                Debug.LogError( "[uPnP] " + ex.Message );
+            }
         }
 
         /// <summary>
@@ -59,9 +76,9 @@ namespace RENNOTIA.UPnP
             {
                 // SSDP discovery request sent straight to the router on the standard port 1900
                 // instead of multicast.
-                string ssdpDial = "M-SEARCH * HTTP/1.1\r\nHost:" + firewallIP + ":1900\r\nST:upnp:rootdevice\r\nMan:\"ssdp:discover\"\r\nMX:3\r\n\r\n\r\n";
+                string ssdpDial = "M-SEARCH * HTTP/1.1\r\nHost:" + firewallIP + "\r\nST:upnp:rootdevice\r\nMan:\"ssdp:discover\"\r\nMX:3\r\n\r\n\r\n";
                 Socket sentFrom = new Socket( AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp );
-                IPEndPoint sendTo = new IPEndPoint( IPAddress.Parse( firewallIP ), 1900 );
+                IPEndPoint sendTo = IPEndPoint.Parse( firewallIP );
                 // Waits up to 1500 ms for a reply; a timeout throws and is swallowed below,
                 // leaving the response empty.
                 sentFrom.SetSocketOption( SocketOptionLevel.Socket, SocketOptionName.ReceiveTimeout, 1500 );
