@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.GUIStyle (an IMGUI style; holds what is set, sizes text at 8 px a character).
 namespace UnityEngine
 {
+	[System.Serializable]
 	public class GUIStyle
 	{
 		public string name = "";

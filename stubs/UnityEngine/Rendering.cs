@@ -421,7 +421,9 @@ namespace UnityEngine
 		{
 		}
 
-		public RenderingPath actualRenderingPath { get { return RenderingPath.Forward; } }
+		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
+
+		public RenderingPath actualRenderingPath { get { return renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath; } }
 
 		internal Rect pixelRect
 		{

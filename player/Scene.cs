@@ -1,0 +1,686 @@
+// The start's scene: what the engine's scene file and asset folders would hold, built in plainest form.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using RENNOTIA.OGAT;
+using RENNOTIA.OGAT.Platforms;
+using RENNOTIA.OGATMOD;
+using RENNOTIA.Util;
+using St = RENNOTIA.OGAT.State;
+using UIButton = UnityEngine.UI.Button;
+using AnimButton = RENNOTIA.UI.Button;
+using ToggleButton = RENNOTIA.UI.ToggleButton;
+using NewsCarousel = RENNOTIA.UI.NewsCarousel;
+using GameAvatar = RENNOTIA.OGAT.Avatar;
+
+namespace OGATPlayer
+{
+	public static class Scene
+	{
+		// Game.getFirstMapIndex / getAvailableMaps number the modes in this order; index 4 has no map flag.
+		static readonly Type[] modeOrder = {
+			typeof(Mode_GaT), typeof(Mode_DE), typeof(Mode_VIP), typeof(Mode_ZR), typeof(Mode_RES),
+			typeof(Mode_TDM), typeof(Mode_SOC), typeof(Mode_MC), typeof(Mode_MAP), typeof(Mode_Training),
+			typeof(Mode_MB), typeof(Mode_IG), typeof(Mode_RP), typeof(Mode_CTF), typeof(Mode_igCTF),
+			typeof(Mode_SL), typeof(Mode_gTDM), typeof(Mode_gCTF), typeof(Mode_sbTDM), typeof(Mode_RAC),
+		};
+
+		static readonly string[] modeShortNames = {
+			"GaT", "DE", "VIP", "ZR", "RES", "TDM", "SOC", "MC", "MAP", "TR",
+			"MB", "IG", "RP", "CTF", "igCTF", "SL", "gTDM", "gCTF", "sbTDM", "RAC",
+		};
+
+		// MapInfo flags, one map each (level name "<flag>_map1").
+		static readonly string[] mapFlags = {
+			"GaT", "DE", "VIP", "ZR", "MC", "SOC", "TDM", "gTDM", "MAP", "TR",
+			"MB", "IG", "RP", "CTF", "igCTF", "gCTF", "SL", "sbTDM", "RAC",
+		};
+
+		const int numLevels = 50;
+
+		/// <summary>
+		/// Builds the scene and its assets and wakes it as the engine does when the scene loads (Awake and
+		/// OnEnable now; Start in the first frame). Call Engine.Reset() first when building again in one process.
+		/// Dedicated mode is switched on by settings.ini in Application.dataPath (Config.loadIniSettings).
+		/// </summary>
+		public static Game Build()
+		{
+			Application.levelLoaded += placeLevel;
+
+			GameObject root = new GameObject("Game");
+			root.SetActive(false);
+
+			// ---- assets ----
+			GUISkin skin = new GUISkin();
+			skin.name = "GameSkin";
+
+			GameObject versionInfo = Engine.NewPrefab("VersionInfo");
+			RENNOTIA.UniPatcher.VersionInfo version = versionInfo.AddComponent<RENNOTIA.UniPatcher.VersionInfo>();
+			version.revisionNumber = 710;
+			version.micro = 0;
+
+			GameObject sfxSettings = Engine.NewPrefab("AudioSFXSettings");
+			AudioSFXSettings audioSFX = sfxSettings.AddComponent<AudioSFXSettings>();
+
+			Resources.Register("EULA", new TextAsset("End User License Agreement\n\nThis is a placeholder text: the real agreement is not part of this repository."));
+
+			// ---- the Game object ----
+			UserProfile userProfile = root.AddComponent<UserProfile>();
+			NetworkGame netGame = root.AddComponent<NetworkGame>();
+			Game game = root.AddComponent<Game>();
+			GlobalChat globalChat = root.AddComponent<GlobalChat>();
+			Chat chat = root.AddComponent<Chat>();
+			root.AddComponent<NATConnectionTest>();
+			root.AddComponent<CustomMaps>();
+			root.AddComponent<ClassStatistics>();
+			root.AddComponent<ServerRestarter>();
+			root.AddComponent<ServerStats>();
+			Watermark watermark = root.AddComponent<Watermark>();
+
+			art(netGame);
+			art(watermark);
+			art(globalChat);
+			netGame.versionInfoPrefab = version;
+			netGame.allWhiteTex = tex("white");
+			watermark.versionInfoPrefab = version;
+			globalChat.matchChat = chat;
+			globalChat._userProfile = userProfile;
+
+			game.guiSkin = skin;
+			game.tex_white = tex("white");
+			game.tex_black = tex("black");
+			game.levelBadges = new Texture2D[numLevels];
+			game.levelBadges_small = new Texture2D[numLevels];
+			for (int i = 0; i < numLevels; i++)
+			{
+				game.levelBadges[i] = tex("badge" + (i + 1));
+				game.levelBadges_small[i] = tex("badge_small" + (i + 1));
+			}
+			game.levelsProgression = new LevelsProgression();
+			game.avatars = new GameAvatar[6];
+			for (int i = 0; i < game.avatars.Length; i++)
+			{
+				GameAvatar a = new GameAvatar();
+				a.img = tex("avatar" + i);
+				a.accountRequired = i < 4 ? string.Empty : "OGAT_supporter";
+				game.avatars[i] = a;
+			}
+			game.countdown = new SafeFloat(0f);
+			game.match = new Match();
+			game.newsData = new NewsData();
+			game._globalChat = globalChat;
+			game.showDedicatedGUI = true;
+
+			// ---- engine-side objects ----
+			GameObject eventSystem = child(root, "EventSystem");
+			eventSystem.AddComponent<EventSystem>();
+
+			GameObject cam = child(root, "PlayerCamera");
+			cam.tag = "MainCamera";
+			cam.AddComponent<Camera>().renderingPath = RenderingPath.DeferredLighting;
+			cam.AddComponent<AudioListener>();
+			PlayerCamera playerCamera = cam.AddComponent<PlayerCamera>();
+			playerCamera.settings = new CamSettings[] { camSettings("GaT", 60f, 20f), camSettings("MAP", 90f, 30f) };
+
+			GameObject killerCam = child(root, "KillerCamera");
+			KillerCamera killerCamera = killerCam.AddComponent<KillerCamera>();
+			killerCamera.cam = killerCam.AddComponent<Camera>();
+			killerCamera.cam.enabled = false;
+			killerCamera.cam.targetTexture = new RenderTexture(256, 256, 16);
+
+			GameObject audio = child(root, "AudioManager");
+			AudioManager audioManager = audio.AddComponent<AudioManager>();
+			audioManager.audioSettings = audioSFX;
+			audioManager.sfx_click = clip("click");
+			audioManager.sfx_invalidAction = clip("invalidAction");
+
+			int floorMask = LayerMask.GetMask("floor", "floor2", "ObjInfo");
+			GameObject input = child(root, "PlayerInput");
+			PlayerInput playerInput = input.AddComponent<PlayerInput>();
+			playerInput.pointerLayerMask = floorMask;
+			playerInput.pointerMesh = child(input, "pointer").transform;
+			playerInput.pointerMesh2 = child(input, "pointer2").transform;
+
+			child(root, "RagdollTemplate").AddComponent<RagdollTemplate>();
+
+			// sign-in: IntegrationHandler switches the ZENDEVEX object on
+			GameObject platforms = child(root, "Platforms");
+			GameObject zendevex = child(platforms, "ZENDEVEX");
+			zendevex.SetActive(false);
+			ZendeVexIntegration zendeVex = zendevex.AddComponent<ZendeVexIntegration>();
+			IntegrationHandler integration = platforms.AddComponent<IntegrationHandler>();
+			integration.zendevex = zendevex;
+			Steamworks steamworks = platforms.AddComponent<Steamworks>();
+			OGATFacebook facebook = platforms.AddComponent<OGATFacebook>();
+
+			// ---- uGUI pages ----
+			GameObject canvas = child(root, "Canvas");
+			canvas.AddComponent<RectTransform>();
+			GameObject pageBG = uiObject(canvas, "page_bg");
+			GameObject screenBG = uiObject(canvas, "panel_screenBG");
+			GameObject menuBG = uiObject(canvas, "panel_menuBG");
+			GameObject classBG = uiObject(canvas, "panel_classSelectionBG");
+			Image classBGImage = classBG.AddComponent<Image>();
+			classBG.SetActive(false);
+
+			GameObject header = uiObject(canvas, "panel_header");
+			MenuHeader menuHeader = header.AddComponent<MenuHeader>();
+			menuHeader.game = game;
+			menuHeader.btn_home = headerButton(header, "btn_home");
+			menuHeader.btn_serverList = headerButton(header, "btn_serverList");
+			menuHeader.btn_profile = headerButton(header, "btn_profile");
+			menuHeader.btn_clan = headerButton(header, "btn_clan");
+			menuHeader.btn_friends = headerButton(header, "btn_friends");
+			menuHeader.btn_messages = headerButton(header, "btn_messages");
+			menuHeader.btn_settings = headerButton(header, "btn_settings");
+			menuHeader.btn_stats = headerButton(header, "btn_stats");
+			menuHeader.btn_fullscreen = headerButton(header, "btn_fullscreen");
+			menuHeader.btn_quit = headerButton(header, "btn_quit");
+			menuHeader.btn_lobby = uiObject(header, "btn_lobby").transform;
+			foreach (ToggleButton b in new ToggleButton[] { menuHeader.btn_home, menuHeader.btn_serverList, menuHeader.btn_profile, menuHeader.btn_settings, menuHeader.btn_stats })
+			{
+				ToggleButton btn = b;
+				btn.OnToggled.AddListener(delegate { menuHeader.OnHeaderBtnClicked(btn); });
+			}
+			menuHeader.btn_fullscreen.canToggleOff = true;
+			menuHeader.btn_fullscreen.OnToggled.AddListener(delegate { menuHeader.OnFullscreenBtnClicked(menuHeader.btn_fullscreen); });
+			menuHeader.btn_quit.OnToggled.AddListener(menuHeader.OnQuitBtnClicked);
+			GameObject username = uiObject(header, "txt_username");
+			menuHeader.txt_username = username.AddComponent<Text>();
+			GameObject badge = uiObject(header, "img_badge");
+			menuHeader.img_badge = badge.AddComponent<Image>();
+			menuHeader.tex_premium = sprite("premium");
+			menuHeader.tex_developer = sprite("developer");
+			header.SetActive(false);
+
+			// ---- screen states ----
+			GameObject states = child(root, "States");
+			game.state_hwCheck = state<St.HWCheck>(states, "HWCheck", game);
+			game.state_logo = state<St.Logo>(states, "Logo", game);
+			game.state_login = state<St.Login>(states, "Login", game);
+			game.state_register = state<St.Register>(states, "Register", game);
+			game.state_news = state<St.News>(states, "News", game);
+			game.state_serverList = state<St.ServerList>(states, "ServerList", game);
+			game.state_createServer = state<St.CreateServer>(states, "CreateServer", game);
+			game.state_lobby = state<St.Lobby>(states, "Lobby", game);
+			game.state_loadMap = state<St.LoadingMap>(states, "LoadingMap", game);
+			game.state_inGame = state<St.InGame>(states, "InGame", game);
+			game.state_results = state<St.Results>(states, "Results", game);
+			game.state_connectToServer = state<St.ConnectToServer>(states, "ConnectToServer", game);
+			game.state_credits = state<St.Credits>(states, "Credits", game);
+			game.state_instructions = state<St.Instructions>(states, "Instructions", game);
+			game.state_settings = state<St.Settings>(states, "Settings", game);
+			game.state_activationReminder = state<St.ActivationReminder>(states, "ActivationReminder", game);
+			game.state_masterServerSelection = state<St.MasterServerSelection>(states, "MasterServerSelection", game);
+			game.state_stats = state<St.Stats>(states, "Stats", game);
+			game.state_profile = state<St.Profile>(states, "Profile", game);
+			game.state_serialKey = state<St.SerialKey>(states, "SerialKey", game);
+			game.state_serialKeyOK = state<St.SerialKeyOK>(states, "SerialKeyOK", game);
+			game.state_eula = state<St.EULA>(states, "EULA", game);
+			game.state_avatarSelection = state<St.AvatarSelection>(states, "AvatarSelection", game);
+			game.menuHeader = menuHeader;
+
+			St.Login login = game.state_login;
+			login.page_bg = pageBG.transform;
+			login._netGame = netGame;
+			login._watermark = watermark;
+			login._userProfile = userProfile;
+			login.steamworks = steamworks;
+			login.facebook = facebook;
+			login.zendeVex = zendeVex;
+
+			game.state_register._netGame = netGame;
+			game.state_register._userProfile = userProfile;
+			game.state_createServer._netGame = netGame;
+			game.state_eula.page_bg = pageBG.transform;
+			game.state_results.panel_header = header.transform;
+			game.state_settings.pInput = playerInput;
+			game.state_instructions._userProfile = userProfile;
+			game.state_instructions.panel_header = header.transform;
+			game.state_serverList._globalChat = globalChat;
+			game.state_serverList.versionInfoPrefab = version;
+			game.state_serverList.panel_header = header.transform;
+			game.state_stats.tex_white = tex("white");
+			game.state_stats.tex_grey = tex("grey");
+			game.state_avatarSelection.tex_locked = tex("locked");
+			game.state_avatarSelection.tex_black = tex("black");
+			game.state_lobby._globalChat = globalChat;
+			game.state_lobby.tex_premium = tex("premium");
+			game.state_lobby.tex_developer = tex("developer");
+			game.state_lobby.tex_lock = tex("lock");
+			game.state_lobby.tex_randomMap = tex("randomMap");
+
+			// in-game HUD lives on the InGame state object
+			GameObject inGameGO = game.state_inGame.gameObject;
+			ClassSelection classSelection = inGameGO.AddComponent<ClassSelection>();
+			classSelection.panel_screenBackground = classBGImage;
+			classSelection.enabled = false;
+			art(classSelection);
+			inGameGO.AddComponent<MatchObjectiveUI>();
+			RespawnUI respawnUI = inGameGO.AddComponent<RespawnUI>();
+			respawnUI.enabled = false;
+			respawnUI.killerPhoto = killerCamera.cam.targetTexture;
+			art(respawnUI);
+			inGameGO.AddComponent<KillerUI>().enabled = false;
+			inGameGO.AddComponent<InventoryUI>();
+			inGameGO.AddComponent<EquipPanel>();
+			art(inGameGO.AddComponent<MapUI>());
+			St.InGame inGame = game.state_inGame;
+			inGame._watermark = watermark;
+			inGame.allWhiteTex = tex("white");
+			inGame.classSelection = classSelection;
+			inGame.panel_screenBG = screenBG.transform;
+			inGame.panel_menuBG = menuBG.transform;
+			inGame.panel_header = header.transform;
+			inGame.menuHeader = menuHeader;
+			game.state_lobby.classSelection = classSelection;
+
+			// the news page and the buttons a page would hold
+			GameObject pageNews = uiObject(canvas, "page_news");
+			pageNews.SetActive(false);
+			St.News news = game.state_news;
+			news.steam = steamworks;
+			news.page_news = pageNews.transform;
+			news.panel_header = header.transform;
+			news.btn_singlePlayer = animButton(pageNews, "btn_singlePlayer", news.StartSinglePlayer);
+			news.btn_enterSerial = button(pageNews, "btn_enterSerial", delegate { game.useState("serialKey"); }).transform;
+			button(pageNews, "btn_facebook", news.OpenFacebookPage);
+			button(pageNews, "btn_forums", news.OpenForums);
+			button(pageNews, "btn_wiki", news.OpenWiki);
+			button(pageNews, "btn_credits", delegate { game.useState("credits"); });
+			button(pageNews, "btn_eula", delegate { game.useState("eula"); });
+			newsCarousel(pageNews);
+
+			// ---- game modes ----
+			GameObject modes = child(root, "Modes");
+			for (int i = 0; i < modeOrder.Length; i++)
+			{
+				GameObject m = child(modes, modeOrder[i].Name);
+				m.SetActive(false);
+				GameMode gm = (GameMode)m.AddComponent(modeOrder[i]);
+				gm.game = game;
+				art(gm);
+				game.gameModes.Add(gm);
+			}
+
+			// ---- maps ----
+			GameObject maps = child(root, "Maps");
+			foreach (string flag in mapFlags)
+				game.mapList.Add(map(maps, flag, 1, false));
+			game.mapList.Add(map(maps, "GaT", 2, true));
+
+			// ---- weapons, magazines, consumables, resources (Resources.LoadAll finds them by item id) ----
+			MagazineType mag1 = magazine("WPN_1_MAG", "Rifle magazine", 30);
+			MagazineType mag2 = magazine("WPN_2_MAG", "Pistol magazine", 12);
+			PlayerWeapon rifle = weapon("WPN_1 Rifle", PlayerWeapon.WeaponType.RIFLE, PlayerWeapon.EquipSlot.PRIMARY_WPN, mag1, 25f, 0.1f, true);
+			PlayerWeapon pistol = weapon("WPN_2 Pistol", PlayerWeapon.WeaponType.GUN, PlayerWeapon.EquipSlot.SECONDARY_WPN, mag2, 20f, 0.3f, false);
+			PlayerWeapon knife = weapon("WPN_3 Knife", PlayerWeapon.WeaponType.KNIFE, PlayerWeapon.EquipSlot.PRIMARY_WPN, null, 50f, 0.5f, false);
+			ConsumableType medkit = consumable("CONS_1 Medkit", "Medkit", 50);
+			resource("RES_1 Wood", "Wood");
+
+			// ---- classes ----
+			GameObject guardModel = characterModel("Model_Guard");
+			GameObject thiefModel = characterModel("Model_Thief");
+			PlayerClass guard = playerClass("Guard", modeShortNames, string.Empty, rifle, pistol, medkit,
+				classModel("Guard", guardModel, string.Empty), classModel("Guard elite", guardModel, "OGAT_supporter"));
+			PlayerClass vip = playerClass("VIP", new string[] { "VIP" }, string.Empty, pistol, knife, null,
+				classModel("VIP", guardModel, string.Empty));
+			PlayerClass thief = playerClass("Thief", modeShortNames, string.Empty, knife, pistol, medkit,
+				classModel("Thief", thiefModel, string.Empty));
+			game.prefab_blueClasses = new PlayerClass[] { guard, vip };
+			game.prefab_redClasses = new PlayerClass[] { thief };
+			((Mode_VIP)game.gameModes[2]).vip_class = vip;
+			((Mode_MAP)game.gameModes[8])._classSelectionUI = classSelection;
+			GameObject lapTimes = uiObject(canvas, "panel_lapTimes");
+			lapTimes.SetActive(false);
+			((Mode_RAC)game.gameModes[19]).panel_lapTimes = lapTimes.AddComponent<Image>();
+
+			// ---- network prefabs (registered by name so Network.Instantiate finds them on the other peers) ----
+			GameObject netPlayerGO = Engine.NewPrefab("NetPlayer");
+			NetworkView npView = netPlayerGO.AddComponent<NetworkView>();
+			NetPlayer netPlayer = netPlayerGO.AddComponent<NetPlayer>();
+			npView.observed = netPlayer;
+			art(netPlayer);
+			netPlayer.icon = null;
+			netPlayerGO.AddComponent<GranadeManager>();
+			netPlayer.localPlayerPrefab = playerBody("LocalPlayer", true, audioSFX, floorMask).transform;
+			netPlayer.remotePlayerPrefab = playerBody("RemotePlayer", false, audioSFX, floorMask).transform;
+			Resources.Register("NetPlayer", netPlayerGO);
+			game.netPlayerPrefab = netPlayer;
+
+			GameObject serverGO = Engine.NewPrefab("Server");
+			NetworkView srvView = serverGO.AddComponent<NetworkView>();
+			srvView.stateSynchronization = NetworkStateSynchronization.Off;
+			game.serverPrefab = serverGO.AddComponent<Server>();
+			Resources.Register("Server", serverGO);
+
+			GameObject npcSyncGO = Engine.NewPrefab("NPCSync");
+			NetworkView npcView = npcSyncGO.AddComponent<NetworkView>();
+			npcView.observed = npcSyncGO.AddComponent<NPCSync>();
+			Resources.Register("NPCSync", npcSyncGO);
+			((Mode_RP_Base)game.gameModes[12]).prefab_npc_sync = npcSyncGO.transform;
+			((Mode_RP_Base)game.gameModes[19]).prefab_npc_sync = npcSyncGO.transform;
+
+			// the scene comes in: Awake and OnEnable of every active script
+			root.SetActive(true);
+			return game;
+		}
+
+		/// <summary>
+		/// A loaded level holds only what a match's own code looks up to run: the spawn points of both teams
+		/// and the thief objective that Mode_GaT picks at match start.
+		/// </summary>
+		static void placeLevel(string levelName)
+		{
+			if (levelName == "_empty") return;
+			for (int i = 0; i < 4; i++)
+			{
+				spawnPoint(SpawnPoint.PlayerType.GUARD, i, new Vector3(-20f + 4f * i, 0f, -20f));
+				spawnPoint(SpawnPoint.PlayerType.THIEF, i, new Vector3(-20f + 4f * i, 0f, 20f));
+			}
+			GameObject target = new GameObject("Objective");
+			target.SetActive(false);
+			InteractiveObjectTarget iot = target.AddComponent<InteractiveObjectTarget>();
+			iot.action = InteractiveObjectTarget.Action.THIEF_OBJECTIVE;
+			iot.param1 = "Golden statue";
+			iot.icon = tex("objective");
+			target.SetActive(true);
+		}
+
+		static void spawnPoint(SpawnPoint.PlayerType type, int index, Vector3 pos)
+		{
+			GameObject go = new GameObject("SpawnPoint " + type + " " + index);
+			go.transform.position = pos;
+			SpawnPoint sp = go.AddComponent<SpawnPoint>();
+			sp.playerType = type;
+			sp.index = index;
+			sp.free = true;
+		}
+
+		// ---- helpers ----
+
+		static GameObject child(GameObject parent, string name)
+		{
+			GameObject go = new GameObject(name);
+			go.transform.parent = parent.transform;
+			return go;
+		}
+
+		static GameObject uiObject(GameObject parent, string name)
+		{
+			GameObject go = child(parent, name);
+			go.AddComponent<RectTransform>();
+			return go;
+		}
+
+		static Texture2D tex(string name)
+		{
+			Texture2D t = new Texture2D(32, 32);
+			t.name = name;
+			return t;
+		}
+
+		// what the inspector holds on a scene object: every Texture field left empty gets a blank texture named
+		// after it
+		static void art(Component c)
+		{
+			foreach (System.Reflection.FieldInfo f in c.GetType().GetFields())
+			{
+				if (f.IsStatic || f.GetValue(c) != null) continue;
+				if (f.FieldType == typeof(Texture2D) || f.FieldType == typeof(Texture)) f.SetValue(c, tex(f.Name));
+			}
+		}
+
+		static Sprite sprite(string name)
+		{
+			Sprite s = Sprite.Create(tex(name), new Rect(0f, 0f, 32f, 32f), Vector2.zero);
+			s.name = name;
+			return s;
+		}
+
+		static AudioClip clip(string name)
+		{
+			AudioClip c = new AudioClip();
+			c.name = name;
+			return c;
+		}
+
+		static AnimationCurve linear()
+		{
+			return new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f));
+		}
+
+		static CamSettings camSettings(string mode, float rotx, float dist)
+		{
+			CamSettings cs = new CamSettings();
+			cs.mode = mode;
+			cs.rotx = new SafeFloat(rotx);
+			cs.dist = new SafeFloat(dist);
+			return cs;
+		}
+
+		static T state<T>(GameObject parent, string name, Game game) where T : St.StateBase
+		{
+			GameObject go = child(parent, name);
+			go.SetActive(false);
+			T s = go.AddComponent<T>();
+			s.game = game;
+			art(s);
+			return s;
+		}
+
+		static void plainAnim(SubAnimation a)
+		{
+			a.curve = linear();
+			a.duration = 0.1f;
+		}
+
+		static ToggleButton headerButton(GameObject parent, string name)
+		{
+			GameObject go = uiObject(parent, name);
+			ToggleButton b = go.AddComponent<ToggleButton>();
+			b.toggledImage = go.AddComponent<Image>();
+			plainAnim(b.animHoverIn);
+			plainAnim(b.animHoverOut);
+			plainAnim(b.animToggleIn);
+			plainAnim(b.animToggleOutAlpha);
+			return b;
+		}
+
+		static UIButton button(GameObject parent, string name, UnityAction onClick)
+		{
+			GameObject go = uiObject(parent, name);
+			go.AddComponent<Image>();
+			UIButton b = go.AddComponent<UIButton>();
+			b.onClick.AddListener(onClick);
+			return b;
+		}
+
+		static AnimButton animButton(GameObject parent, string name, UnityAction onClick)
+		{
+			GameObject go = uiObject(parent, name);
+			AnimButton b = go.AddComponent<AnimButton>();
+			plainAnim(b.animHoverIn);
+			plainAnim(b.animHoverOut);
+			plainAnim(b.animClick);
+			b.onClicked.AddListener(onClick);
+			return b;
+		}
+
+		static void newsCarousel(GameObject pageNews)
+		{
+			GameObject go = uiObject(pageNews, "NewsCarousel");
+			go.GetComponent<RectTransform>().sizeDelta = new Vector2(600f, 300f);
+			NewsCarousel nc = go.AddComponent<NewsCarousel>();
+			nc.curve = linear();
+			for (int i = 0; i < 3; i++)
+			{
+				GameObject panel = uiObject(go, "news" + i);
+				nc.panel_news[i] = panel.GetComponent<RectTransform>();
+				nc.news_title[i] = uiObject(panel, "title").AddComponent<Text>();
+				nc.news_text[i] = uiObject(panel, "text").AddComponent<Text>();
+				nc.news_img[i] = uiObject(panel, "img").AddComponent<Image>();
+				nc.news_readMore[i] = button(panel, "btn_readMore" + i, nc.ReadMore).transform;
+				nc.linkURL[i] = string.Empty;
+			}
+			nc.btnBanner = animButton(go, "btn_banner", nc.OnBannerClicked);
+			uiObject(nc.btnBanner.gameObject, "img").AddComponent<Image>();
+			nc.btn0 = button(go, "btn_news0", delegate { nc.ShowNews(0); });
+			nc.btn1 = button(go, "btn_news1", delegate { nc.ShowNews(1); });
+			nc.btn2 = button(go, "btn_news2", delegate { nc.ShowNews(2); });
+			nc.col_btnSelected = Color.white;
+			nc.col_btnNormal = Color.grey;
+		}
+
+		static MapInfo map(GameObject parent, string flag, int n, bool premiumOnly)
+		{
+			GameObject go = child(parent, flag + "_map" + n);
+			MapInfo mi = go.AddComponent<MapInfo>();
+			mi.levelName = flag + "_map" + n;
+			mi.name_en = flag + " map " + n;
+			mi.premiumOnly = premiumOnly;
+			mi.mapIcon = tex(mi.levelName + "_icon");
+			typeof(MapInfo).GetField("mode_" + flag).SetValue(mi, true);
+			return mi;
+		}
+
+		static MagazineType magazine(string name, string title, int bullets)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			MagazineType m = go.AddComponent<MagazineType>();
+			m.name_en = title;
+			m.maxNumBullets = bullets;
+			m.icon = tex(name);
+			Resources.Register("Magazines/" + name, go);
+			return m;
+		}
+
+		static PlayerWeapon weapon(string name, PlayerWeapon.WeaponType type, PlayerWeapon.EquipSlot slot, MagazineType mag, float damage, float fireTime, bool autoRepeat)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			PlayerWeapon w = go.AddComponent<PlayerWeapon>();
+			w.weaponType = type;
+			w.equipSlot = slot;
+			w.magazineType = mag;
+			w.damage = new SafeFloat(damage);
+			w.minTimeBetweenShots = new SafeFloat(fireTime);
+			w.autoRepeat = autoRepeat;
+			w.damageByDistance = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(100f, 1f));
+			w.aimErrorCurve = linear();
+			w.name_en = name.Substring(name.IndexOf(' ') + 1);
+			w.icon = tex(name);
+			w.icon_inGame = tex(name + "_inGame");
+			Resources.Register("Weapons/" + name, go);
+			return w;
+		}
+
+		static ConsumableType consumable(string name, string title, int hp)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			ConsumableType c = go.AddComponent<ConsumableType>();
+			c.name_en = title;
+			c.hp = hp;
+			c.icon = tex(name);
+			Resources.Register("Consumables/" + name, go);
+			return c;
+		}
+
+		static ResourceType resource(string name, string title)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			ResourceType r = go.AddComponent<ResourceType>();
+			r.name_en = title;
+			r.icon = tex(name);
+			Resources.Register("Resources/" + name, go);
+			return r;
+		}
+
+		// a character model: the Animator on its root, the body's skinned mesh and the hand-held object's next to it
+		static GameObject characterModel(string name)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			go.AddComponent<Animator>();
+			child(go, "Body").AddComponent<SkinnedMeshRenderer>();
+			child(go, "InHandObj").AddComponent<SkinnedMeshRenderer>();
+			return go;
+		}
+
+		static ClassModel classModel(string name, GameObject model, string requiredAccount)
+		{
+			ClassModel cm = new ClassModel();
+			cm.name = name;
+			cm.model = model.transform;
+			cm.tex_icon = tex(name + "_icon");
+			cm.tex_icon_big = tex(name + "_icon_big");
+			cm.requiredAccount = requiredAccount;
+			return cm;
+		}
+
+		static PlayerClass playerClass(string name, string[] modes, string requiredAccount, PlayerWeapon primary, PlayerWeapon secondary, ConsumableType gadget, params ClassModel[] skins)
+		{
+			GameObject go = Engine.NewPrefab("Class_" + name);
+			PlayerClass pc = go.AddComponent<PlayerClass>();
+			pc.className = name;
+			pc.modes = modes;
+			pc.requiredAccount = requiredAccount;
+			pc.skins = skins;
+			pc.weapon_primary = primary;
+			pc.weapon_secondary = secondary;
+			pc.gadget1_cons = gadget;
+			return pc;
+		}
+
+		// the body NetPlayer puts under itself: the local player's or a remote one's
+		static GameObject playerBody(string name, bool local, AudioSFXSettings sfxSettings, int floorMask)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			go.tag = "Player";
+			go.AddComponent<Rigidbody>();
+			go.AddComponent<CapsuleCollider>();
+			go.AddComponent<Actor>();
+			ActorSFX sfx = go.AddComponent<ActorSFX>();
+			sfx.audioSFXSettings = sfxSettings;
+			Light spot = child(go, "spotlight").AddComponent<Light>();
+			Light point = child(go, "pointlight").AddComponent<Light>();
+			Light muzzle = child(go, "muzzleFlash").AddComponent<Light>();
+			SphereCollider weaponCollider = child(go, "weaponCollider").AddComponent<SphereCollider>();
+			weaponCollider.isTrigger = true;
+			LineRenderer trail = child(go, "bulletTrail").AddComponent<LineRenderer>();
+			Transform blood = child(go, "blood").transform;
+			if (local)
+			{
+				LocalPlayer lp = go.AddComponent<LocalPlayer>();
+				lp.spotlight = spot;
+				lp.pointlight = point;
+				lp.muzzleFlashLight = muzzle;
+				lp.weaponCollider = weaponCollider;
+				lp.bulletTrail = trail;
+				lp.blood = blood;
+				lp.pointerLayerMask = floorMask;
+				lp.mat_guard = new Material((Shader)null);
+				lp.mat_guard_outline = new Material((Shader)null);
+				lp.mat_thief = new Material((Shader)null);
+				lp.mat_thief_outline = new Material((Shader)null);
+			}
+			else
+			{
+				go.GetComponent<Actor>().isRemote = true;
+				RemotePlayer rp = go.AddComponent<RemotePlayer>();
+				rp.spotlight = spot;
+				rp.pointlight = point;
+				rp.muzzleFlashLight = muzzle;
+				rp.weaponCollider = weaponCollider;
+				rp.bulletTrail = trail;
+				rp.blood = blood;
+				rp.mat_guard = new Material((Shader)null);
+				rp.mat_guard_outline = new Material((Shader)null);
+				rp.mat_thief = new Material((Shader)null);
+				rp.mat_thief_outline = new Material((Shader)null);
+			}
+			return go;
+		}
+	}
+}
