@@ -112,6 +112,20 @@ namespace OGATPlayer
 					run(defaultFrames);
 					return true;
 				}
+				case "slide":
+				{
+					int index;
+					float value;
+					if (!int.TryParse(word(ref line), NumberStyles.None, CultureInfo.InvariantCulture, out index)
+						|| !float.TryParse(line, NumberStyles.Float, CultureInfo.InvariantCulture, out value))
+					{
+						Console.WriteLine("(slide N VALUE)");
+						return false;
+					}
+					GUIHost.Slide(index, value);
+					run(defaultFrames);
+					return true;
+				}
 				case "press":
 				case "hold":
 				case "release":
@@ -185,7 +199,7 @@ namespace OGATPlayer
 				case "screen":
 					return true;
 				default:
-					Console.WriteLine("(commands: click CAPTION | type FIELD TEXT | press KEY | hold KEY | release KEY | mouse X Y | send OBJECT METHOD [ARG] | ui OBJECT | frames N | screen | quit)");
+					Console.WriteLine("(commands: click CAPTION | type FIELD TEXT | slide N VALUE | press KEY | hold KEY | release KEY | mouse X Y | send OBJECT METHOD [ARG] | ui OBJECT | frames N | screen | quit)");
 					return false;
 			}
 		}

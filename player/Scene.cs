@@ -124,6 +124,11 @@ namespace OGATPlayer
 			cam.AddComponent<AudioListener>();
 			PlayerCamera playerCamera = cam.AddComponent<PlayerCamera>();
 			playerCamera.settings = new CamSettings[] { camSettings("GaT", 60f, 20f), camSettings("MAP", 90f, 30f) };
+			// the main camera's image effects
+			RENNOTIA.Shaders.PostProc postProc = cam.AddComponent<RENNOTIA.Shaders.PostProc>();
+			postProc.shader = Shader.Find("Hidden/PostProc");
+			postProc.currentSettings = new RENNOTIA.Shaders.PostProc.PPSettings();
+			cam.AddComponent<CC_FastVignette>().shader = Shader.Find("Hidden/CC_FastVignette");
 
 			GameObject killerCam = child(root, "KillerCamera");
 			KillerCamera killerCamera = killerCam.AddComponent<KillerCamera>();
@@ -144,7 +149,7 @@ namespace OGATPlayer
 			playerInput.pointerMesh = child(input, "pointer").transform;
 			playerInput.pointerMesh2 = child(input, "pointer2").transform;
 
-			child(root, "RagdollTemplate").AddComponent<RagdollTemplate>();
+			ragdollTemplate(child(root, "RagdollTemplate"));
 
 			// sign-in: IntegrationHandler switches the ZENDEVEX object on
 			GameObject platforms = child(root, "Platforms");
@@ -155,11 +160,13 @@ namespace OGATPlayer
 			integration.zendevex = zendevex;
 			Steamworks steamworks = platforms.AddComponent<Steamworks>();
 			OGATFacebook facebook = platforms.AddComponent<OGATFacebook>();
+			child(platforms, "KongregateAPI").AddComponent<KongregateAPI>();
 
 			// ---- uGUI pages ----
 			GameObject canvas = child(root, "Canvas");
 			canvas.AddComponent<RectTransform>();
 			GameObject pageBG = uiObject(canvas, "page_bg");
+			pageBG.AddComponent<PageBGSizer>();
 			GameObject screenBG = uiObject(canvas, "panel_screenBG");
 			GameObject menuBG = uiObject(canvas, "panel_menuBG");
 			GameObject classBG = uiObject(canvas, "panel_classSelectionBG");
@@ -265,7 +272,7 @@ namespace OGATPlayer
 			respawnUI.killerPhoto = killerCamera.cam.targetTexture;
 			art(respawnUI);
 			inGameGO.AddComponent<KillerUI>().enabled = false;
-			inGameGO.AddComponent<InventoryUI>();
+			inGameGO.AddComponent<InventoryUI>().enabledGamemodes = new string[] { "RP", "sbTDM" };
 			inGameGO.AddComponent<EquipPanel>();
 			art(inGameGO.AddComponent<MapUI>());
 			St.InGame inGame = game.state_inGame;
@@ -303,6 +310,7 @@ namespace OGATPlayer
 				GameMode gm = (GameMode)m.AddComponent(modeOrder[i]);
 				gm.game = game;
 				art(gm);
+				gm.grenadeLayerMask = LayerMask.GetMask("Default", "actors");
 				game.gameModes.Add(gm);
 			}
 
@@ -332,11 +340,30 @@ namespace OGATPlayer
 				classModel("Thief", thiefModel, string.Empty));
 			game.prefab_blueClasses = new PlayerClass[] { guard, vip };
 			game.prefab_redClasses = new PlayerClass[] { thief };
+			playerKit(game, guard, rifle, pistol, knife, guardModel, thiefModel);
 			((Mode_VIP)game.gameModes[2]).vip_class = vip;
 			((Mode_MAP)game.gameModes[8])._classSelectionUI = classSelection;
 			GameObject lapTimes = uiObject(canvas, "panel_lapTimes");
 			lapTimes.SetActive(false);
 			((Mode_RAC)game.gameModes[19]).panel_lapTimes = lapTimes.AddComponent<Image>();
+
+			// what the modes' inspectors hold: the dropped bomb, the carried flags, the soccer options
+			levelSfx = audioSFX;
+			GameObject droppedBomb = Engine.NewPrefab("DroppedBomb");
+			droppedBomb.AddComponent<MeshRenderer>().materials = new Material[] { new Material((Shader)null) };
+			droppedBomb.AddComponent<SphereCollider>().isTrigger = true;
+			BombDropped bombDropped = droppedBomb.AddComponent<BombDropped>();
+			bombDropped.mat_normal = new Material((Shader)null);
+			bombDropped.mat_outline = new Material((Shader)null);
+			bombDropped.tex_bombIcon = tex("bombIcon");
+			((Mode_DE)game.gameModes[1]).droppedBombPrefab = droppedBomb.transform;
+			foreach (int i in new int[] { 13, 14, 17 })
+			{
+				((Mode_CTF)game.gameModes[i]).carriedBlueFlagPrefab = Engine.NewPrefab("CarriedBlueFlag").transform;
+				((Mode_CTF)game.gameModes[i]).carriedRedFlagPrefab = Engine.NewPrefab("CarriedRedFlag").transform;
+			}
+			game.gameModes[6].options.Add(option("knives", "Knives"));
+			game.gameModes[6].options.Add(option("WorldCupDeco", "World Cup decorations"));
 
 			// ---- network prefabs (registered by name so Network.Instantiate finds them on the other peers) ----
 			GameObject netPlayerGO = Engine.NewPrefab("NetPlayer");
@@ -345,6 +372,9 @@ namespace OGATPlayer
 			npView.observed = netPlayer;
 			art(netPlayer);
 			netPlayer.icon = null;
+			netPlayer.colliderCenterOrig = new Vector3(0f, 1f, 0f);
+			netPlayer.bulletHitEnvironmentPrefab = Engine.NewPrefab("BulletHitEnvironment").AddComponent<ParticleSystem>();
+			netPlayer.bulletHitPlayerPrefab = Engine.NewPrefab("BulletHitPlayer").AddComponent<ParticleSystem>();
 			netPlayerGO.AddComponent<GranadeManager>();
 			netPlayer.localPlayerPrefab = playerBody("LocalPlayer", true, audioSFX, floorMask).transform;
 			netPlayer.remotePlayerPrefab = playerBody("RemotePlayer", false, audioSFX, floorMask).transform;
@@ -363,6 +393,26 @@ namespace OGATPlayer
 			Resources.Register("NPCSync", npcSyncGO);
 			((Mode_RP_Base)game.gameModes[12]).prefab_npc_sync = npcSyncGO.transform;
 			((Mode_RP_Base)game.gameModes[19]).prefab_npc_sync = npcSyncGO.transform;
+			// what a dropped item lies in on the ground in the role-play modes
+			GameObject backpackGO = Engine.NewPrefab("DroppedBackpack");
+			backpackGO.AddComponent<DroppedBackpack>();
+			foreach (int i in new int[] { 12, 18, 19 })
+			{
+				((Mode_RP_Base)game.gameModes[i]).prefab_dropped_backpack = backpackGO.transform;
+				((Mode_RP_Base)game.gameModes[i]).prefab_npc_sync = npcSyncGO.transform;
+			}
+
+			GameObject ballGO = Engine.NewPrefab("SoccerBall");
+			ballGO.tag = "Ball";
+			NetworkView ballView = ballGO.AddComponent<NetworkView>();
+			ballGO.AddComponent<Rigidbody>();
+			ballGO.AddComponent<SphereCollider>().radius = 0.3f;
+			ballGO.AddComponent<TrailRenderer>();
+			SoccerBall ball = ballGO.AddComponent<SoccerBall>();
+			ball.audioSfxSettings = audioSFX;
+			ballView.observed = ball;
+			Resources.Register("SoccerBall", ballGO);
+			((Mode_SOC)game.gameModes[6]).prefab_soccerBall = ball;
 
 			// the scene comes in: Awake and OnEnable of every active script
 			root.SetActive(true);
@@ -370,8 +420,9 @@ namespace OGATPlayer
 		}
 
 		/// <summary>
-		/// A loaded level holds only what a match's own code looks up to run: the spawn points of both teams
-		/// and the thief objective that Mode_GaT picks at match start.
+		/// A loaded level holds only what a match's own code looks up to run: the spawn points of both teams,
+		/// the thief objective that Mode_GaT picks at match start, the floor the pointer aims at, and the
+		/// objectives of the level's mode.
 		/// </summary>
 		static void placeLevel(string levelName)
 		{
@@ -388,6 +439,123 @@ namespace OGATPlayer
 			iot.param1 = "Golden statue";
 			iot.icon = tex("objective");
 			target.SetActive(true);
+
+			// the ground the pointer aims at, and the registry of the level's usable objects
+			GameObject floor = new GameObject("Floor");
+			floor.layer = LayerMask.NameToLayer("floor");
+			BoxCollider floorBox = floor.AddComponent<BoxCollider>();
+			floorBox.size = new Vector3(200f, 1f, 200f);
+			floorBox.center = new Vector3(0f, -0.5f, 0f);
+			new GameObject("InteractiveObjectManager").AddComponent<InteractiveObjectManager>();
+			playerProps(levelName);
+
+			// the objectives of the level's mode (blue spawns at z -20, red at z 20)
+			string flag = levelName.Contains("_map") ? levelName.Substring(0, levelName.LastIndexOf("_map")) : levelName;
+			switch (flag)
+			{
+				case "GaT":
+					// the objective is stolen by using it; thieves escape at their own side
+					target.SetActive(false);
+					trigger(target, new Vector3(3f, 2f, 3f), new Vector3(-14f, 0f, 12f));
+					InteractiveObject use = target.AddComponent<InteractiveObject>();
+					use.objName = iot.param1;
+					use.id = "obj_golden_statue";
+					use.usableBy = InteractiveObject.UsableBy.THIEF;
+					use.targets = new InteractiveObjectTarget[] { iot };
+					use.audioSFXSettings = levelSfx;
+					target.SetActive(true);
+					trigger(new GameObject("ThiefExitPoint"), new Vector3(6f, 4f, 2f), new Vector3(-14f, 0f, 26f)).AddComponent<ThiefExitPoint>();
+					break;
+				case "DE":
+					GameObject area = trigger(new GameObject("BombArea A"), new Vector3(6f, 4f, 6f), new Vector3(0f, 0f, 10f));
+					area.SetActive(false);
+					BombArea bombArea = area.AddComponent<BombArea>();
+					bombArea.UID = "A";
+					GameObject bombGO = child(area, "Bomb");
+					bombGO.transform.localPosition = Vector3.zero;
+					bombGO.AddComponent<MeshRenderer>().materials = new Material[] { new Material((Shader)null), new Material((Shader)null) };
+					Bomb bomb = bombGO.AddComponent<Bomb>();
+					bomb.audioSfxSettings = levelSfx;
+					bomb.timerOff = new Material((Shader)null);
+					bomb.timerOn = new Material((Shader)null);
+					bomb.ledLight = child(bombGO, "led").AddComponent<Light>();
+					bomb.explosionFX = child(bombGO, "explosion").transform;
+					bomb.explosionFX.gameObject.SetActive(false);
+					bombArea.bomb = bomb;
+					area.SetActive(true);
+					break;
+				case "VIP":
+					trigger(new GameObject("VIPExitPoint"), new Vector3(6f, 4f, 2f), new Vector3(0f, 0f, -30f)).AddComponent<VIPExitPoint>();
+					break;
+				case "ZR":
+					GameObject brain = trigger(new GameObject("ZombieObjective"), new Vector3(4f, 2f, 4f), new Vector3(0f, 0f, 10f));
+					brain.SetActive(false);
+					ZombieObjective zObj = brain.AddComponent<ZombieObjective>();
+					zObj.UID = "Z1";
+					zObj.objectName = "Big Brain";
+					zObj.audioSettings = levelSfx;
+					zObj.sfx_brainEat = brain.AddComponent<AudioSource>();
+					// the dome: what a zombie's stab hits
+					GameObject dome = child(brain, "model_full");
+					dome.tag = "ZombieObjective";
+					dome.transform.localPosition = new Vector3(0f, 1f, 0f);
+					dome.AddComponent<BoxCollider>().size = new Vector3(1.5f, 2f, 1.5f);
+					zObj.model_full = dome.transform;
+					zObj.model_broken = child(brain, "model_broken").transform;
+					zObj.model_empty = child(brain, "model_empty").transform;
+					brain.SetActive(true);
+					break;
+				case "CTF":
+				case "igCTF":
+				case "gCTF":
+					ctfFlag(CTF_Flag.Team.BLUE, "blue", new Vector3(0f, 0f, -10f));
+					ctfFlag(CTF_Flag.Team.RED, "red", new Vector3(0f, 0f, 10f));
+					trigger(new GameObject("CTF_Base blue"), new Vector3(6f, 4f, 2f), new Vector3(0f, 0f, -30f)).AddComponent<CTF_Base>().owner_team = CTF_Base.Team.BLUE;
+					trigger(new GameObject("CTF_Base red"), new Vector3(6f, 4f, 2f), new Vector3(0f, 0f, 30f)).AddComponent<CTF_Base>().owner_team = CTF_Base.Team.RED;
+					break;
+				case "SOC":
+					new GameObject("BallSpawnPoint");
+					new GameObject("center collider blue");
+					new GameObject("center collider red");
+					// the red goal at the red side: a ball in it is a blue goal
+					trigger(new GameObject("Goal red"), new Vector3(12f, 40f, 2f), new Vector3(0f, 0f, 30f)).AddComponent<GoalTrigger>().goalID = "red";
+					trigger(new GameObject("Goal blue"), new Vector3(12f, 40f, 2f), new Vector3(0f, 0f, -30f)).AddComponent<GoalTrigger>().goalID = "blue";
+					break;
+				case "SL":
+					// eight notes along the middle of the map
+					for (int i = 0; i < 8; i++)
+						trigger(new GameObject("SlenderSheet " + (i + 1)), new Vector3(2f, 2f, 2f), new Vector3(-14f + 4f * i, 0f, 0f)).AddComponent<SlenderSheet>().UID = i + 1;
+					break;
+			}
+		}
+
+		static AudioSFXSettings levelSfx;
+
+		// a trigger box on go, placed at pos
+		static GameObject trigger(GameObject go, Vector3 size, Vector3 pos = default(Vector3))
+		{
+			go.transform.position = pos;
+			BoxCollider box = go.AddComponent<BoxCollider>();
+			box.size = size;
+			box.isTrigger = true;
+			return go;
+		}
+
+		static void ctfFlag(CTF_Flag.Team team, string uid, Vector3 pos)
+		{
+			GameObject go = trigger(new GameObject("CTF_Flag " + uid), new Vector3(2f, 2f, 2f), pos);
+			CTF_Flag flag = go.AddComponent<CTF_Flag>();
+			flag.owner_team = team;
+			flag.UID = uid;
+			flag.icon2D = tex("flag_" + uid);
+		}
+
+		static GameMode.Option option(string id, string name)
+		{
+			GameMode.Option o = new GameMode.Option();
+			o.id = id;
+			o.name = name;
+			return o;
 		}
 
 		static void spawnPoint(SpawnPoint.PlayerType type, int index, Vector3 pos)
@@ -398,6 +566,151 @@ namespace OGATPlayer
 			sp.playerType = type;
 			sp.index = index;
 			sp.free = true;
+		}
+
+		// ---- what a player carries and meets in a match ----
+
+		// the guard's gadgets (grenades, a placeable mine) and the classes only some accounts may take
+		static void playerKit(Game game, PlayerClass guard, PlayerWeapon rifle, PlayerWeapon pistol, PlayerWeapon knife, GameObject guardModel, GameObject thiefModel)
+		{
+			// a grenade: thrown, it rolls on for its fuse time, then hurts whoever is within its blast
+			GameObject grenadeGO = Engine.NewPrefab("Grenade");
+			NetworkView grenadeView = grenadeGO.AddComponent<NetworkView>();
+			grenadeGO.AddComponent<Rigidbody>();
+			grenadeGO.AddComponent<SphereCollider>().radius = 0.1f;
+			grenadeGO.AddComponent<MeshRenderer>();
+			Granade granade = grenadeGO.AddComponent<Granade>();
+			grenadeView.observed = granade;
+			granade.maxTime = 2f;
+			granade.force_throw = new Vector3(0f, 0f, 2f);
+			granade.areaDamage = 100f;
+			granade.areaDmgYAnim = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+			granade.lightCurve = linear();
+			granade.trailCurveAnim = linear();
+			TrailRenderer trail = Engine.NewPrefab("GrenadeTrail").AddComponent<TrailRenderer>();
+			trail.material = new Material((Shader)null);
+			granade.trailPrefab = trail.transform;
+			SphereCollider blast = child(grenadeGO, "areaDamage").AddComponent<SphereCollider>();
+			blast.isTrigger = true;
+			blast.radius = 4f;
+			blast.enabled = false;
+			granade.areaDmgTrigger = blast.transform;
+			Resources.Register("Grenade", grenadeGO);
+			PlayerWeapon grenade = weapon("WPN_4 Grenade", PlayerWeapon.WeaponType.THROWABLE, PlayerWeapon.EquipSlot.GADGET, magazine("WPN_4_MAG", "Grenades", 3), 150f, 1f, false);
+			grenade.damageByDistance = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(6f, 0f));
+			grenade.instanceObj = grenadeGO.transform;
+			grenade.weight = 0.5f;
+
+			// a mine: placed where the player stands, it gets its network id from the server
+			GameObject mineGO = Engine.NewPrefab("Mine");
+			mineGO.AddComponent<NetworkView>().stateSynchronization = NetworkStateSynchronization.Off;
+			mineGO.AddComponent<NetIDSetter>();
+			Resources.Register("Mine", mineGO);
+			PlayerWeapon mine = weapon("WPN_5 Mine", PlayerWeapon.WeaponType.PLACEABLE, PlayerWeapon.EquipSlot.GADGET, null, 0f, 0.5f, false);
+			mine.instanceObj = mineGO.transform;
+			mine.showOutOfBulletsMsg = false;
+
+			guard.gadget2_wpn = grenade;
+			guard.gadget3_wpn = mine;
+
+			// classes for paying accounts (shown locked to others) and one for developers (not shown to others)
+			PlayerClass sniper = playerClass("Sniper", modeShortNames, "OGAT_supporter", rifle, pistol, null,
+				classModel("Sniper", guardModel, string.Empty));
+			PlayerClass developer = playerClass("Developer", modeShortNames, "dev", rifle, pistol, null,
+				classModel("Developer", guardModel, string.Empty));
+			PlayerClass ninja = playerClass("Ninja", modeShortNames, "OGAT_supporter", knife, pistol, null,
+				classModel("Ninja", thiefModel, string.Empty));
+			sniper.max_hp = new SafeFloat(80f);
+			game.prefab_blueClasses = new PlayerClass[] { game.prefab_blueClasses[0], game.prefab_blueClasses[1], sniper, developer };
+			game.prefab_redClasses = new PlayerClass[] { game.prefab_redClasses[0], ninja };
+		}
+
+		// the props of every level, east of the blue spawns: a room light and its switch, a door and its
+		// switch, a breakable crate, a bush; the role-play levels' sun and moon
+		static void playerProps(string levelName)
+		{
+			if (levelName.StartsWith("RP_"))
+			{
+				GameObject sun = new GameObject("DayNightCycle");
+				sun.SetActive(false);
+				sun.AddComponent<Light>();
+				DayNightCycle cycle = sun.AddComponent<DayNightCycle>();
+				cycle.moon_light = child(sun, "moon").AddComponent<Light>();
+				// day from 6:00 to 18:00: the sun above the horizon, strong at noon; the moon at night
+				AnimationCurve day = new AnimationCurve(new Keyframe(0f, -1f), new Keyframe(0.25f, 0f), new Keyframe(0.5f, 1f), new Keyframe(0.75f, 0f), new Keyframe(1f, -1f));
+				AnimationCurve night = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(0.25f, 0f), new Keyframe(0.5f, -1f), new Keyframe(0.75f, 0f), new Keyframe(1f, 1f));
+				cycle.sun_strength = day;
+				cycle.sun_animY = day;
+				cycle.sun_animX = linear();
+				cycle.moon_intensity = night;
+				cycle.amb_r = cycle.amb_g = cycle.amb_b = day;
+				cycle.sun_r = cycle.sun_g = cycle.sun_b = day;
+				sun.SetActive(true);
+			}
+
+			GameObject lamp = new GameObject("RoomLight");
+			lamp.transform.position = new Vector3(30f, 3f, -20f);
+			Light lampLight = lamp.AddComponent<Light>();
+			lampLight.range = 6f;
+			lampLight.enabled = false;
+			lamp.AddComponent<RoomLight>();
+			lamp.AddComponent<PointLightCollider>();
+			InteractiveObjectTarget lampTarget = lamp.AddComponent<InteractiveObjectTarget>();
+			lampTarget.action = InteractiveObjectTarget.Action.LIGHT_ENABLER;
+			usable("LightSwitch", "light", "switch_light", new Vector3(24f, 0f, -26f), lampTarget);
+
+			GameObject door = new GameObject("Door");
+			door.transform.position = new Vector3(30f, 1f, -12f);
+			door.AddComponent<BoxCollider>().size = new Vector3(2f, 2f, 0.2f);
+			door.AddComponent<Rigidbody>().isKinematic = true;
+			door.AddComponent<AudioSource>();
+			DoorSfx doorSfx = door.AddComponent<DoorSfx>();
+			doorSfx.doorSoundA = clip("door_a");
+			doorSfx.doorSoundB = clip("door_b");
+			usable("DoorSwitch", "door", "switch_door", new Vector3(24f, 0f, -12f), door.AddComponent<InteractiveObjectTarget>());
+
+			GameObject crate = new GameObject("Crate");
+			GameObject full = child(crate, "crate_full");
+			full.tag = "BreakableObject";
+			BoxCollider fullBox = full.AddComponent<BoxCollider>();
+			fullBox.size = new Vector3(1f, 2f, 1f);
+			fullBox.center = new Vector3(0f, 1f, 0f);
+			GameObject broken = child(crate, "crate_broken");
+			BreakableObject breakable = crate.AddComponent<BreakableObject>();
+			breakable.obj_full = full.transform;
+			breakable.obj_broken = broken.transform;
+			breakable.startHP = 60;
+			breakable.UID = "crate1";
+			breakable.breakSound = clip("crate_break");
+			crate.transform.position = new Vector3(36f, 0f, -20f);
+
+			GameObject bush = new GameObject("Bush");
+			bush.transform.position = new Vector3(30f, 0f, -4f);
+			BoxCollider bushBox = bush.AddComponent<BoxCollider>();
+			bushBox.size = new Vector3(4f, 2f, 4f);
+			bushBox.center = new Vector3(0f, 1f, 0f);
+			bushBox.isTrigger = true;
+			BushCollider bushCollider = bush.AddComponent<BushCollider>();
+			bushCollider.slowdown = 0.5f;
+			bushCollider.sfx_bush_enter = clip("bush_enter");
+			bushCollider.sfx_bush_exit = clip("bush_exit");
+			bushCollider.sfx_footstep_bush = new AudioClip[] { clip("bush_step1"), clip("bush_step2") };
+		}
+
+		// a switch: standing in its box and pressing the action key uses the targets
+		static InteractiveObject usable(string name, string objName, string id, Vector3 pos, params InteractiveObjectTarget[] targets)
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			trigger(go, new Vector3(2f, 2f, 2f), pos).GetComponent<BoxCollider>().center = new Vector3(0f, 1f, 0f);
+			InteractiveObject io = go.AddComponent<InteractiveObject>();
+			io.objName = objName;
+			io.id = id;
+			io.targets = targets;
+			io.audioSFXSettings = levelSfx;
+			io.sound = clip(id);
+			go.SetActive(true);
+			return io;
 		}
 
 		// ---- helpers ----
@@ -598,14 +911,32 @@ namespace OGATPlayer
 			return r;
 		}
 
-		// a character model: the Animator on its root, the body's skinned mesh and the hand-held object's next to it
+		// a character model: the Animator on its root, the body's skinned mesh and the hand-held object's next to it,
+		// and the bones RagdollSetup finds by the template's names
 		static GameObject characterModel(string name)
 		{
 			GameObject go = Engine.NewPrefab(name);
 			go.AddComponent<Animator>();
 			child(go, "Body").AddComponent<SkinnedMeshRenderer>();
 			child(go, "InHandObj").AddComponent<SkinnedMeshRenderer>();
+			child(child(go, "SpineHigh"), "Head");
 			return go;
+		}
+
+		// the ragdoll's bones, far below the map: rigidbodies, and for a jointed bone its collider (switched off here)
+		static void ragdollTemplate(GameObject go)
+		{
+			go.AddComponent<RagdollTemplate>();
+			go.transform.position = new Vector3(0f, -1000f, 0f);
+			GameObject spine = child(go, "SpineHigh");
+			Rigidbody spineRb = spine.AddComponent<Rigidbody>();
+			spineRb.mass = 20f;
+			GameObject head = child(spine, "Head");
+			head.AddComponent<Rigidbody>().mass = 5f;
+			CapsuleCollider headCollider = head.AddComponent<CapsuleCollider>();
+			headCollider.radius = 0.15f;
+			headCollider.enabled = false;
+			head.AddComponent<CharacterJoint>().connectedBody = spineRb;
 		}
 
 		static ClassModel classModel(string name, GameObject model, string requiredAccount)
@@ -638,11 +969,16 @@ namespace OGATPlayer
 		{
 			GameObject go = Engine.NewPrefab(name);
 			go.tag = "Player";
+			go.layer = LayerMask.NameToLayer("actors");
 			go.AddComponent<Rigidbody>();
-			go.AddComponent<CapsuleCollider>();
+			// a standing body: the capsule from the feet up to 2 m (NetPlayer puts it back there at each spawn)
+			go.AddComponent<CapsuleCollider>().center = new Vector3(0f, 1f, 0f);
 			go.AddComponent<Actor>();
+			go.AddComponent<KeepOnFloor>().floorLayerMask = LayerMask.GetMask("floor", "floor2", "Slowdown");
 			ActorSFX sfx = go.AddComponent<ActorSFX>();
 			sfx.audioSFXSettings = sfxSettings;
+			sfx.sfx_nobullets = clip("nobullets");
+			sfx.sfx_click = clip("light_click");
 			Light spot = child(go, "spotlight").AddComponent<Light>();
 			Light point = child(go, "pointlight").AddComponent<Light>();
 			Light muzzle = child(go, "muzzleFlash").AddComponent<Light>();
@@ -652,6 +988,12 @@ namespace OGATPlayer
 			Transform blood = child(go, "blood").transform;
 			if (local)
 			{
+				// the soccer kick zone in front of the player
+				GameObject kick = child(go, "kickTrigger");
+				SphereCollider kickZone = kick.AddComponent<SphereCollider>();
+				kickZone.isTrigger = true;
+				kickZone.radius = 1f;
+				kick.AddComponent<SoccerKickTrigger>();
 				LocalPlayer lp = go.AddComponent<LocalPlayer>();
 				lp.spotlight = spot;
 				lp.pointlight = point;

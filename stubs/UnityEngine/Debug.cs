@@ -7,6 +7,13 @@ namespace UnityEngine
 	{
 		static bool _inCallback;
 
+		// The player logs an exception that escapes a script's own threads (socket callbacks) and goes on.
+		[System.Runtime.CompilerServices.ModuleInitializer]
+		internal static void _init()
+		{
+			System.Runtime.ExceptionServices.ExceptionHandling.SetUnhandledExceptionHandler(e => { LogException(e); return true; });
+		}
+
 		public static bool isDebugBuild { get { return true; } }
 
 		static void _write(LogType type, string prefix, string message, string stack)
@@ -33,9 +40,18 @@ namespace UnityEngine
 			}
 		}
 
+		// the engine's form, one frame a line from the Debug call on: "UnityEngine.Debug:LogError(Object)", "Ns.Class:method(Type)"
 		static string _stack()
 		{
-			return Environment.StackTrace;
+			System.Text.StringBuilder sb = new System.Text.StringBuilder();
+			foreach (System.Diagnostics.StackFrame f in new System.Diagnostics.StackTrace(1).GetFrames())
+			{
+				System.Reflection.MethodBase m = f.GetMethod();
+				if (m == null || m.DeclaringType == null) continue;
+				sb.Append(m.DeclaringType.FullName).Append(':').Append(m.Name).Append('(');
+				sb.Append(string.Join(", ", Array.ConvertAll(m.GetParameters(), p => p.ParameterType.Name))).Append(")\n");
+			}
+			return sb.ToString();
 		}
 
 		static string _str(object message)

@@ -23,8 +23,10 @@ namespace UnityEngine
 			public string Name;
 			public string Style;
 			public string Tooltip;
-			/// <summary>Order among the frame's text fields (0, 1, ...), -1 for other controls.</summary>
+			/// <summary>Order among the frame's text fields, or among its sliders (0, 1, ...); -1 for other controls.</summary>
 			public int Index = -1;
+			/// <summary>For labels and boxes: the text as the game drew it, rich-text tags kept.</summary>
+			public string Raw;
 		}
 
 		static List<Control> s_Controls = new List<Control>();
@@ -39,6 +41,10 @@ namespace UnityEngine
 		static readonly Dictionary<string, string> s_TypeByName = new Dictionary<string, string>();
 		static readonly Dictionary<int, string> s_TypeByIndex = new Dictionary<int, string>();
 		static int s_FieldIndex;
+
+		// Sliders: a value set by the host, taken once, the next frame the slider is drawn enabled.
+		static readonly Dictionary<int, float> s_SlideByIndex = new Dictionary<int, float>();
+		static int s_SliderIndex;
 
 		internal static string s_NextControlName;
 		internal static string s_FocusedControl = "";
@@ -66,6 +72,8 @@ namespace UnityEngine
 				string kind = c.Kind;
 				if (c.Kind == "field" || c.Kind == "password")
 					kind = c.Kind + ":" + (c.Name ?? c.Index.ToString(CultureInfo.InvariantCulture));
+				else if (c.Kind == "slider")
+					kind = "slider:" + c.Index.ToString(CultureInfo.InvariantCulture);
 				else if (c.Kind == "toggle")
 					kind = c.Value == "true" ? "toggle x" : "toggle -";
 				if (!c.Enabled) kind += " disabled";
@@ -105,6 +113,13 @@ namespace UnityEngine
 				s_TypeByIndex[idx] = text ?? "";
 			else
 				s_TypeByName[nameOrIndex ?? ""] = text ?? "";
+		}
+
+		/// <summary>Drags the slider at this order among the frame's sliders ("0", "1", ...) to the value (kept within its range),
+		/// from the coming frame on.</summary>
+		public static void Slide(int index, float value)
+		{
+			s_SlideByIndex[index] = value;
 		}
 
 		/// <summary>True if a control of the last completed frame has this text (or contains it).</summary>
@@ -167,7 +182,7 @@ namespace UnityEngine
 				s_NextControlName = null;
 				return;
 			}
-			_add(kind, t, null, style, content == null ? null : content.tooltip);
+			_add(kind, t, null, style, content == null ? null : content.tooltip).Raw = content.text;
 		}
 
 		// A button: true when this is the control the host clicked.
@@ -227,10 +242,18 @@ namespace UnityEngine
 			return text;
 		}
 
-		internal static void _slider(float value, GUIStyle style)
+		internal static float _slider(float value, float leftValue, float rightValue, GUIStyle style)
 		{
+			int index = s_SliderIndex++;
+			float dragged;
+			if (GUI.enabled && s_SlideByIndex.TryGetValue(index, out dragged))
+			{
+				s_SlideByIndex.Remove(index);
+				value = Math.Min(Math.Max(dragged, Math.Min(leftValue, rightValue)), Math.Max(leftValue, rightValue));
+			}
 			string v = value.ToString("0.###", CultureInfo.InvariantCulture);
-			_add("slider", v, v, style, null);
+			_add("slider", v, v, style, null).Index = index;
+			return value;
 		}
 
 		// ---- frame ----
@@ -240,6 +263,7 @@ namespace UnityEngine
 			s_Current = new List<Control>();
 			s_Seen.Clear();
 			s_FieldIndex = 0;
+			s_SliderIndex = 0;
 			s_NextControlName = null;
 			s_Tooltip = "";
 			s_ActiveClicks = s_PendingClicks;
@@ -265,6 +289,8 @@ namespace UnityEngine
 			s_TypeByName.Clear();
 			s_TypeByIndex.Clear();
 			s_FieldIndex = 0;
+			s_SlideByIndex.Clear();
+			s_SliderIndex = 0;
 			s_NextControlName = null;
 			s_FocusedControl = "";
 			s_Tooltip = "";

@@ -43,14 +43,12 @@ namespace UnityEngine
 		// ---- HorizontalSlider ----
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
 		{
-			GUIHost._slider(value, _style("horizontalslider"));
-			return value;
+			return GUIHost._slider(value, leftValue, rightValue, _style("horizontalslider"));
 		}
 
 		public static float HorizontalSlider(float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb, params GUILayoutOption[] options)
 		{
-			GUIHost._slider(value, slider);
-			return value;
+			return GUIHost._slider(value, leftValue, rightValue, slider);
 		}
 
 		// ---- spacing ----

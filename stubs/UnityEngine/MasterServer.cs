@@ -58,6 +58,7 @@ namespace UnityEngine
 		static bool _wantRegistered;
 		static string _regType, _regName, _regComment;
 		static float _nextUpdate;
+		static int _regPort;
 
 		[System.Runtime.CompilerServices.ModuleInitializer]
 		internal static void _init()
@@ -68,6 +69,9 @@ namespace UnityEngine
 
 		static void _reset()
 		{
+			// the world that hosted is gone, and its host with it
+			if ((_registered || _wantRegistered) && _regPort != 0) Request(ipAddress, port, "UNREG\t" + _regPort + "\n");
+			_regPort = 0;
 			lock (_lock) _hosts = new List<HostData>();
 			_registered = false;
 			_wantRegistered = false;
@@ -104,6 +108,7 @@ namespace UnityEngine
 
 		static void _sendRegistration()
 		{
+			_regPort = NetCore.listenPort;
 			int rate = updateRate <= 0 ? 10 : updateRate;
 			_nextUpdate = Time.time + rate;
 			string line = "REG\t" + Esc(_regType) + "\t" + Esc(_regName) + "\t" + Esc(_regComment) + "\t" + NetCore.listenPort + "\t"

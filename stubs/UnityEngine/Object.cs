@@ -291,8 +291,7 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t)) return false;
 			if (!t.IsDefined(typeof(SerializableAttribute), false)) return false;
 			string ns = t.Namespace ?? "";
-			if (ns == "System" || ns.StartsWith("System.") || ns == "UnityEngine") return false;
-			return t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+			return !(ns == "System" || ns.StartsWith("System.") || ns == "UnityEngine");
 		}
 
 		static object _copyValue(object v, Dictionary<object, object> map)
@@ -326,7 +325,9 @@ namespace UnityEngine
 			}
 			if (_isPlainSerializable(t))
 			{
-				object nv = Activator.CreateInstance(t, true);
+				// the engine copies a serializable class by value, whatever constructors it has
+				object nv = t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+					? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
 				map[v] = nv;
 				CopyFields(v, nv, map);
 				return nv;

@@ -421,6 +421,25 @@ namespace UnityEngine
 		{
 		}
 
+		static RenderTexture _frame;
+
+		// each frame before OnGUI: the image effects (OnRenderImage) of every enabled camera's scripts, in order
+		internal static void _renderImages()
+		{
+			if (_frame == null) _frame = new RenderTexture(Screen.width, Screen.height, 24);
+			foreach (Object o in Engine._findObjects(typeof(Camera), true))
+			{
+				Camera c = (Camera)o;
+				if (!c.enabled) continue;
+				foreach (Component comp in c._gameObject._components.ToArray())
+				{
+					MonoBehaviour mb = comp as MonoBehaviour;
+					if (mb != null && !mb._destroyed && mb._started && mb._onEnableCalled && mb._enabled)
+						Engine._callWithArgs(mb, "OnRenderImage", new object[] { _frame, c.targetTexture });
+				}
+			}
+		}
+
 		public RenderingPath renderingPath = RenderingPath.UsePlayerSettings;
 
 		public RenderingPath actualRenderingPath { get { return renderingPath == RenderingPath.UsePlayerSettings ? RenderingPath.Forward : renderingPath; } }
@@ -505,6 +524,7 @@ namespace UnityEngine
 			Engine.ResetHooks += _reset;
 			Engine.ResetHooks += Shader._reset;
 			Engine.ResetHooks += RenderSettings._reset;
+			Engine.BeforeGUI += Camera._renderImages;
 		}
 	}
 

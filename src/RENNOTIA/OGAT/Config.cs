@@ -159,7 +159,7 @@ namespace RENNOTIA.OGAT{
 				// example, loading at 20:00 with hour 19 and minute 25 gives 19:25 tomorrow.
 				dedicated_shutdownDate = new DateTime(System.DateTime.UtcNow.Year,System.DateTime.UtcNow.Month,System.DateTime.UtcNow.Day,shutDH,shutDM,0);
 				
-				if(dedicated_shutdownDate < DateTime.Now){
+				if(dedicated_shutdownDate < DateTime.UtcNow){
 					dedicated_shutdownDate = dedicated_shutdownDate.AddDays(1);
 				}
 			}

@@ -107,9 +107,9 @@ namespace RENNOTIA.OGAT
 
 			// Recupero tutti e 6 i layer e li salvo
 			MapLayer floor    = GameObject.Find("Layer FLOOR").GetComponent<MapLayer>(); 
-			MapLayer walls    = GameObject.Find("Layer WALLS").GetComponent<MapLayer>(); 
-			MapLayer doors    = GameObject.Find("Layer DOORS").GetComponent<MapLayer>(); 
-			MapLayer deco     = GameObject.Find("Layer DECO").GetComponent<MapLayer>(); 
+			MapLayer walls    = GameObject.Find("Layer LAYOUT").GetComponent<MapLayer>(); 
+			MapLayer doors    = GameObject.Find("Layer MISC").GetComponent<MapLayer>(); 
+			MapLayer deco     = GameObject.Find("Layer NATURE").GetComponent<MapLayer>(); 
 			MapLayer furn     = GameObject.Find("Layer FURNITURE").GetComponent<MapLayer>(); 
 			MapLayer gameplay = GameObject.Find("Layer GAMEPLAY").GetComponent<MapLayer>();
 		
@@ -199,8 +199,7 @@ namespace RENNOTIA.OGAT
 			Debug.Log("Errors: " + www.error);
 			Debug.Log(www.text);
 
-			// MiniJSON.Deserialize is cast to Dictionary in GetMapList but to Hashtable here.
-			var ht = (System.Collections.Hashtable)MiniJSON.Deserialize(www.text);
+			var ht = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Deserialize(www.text);
 			newMapId = (string)ht["MapID"];
 
 		}

@@ -570,7 +570,7 @@ public class Game : MonoBehaviour {
 		}
 		else
 		{
-			hostGameData += "|" + mapList[match.selectedMapIndex].levelName;
+			hostGameData += "|" + (match.selectedMapIndex < 0 ? "map:" + match.customMapUID : mapList[match.selectedMapIndex].levelName);
 		}
 
 		if (currentState == state_inGame)

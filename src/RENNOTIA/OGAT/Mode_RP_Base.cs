@@ -123,6 +123,7 @@ namespace RENNOTIA.OGAT
 			
 			_cleanPlayerScore();
 			_sendGameMsgToAll( "tod", ((int) _seconds).ToString(), string.Empty, string.Empty );
+			StartCoroutine( S_sendTOD() );
 
 			foreach ( NetPlayer np in NetPlayer.players )
 				S_onPlayerJoinMatch( np );
@@ -247,6 +248,29 @@ namespace RENNOTIA.OGAT
 			}			
 		}
 
+		/// <summary>
+		/// A throwable weighs per unit left, as InventoryBag.totalWeight counts it.
+		/// </summary>
+		private float _weaponWeight( Weapon wpn )
+		{
+			if ( wpn.settings.weaponType == PlayerWeapon.WeaponType.THROWABLE )
+				return wpn.settings.weight * wpn.bulletsLeft.val;
+			return wpn.settings.weight;
+		}
+
+		/// <summary>
+		/// The owner gets the new equip and bag; everyone gets the weapon now in the owner's hand.
+		/// </summary>
+		private void _S_inventoryChanged( NetPlayer np )
+		{
+			S_sendInventory( np );
+			Weapon wpn = np.weapon;
+			if ( wpn != null )
+				_sendGameMsgToAll( "_wpnCur", np.profile.uid, getItemID( wpn.settings.name, true ), wpn.bulletsLeft.val.ToString() );
+			else
+				_sendGameMsgToAll( "_wpnCur", np.profile.uid, string.Empty, "0" );
+		}
+
 		private bool _checkBagFull( NetPlayer np, float newItemWeight )
 		{
 			// Reaching exactly maxWeight is allowed. Only exceeding it counts as full.
@@ -294,6 +318,177 @@ namespace RENNOTIA.OGAT
 				// Position is sent after ExitCar so clients see the car where the driver left it.
 				_sendCarPos(car, null);
 			}			
+			#region Inventory
+			else if ( msgType == "EquipWpn" )
+			{
+				// arg1: index in the bag's weapons; arg2: prim, sec or g1..g3. The weapon in that
+				// slot goes back into the bag.
+				int index = int.Parse( arg1 );
+				Weapon wpn = caller.backpack.weapons[index];
+				caller.backpack.weapons.RemoveAt( index );
+				if ( arg2 == "prim" )
+					caller.equip.setPrimaryWeapon( wpn, caller.backpack );
+				else if ( arg2 == "sec" )
+					caller.equip.setSecondaryWeapon( wpn, caller.backpack );
+				else
+					caller.equip.setGadget( int.Parse( arg2.Substring( 1 ) ) - 1, wpn, caller.backpack );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "UnEquipWpn" )
+			{
+				Weapon wpn = arg1 == "prim" ? caller.equip.weapon_primary : caller.equip.weapon_secondary;
+				if ( wpn == null || wpn.settings == null )
+					return;
+				if ( _checkBagFull( caller, _weaponWeight( wpn ) ) )
+					return;
+				caller.backpack.weapons.Add( wpn );
+				if ( arg1 == "prim" )
+					caller.equip.setPrimaryWeapon( null, null );
+				else
+					caller.equip.setSecondaryWeapon( null, null );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "UnEquipGad" )
+			{
+				// A gadget slot holds a weapon or a consumable; either goes back into the bag.
+				int slot = int.Parse( arg1 );
+				Weapon wpn = caller.equip.gadget_wpn[slot];
+				Consumable cons = caller.equip.gadget_cons[slot];
+				if ( wpn != null && wpn.settings != null )
+				{
+					if ( _checkBagFull( caller, _weaponWeight( wpn ) ) )
+						return;
+					caller.backpack.weapons.Add( wpn );
+				}
+				else if ( cons != null && cons.settings != null )
+				{
+					if ( _checkBagFull( caller, cons.settings.weight ) )
+						return;
+					caller.backpack.consumables.Add( cons );
+				}
+				else
+					return;
+				caller.equip.setGadget( slot, null, null );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "UseMagazine" )
+			{
+				// The magazine goes into the weapon in hand, or else into the first equipped weapon
+				// that takes it; the magazine taken out goes back into the bag, as a reload does.
+				int index = int.Parse( arg1 );
+				Magazine mag = caller.backpack.magazines[index];
+				Weapon wpn = caller.weapon;
+				for ( int i = 0; i < 5 && ( wpn == null || wpn.settings.magazineType != mag.settings ); i++ )
+					wpn = caller.getWeaponByIndex( i );
+				if ( wpn == null || wpn.settings.magazineType != mag.settings )
+				{
+					setMatchObjectiveMsg( caller, "No weapon for this magazine", 3f );
+					return;
+				}
+				Magazine oldMag = new Magazine( mag.settings );
+				oldMag.numBullets.val = wpn.bulletsLeft.val;
+				wpn.bulletsLeft.val = mag.numBullets.val;
+				caller.backpack.magazines.RemoveAt( index );
+				caller.backpack.magazines.Add( oldMag );
+				_sendGameMsgToAll( "showReload", caller.profile.uid, string.Empty, string.Empty );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "UseConsumable" )
+			{
+				// The consumable's stat changes add to the player's hp and needs.
+				int index = int.Parse( arg1 );
+				ConsumableType ct = caller.backpack.consumables[index].settings;
+				caller.backpack.consumables.RemoveAt( index );
+				
+				caller.hp = Mathf.Clamp( caller.hp + ct.hp, 0f, caller.maxHP );
+				Server.instance.networkView.RPC( "C_newHP", RPCMode.All, caller.networkView.viewID, caller.hp );
+				caller.setProperty( "stamina", Mathf.Clamp( caller.getProperty( "stamina", 0f ) + ct.stamina, 0f, 100f ) );
+				caller.setProperty( "stress", Mathf.Clamp( caller.getProperty( "stress", 0f ) + ct.stress, 0f, 100f ) );
+				caller.setProperty( "hunger", Mathf.Clamp( caller.getProperty( "hunger", 0f ) + ct.hunger, 0f, 100f ) );
+				caller.setProperty( "thirst", Mathf.Clamp( caller.getProperty( "thirst", 0f ) + ct.thirst, 0f, 100f ) );
+				caller.setProperty( "heat", Mathf.Clamp( caller.getProperty( "heat", 0f ) + ct.heat, 0f, 100f ) );
+				S_sendProperties( caller, caller );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "DropWpn" || msgType == "DropMagazine" || msgType == "DropConsumable" || msgType == "DropResource" )
+			{
+				// The item leaves the bag in a backpack of its own on the ground at the player's
+				// feet, shown to the player at once next to the inventory.
+				int index = int.Parse( arg1 );
+				InventoryBag dropped = new InventoryBag();
+				dropped.name = "Backpack";
+				if ( msgType == "DropWpn" )
+				{
+					dropped.weapons.Add( caller.backpack.weapons[index] );
+					caller.backpack.weapons.RemoveAt( index );
+				}
+				else if ( msgType == "DropMagazine" )
+				{
+					dropped.magazines.Add( caller.backpack.magazines[index] );
+					caller.backpack.magazines.RemoveAt( index );
+				}
+				else if ( msgType == "DropConsumable" )
+				{
+					dropped.consumables.Add( caller.backpack.consumables[index] );
+					caller.backpack.consumables.RemoveAt( index );
+				}
+				else
+				{
+					dropped.resources.Add( caller.backpack.resources[index] );
+					caller.backpack.resources.RemoveAt( index );
+				}
+				
+				string backpackID = string.Format( "I{0}", ItemSpawner.progressiveID++ );
+				Vector3 pos = caller.actor.transform.position;
+				string s_pos = string.Format( "{0:0.00}|{1:0.00}|{2:0.00}|{3}", pos.x, pos.y, pos.z, UnityEngine.Random.Range( 0, 360 ) );
+				_sendGameMsgToAll( "backpackDropped", s_pos, dropped.save(), backpackID );
+				_sendGameMsgToPlayer( caller, "ShowBag", backpackID, string.Empty, string.Empty );
+				_S_inventoryChanged( caller );
+			}
+			else if ( msgType == "TakeFromBag" )
+			{
+				// arg1: w, m or c; arg2: index in that list of the dropped bag; arg3: the bag's
+				// name. Every peer (this one too) removes the item from its copy on TookFromBag.
+				int index = int.Parse( arg2 );
+				GameObject backpack = GameObject.Find( arg3 );
+				DroppedBackpack db = backpack != null ? backpack.GetComponent<DroppedBackpack>() : null;
+				if ( db == null )
+				{
+					Debug.LogWarning( "TakeFromBag: backpack not found: " + arg3 );
+					return;
+				}
+				InventoryBag bag = db.bag;
+				if ( arg1 == "w" )
+				{
+					if ( _checkBagFull( caller, _weaponWeight( bag.weapons[index] ) ) )
+						return;
+					caller.backpack.weapons.Add( new Weapon( bag.weapons[index] ) );
+				}
+				else if ( arg1 == "m" )
+				{
+					if ( _checkBagFull( caller, bag.magazines[index].settings.weight ) )
+						return;
+					caller.backpack.magazines.Add( new Magazine( bag.magazines[index] ) );
+				}
+				else if ( arg1 == "c" )
+				{
+					if ( _checkBagFull( caller, bag.consumables[index].settings.weight ) )
+						return;
+					caller.backpack.consumables.Add( new Consumable( bag.consumables[index] ) );
+				}
+				else
+				{
+					Debug.LogError( "[TakeFromBag] Unhandled type: " + arg1 );
+					return;
+				}
+				
+				_sendGameMsgToAll( "TookFromBag", arg1, arg2, arg3 );
+				// An emptied backpack is gone from the ground.
+				if ( bag.weapons.Count + bag.magazines.Count + bag.consumables.Count + bag.resources.Count == 0 )
+					_sendGameMsgToAll( "PickedUp", arg3, string.Empty, string.Empty );
+				_S_inventoryChanged( caller );
+			}
+			#endregion
 			#region Unknown
 			else
 			{

@@ -765,6 +765,9 @@ public class NetPlayer : MonoBehaviour, IComparable
 				remotePlayer.blood.gameObject.SetActive(true);
 				_setColliderYOffset( true );
 			}
+			// the body falls as if shot from the front
+			RagdollSetup ragdoll = GetComponentInChildren<RagdollSetup>();
+			if( ragdoll != null ) ragdoll.enableRagdoll( -actor.transform.forward );
 		}
 	}
 	
@@ -1069,6 +1072,8 @@ public class NetPlayer : MonoBehaviour, IComparable
 			remotePlayer.transform.position = pos;
 			remotePlayer.rigidbody.position = pos;
 		}
+		RagdollSetup ragdoll = GetComponentInChildren<RagdollSetup>();
+		if( ragdoll != null ) ragdoll.disableRagdoll();
 	}
 	
 	/// <summary>

@@ -4,8 +4,8 @@ namespace RENNOTIA.OGAT
 {
 	/// <summary>
 	/// An item lying on the ground (layer "ObjInfo"): what it is and how many bullets it holds.
-	/// Pointing at it shows its name under the pointer; a right click in the sandbox modes opens
-	/// its action menu.
+	/// Pointing at it shows its name under the pointer; a right click in the sandbox modes keeps
+	/// that text in a panel until it is closed.
 	/// </summary>
 	public class ObjectInfo : MonoBehaviour
 	{
@@ -51,10 +51,6 @@ namespace RENNOTIA.OGAT
 			if (_actionsShown) {
 				GUILayout.BeginArea(_actionsRect);
 				GUILayout.Label(_infoText(), "Paragraph");
-				if (GUILayout.Button("Pick up", "button_small_font")) {
-					Server.sendGameMsgToServer(NetPlayer.myNetPlayer, "PickUp", name, string.Empty, string.Empty);
-					_actionsShown = false;
-				}
 				if (GUILayout.Button("Cancel", "button_small_font")) {
 					_actionsShown = false;
 				}

@@ -1102,6 +1102,7 @@ namespace RENNOTIA.OGAT {
 			np.respawnCountdown = 0f;
 			np.hp = np.maxHP;
 			np.createWeaponArray();
+			for (int w = 0; w < 5; w++) if (np.getWeaponByIndex(w) != null) np.getWeaponByIndex(w).fullMagazine();
 			np._setColliderYOffset(false);
 			Transform blood = np.localPlayer != null ? np.localPlayer.blood : (np.remotePlayer != null ? np.remotePlayer.blood : null);
 			if (blood != null) {

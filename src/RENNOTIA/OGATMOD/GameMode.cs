@@ -1001,7 +1001,7 @@ namespace RENNOTIA.OGATMOD{
 												caller);
 			
 			if (Config.dedicated_server_active) {
-				System.TimeSpan delta = Config.dedicated_shutdownDate.Subtract(System.DateTime.Now);
+				System.TimeSpan delta = Config.dedicated_shutdownDate.Subtract(System.DateTime.UtcNow);
 				_sendSysChatMsg(string.Format("Restarting in: {0:00}:{1:00}:{2:00}",
 													delta.Hours,
 													delta.Minutes,

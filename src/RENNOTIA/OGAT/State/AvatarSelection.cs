@@ -16,7 +16,7 @@ namespace RENNOTIA.OGAT.State
 		
 		public AvatarSelection() {}
 
-		public override void OnEnterState(string prevStateName) {}
+		public override void OnEnterState(string prevStateName) { selectedIndex = NetworkGame.instance._userProfile.avatarIndex; }
 		public override void OnExitState(string nextStateName) {}
 
 		void OnGUI()

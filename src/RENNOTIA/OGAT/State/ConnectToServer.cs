@@ -41,6 +41,7 @@ namespace RENNOTIA.OGAT.State
 
 		System.Collections.IEnumerator OnEnterStateCoro()
 		{
+			connectingTimeout = 10;
 			// Each host is removed before the attempt, so a failed host is never retried by this
 			// loop.
 			while( hostDataList.Count > 0 )

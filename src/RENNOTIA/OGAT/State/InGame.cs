@@ -368,6 +368,9 @@ namespace RENNOTIA.OGAT.State
 							// the join message is sent to the server.
 							NetPlayer.myNetPlayer.setClassIndex(NetPlayer.myNetPlayer.getClassIndex(), -1);
 							Server.sendGameMsgToServer(NetPlayer.myNetPlayer, "_joinMatch", string.Empty, string.Empty, string.Empty);
+							// the class is chosen next; its OK asks for the spawn
+							classSelection.spawnAtClose = true;
+							classSelection.enabled = true;
 						}
 					}
 				}

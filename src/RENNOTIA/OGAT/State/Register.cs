@@ -237,10 +237,10 @@ namespace RENNOTIA.OGAT.State {
 			}
 										
 			if (www.text == "ok") {
-				// The password is passed to the login state before switching to it, so doLogin can
-				// sign in with the new account.
-				game.state_login.login_pwd = _password1;
+				// The password is passed to the login state after switching to it (Login.OnEnable
+				// loads the remembered one), so doLogin can sign in with the new account.
 				game.useState("login");
+				game.state_login.login_pwd = _password1;
 				game.state_login.doLogin();
 			}
 			else if (www.text == "e0") {

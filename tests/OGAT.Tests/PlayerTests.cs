@@ -1,0 +1,700 @@
+using System;
+using System.Linq;
+using RENNOTIA.OGAT;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace OGAT.Tests
+{
+	/// <summary>What a player does in a match, run from the start: sign in, single player, "Start match!", then keys and mouse.</summary>
+	public class PlayerTests
+	{
+		readonly ITestOutputHelper _out;
+		public PlayerTests(ITestOutputHelper o) { _out = o; }
+
+		static NetPlayer me { get { return NetPlayer.myNetPlayer; } }
+
+		/// <summary>Signs a new identity in (sign-in form, username, tutorial): ends on the News page.</summary>
+		static void signIn(Services svc, string name)
+		{
+			World.start(svc);
+			Assert.True(World.runUntil(() => World.state() == "Login" && GUIHost.Has("Log in")));
+			GUIHost.Type("zdx_email", name + "@example.test");
+			GUIHost.Type("zdx_nickname", name);
+			GUIHost.Click("Log in");
+			Assert.True(World.click("Register"));
+			toNews();
+		}
+
+		/// <summary>From the sign-in on: through the tutorial (or its reminder) to the News page.</summary>
+		static void toNews()
+		{
+			Assert.True(World.runUntil(() => World.state() != null && World.state() != "HWCheck" && World.state() != "Logo" && World.state() != "Login"));
+			for (int i = 0; i < 20 && World.state() != "News"; i++)
+			{
+				if (World.state() == "Instructions") World.click(GUIHost.Has("Let's start!") ? "Let's start!" : "Next");
+				else if (World.state() == "ActivationReminder") World.click("I'll do it later");
+				Engine.RunFrames(2);
+			}
+			Assert.True(World.runUntil(() => World.state() == "News" && GameObject.Find("btn_singlePlayer") != null));
+		}
+
+		/// <summary>Single player (the training server) and its lobby's "Start match!": ends in the match, alive.</summary>
+		static void singlePlayerMatch()
+		{
+			GameObject sp = GameObject.Find("btn_singlePlayer");
+			UIHost.Enter(sp);
+			UIHost.Click(sp);
+			Assert.True(World.click("Start match!", 1000));
+			Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
+		}
+
+		static Vector3 pos { get { return me.actor.transform.position; } }
+
+		/// <summary>Walks with the movement keys (W/A/S/D) until within `within` of the point on the ground.</summary>
+		static void walkTo(Vector3 target, float within = 0.5f)
+		{
+			KeyCode[] keys = { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D };
+			for (int i = 0; i < 3000; i++)
+			{
+				Vector3 d = target - pos;
+				d.y = 0f;
+				if (d.magnitude < within) break;
+				bool[] held = { d.z > within / 2f, d.z < -within / 2f, d.x < -within / 2f, d.x > within / 2f };
+				for (int k = 0; k < 4; k++) Input.SetHeld(keys[k], held[k]);
+				Engine.RunFrame();
+			}
+			foreach (KeyCode k in keys) Input.SetHeld(k, false);
+			Engine.RunFrames(25);
+			Vector3 left = target - pos;
+			left.y = 0f;
+			Assert.True(left.magnitude < within + 0.5f, "walked to " + pos + " not " + target);
+		}
+
+		/// <summary>Keeps the mouse pointer over a point of the ground (the camera follows the player) while the
+		/// player turns to it.</summary>
+		static void aimAt(Vector3 target)
+		{
+			for (int i = 0; i < 40; i++)
+			{
+				Input.SetMousePosition(Camera.main.WorldToScreenPoint(target));
+				Engine.RunFrame();
+			}
+		}
+
+		static string screen { get { return GUIHost.Screen(); } }
+
+		/// <summary>The clip some voice of the scene last played.</summary>
+		static bool heard(string clipName)
+		{
+			return UnityEngine.Object.FindObjectsOfType<AudioSource>().Any(a => a.lastOneShot != null && a.lastOneShot.name == clipName);
+		}
+
+		static void click(KeyCode key, int frames = 5)
+		{
+			Input.Press(key);
+			Engine.RunFrames(frames);
+		}
+
+		[Fact]
+		public void MovesWithTheBoundKeysAndStopsWhenLetGo()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				Vector3 start = pos;
+				Input.SetHeld(KeyCode.W, true);
+				Engine.RunFrames(50);
+				Input.SetHeld(KeyCode.W, false);
+				Engine.RunFrames(50);
+				Vector3 forward = pos - start;
+				// a second of the forward key, then standing still: the guard class runs at up to 5 units a second
+				Assert.InRange(forward.z, 2f, 5.5f);
+				Assert.InRange(forward.x, -0.01f, 0.01f);
+				Engine.RunFrames(20);
+				Assert.Equal(start.z + forward.z, pos.z, 2);
+
+				// the right key, then forward and right together: a diagonal at one key's strength
+				start = pos;
+				Input.SetHeld(KeyCode.D, true);
+				Engine.RunFrames(50);
+				Assert.InRange(pos.x - start.x, 1.5f, 5.5f);
+				Assert.Equal(start.z, pos.z, 2);
+				Input.SetHeld(KeyCode.W, true);
+				Engine.RunFrames(5);
+				Assert.Equal(1f, me.actor.movDir.magnitude, 3);
+				Assert.Equal(me.actor.movDir.x, me.actor.movDir.z, 3);
+				start = pos;
+				Engine.RunFrames(50);
+				Assert.True(pos.x > start.x + 1f && pos.z > start.z + 1f, "diagonal " + start + " -> " + pos);
+				Input.SetHeld(KeyCode.W, false);
+				Input.SetHeld(KeyCode.D, false);
+				Engine.RunFrames(30);
+
+				// a dead player's keys move nothing
+				Server.suicide(me);
+				Engine.RunFrames(5);
+				start = pos;
+				Input.SetHeld(KeyCode.S, true);
+				Engine.RunFrames(30);
+				Input.SetHeld(KeyCode.S, false);
+				Assert.Equal(start, pos);
+			}
+		}
+
+		[Fact]
+		public void ShootsBreaksACrateRunsOutOfBulletsAndTogglesTheFlashlight()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				Assert.Equal("Rifle (30)", me.weapon.ToString());
+
+				// the right button switches the flashlight (and tells the server)
+				bool lightOn = me.localPlayer.spotlightEnabled;
+				click(KeyCode.Mouse1);
+				Assert.NotEqual(lightOn, me.localPlayer.spotlightEnabled);
+				Assert.Equal(!lightOn, me.localPlayer.pointlight.enabled);
+				Assert.True(heard("light_click"));
+				// F is the role-play modes' flashlight key only
+				click(KeyCode.F);
+				Assert.NotEqual(lightOn, me.localPlayer.spotlightEnabled);
+
+				// one click of the rifle: a shot into the distance, its trail shown a moment
+				walkTo(new Vector3(32f, 0f, -20f));
+				aimAt(new Vector3(32f, 0f, -14f));
+				Input.PressMouse(0);
+				Engine.RunFrame();
+				Assert.Equal(29, me.weapon.bulletsLeft.val);
+				Assert.True(me.localPlayer.bulletTrail.enabled);
+				Engine.RunFrames(10);
+				Assert.False(me.localPlayer.bulletTrail.enabled);
+				Assert.Contains("[label] 29", screen);
+
+				// held down, the rifle fires ten a second; two hits break the crate (60 HP, 25 a shot doubled by
+				// the lobby's double damage)
+				BreakableObject crate = UnityEngine.Object.FindObjectOfType<BreakableObject>();
+				aimAt(new Vector3(36f, 0f, -20f));
+				Input.SetMouseHeld(0, true);
+				Assert.True(World.runUntil(() => crate.isBroken, 100));
+				Input.SetMouseHeld(0, false);
+				Engine.RunFrames(5);
+				Assert.Equal(27, me.weapon.bulletsLeft.val);
+				Assert.Equal(-40, crate.HP);
+				Assert.False(crate.obj_full.gameObject.activeSelf);
+				Assert.True(heard("crate_break"));
+
+				// the pistol (key 2) fires once a click; emptied, it says so and clicks dry
+				click(KeyCode.Alpha2);
+				Assert.Equal("Pistol (12)", me.weapon.ToString());
+				Assert.Equal(1, me.weaponIndex);
+				aimAt(new Vector3(32f, 0f, -14f));
+				for (int i = 0; i < 12; i++) click(KeyCode.Mouse0, 20);
+				Assert.Equal(0, me.weapon.bulletsLeft.val);
+				Assert.Contains("Out of bullets", screen);
+				Assert.False(heard("nobullets"));
+				click(KeyCode.Mouse0);
+				Assert.True(heard("nobullets"));
+				// no magazine in the bag: R reloads nothing
+				click(KeyCode.R, 50);
+				Assert.Equal(0, me.weapon.bulletsLeft.val);
+				// the rifle still has its own
+				click(KeyCode.Alpha1);
+				Assert.Equal(27, me.weapon.bulletsLeft.val);
+			}
+		}
+
+		/// <summary>Starts again with the same data folder: the same identity logs straight in.</summary>
+		static void restart()
+		{
+			string data = Application.dataPath;
+			World.start(svcOf, dataDir: data);
+			toNews();
+		}
+		static Services svcOf;
+
+		/// <summary>Throws a grenade (key 4) two units ahead and stays to be caught in its blast.</summary>
+		static void blowUpOwnGrenade()
+		{
+			click(KeyCode.Alpha4);
+			Assert.Equal(3, me.weaponIndex);
+			aimAt(pos + new Vector3(0f, 0f, 2f));
+			click(KeyCode.Mouse0);
+			Assert.True(World.runUntil(() => me.hp <= 1f, 300));
+		}
+
+		[Fact]
+		public void AGrenadeKillsTheThrowerWhoRespawnsAfterTheCountdownWithTheClassHeMayTake()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				Assert.Equal("Grenade (3)", me.getWeaponByIndex(3).ToString());
+				click(KeyCode.Alpha4);
+				Assert.Equal("Grenade", me.weapon.settings.name_en);
+				aimAt(pos + new Vector3(0f, 0f, 2f));
+				Vector3 thrownFrom = pos;
+				click(KeyCode.Mouse0);
+				Assert.Equal(2, me.weapon.bulletsLeft.val);
+				Granade grenade = UnityEngine.Object.FindObjectOfType<Granade>();
+				Assert.NotNull(grenade);
+				// it rolls away along the aim until its fuse burns down, then its blast catches the thrower
+				Engine.RunFrames(50);
+				Assert.True(grenade.transform.position.z > thrownFrom.z + 1f);
+				Assert.True(me.hp > 1f);
+				Assert.True(World.runUntil(() => me.hp <= 1f, 200));
+				Assert.Equal(1, me.deaths);
+
+				// the respawn screen: who killed, the countdown, the class key, the killer's photo with the name
+				Engine.RunFrames(20);
+				Assert.Contains("Killed by alice / Respawn in 10", screen);
+				Assert.Contains("Press [C] to change class", screen);
+				Engine.RunFrames(100);
+				Assert.Contains("Respawn in 8", screen);
+				// dead, keys do not respawn before the countdown is over
+				click(KeyCode.Space);
+				Assert.True(me.hp <= 1f);
+
+				// C: the classes of this mode the account may take; a paying account's class shows locked, a
+				// developer's and another mode's are not shown
+				click(KeyCode.C);
+				Assert.Contains("Choose your class - Guards and Thieves", screen);
+				Assert.True(GUIHost.Has("Guard"));
+				Assert.True(GUIHost.Has("Sniper"));
+				Assert.False(GUIHost.Has("Developer"));
+				Assert.False(GUIHost.Has("VIP"));
+				Assert.Contains("[button disabled] >", screen);
+				Assert.True(World.click("Sniper"));
+				Engine.RunFrames(2);
+				Assert.Equal(0, Game.instance.state_inGame.classSelection.selectedClassIndex);
+				Assert.True(World.click("OK"));
+				Engine.RunFrames(2);
+				Assert.False(Game.instance.state_inGame.classSelection.enabled);
+
+				// the countdown over, the player is back at a guard spawn with full health and grenades
+				Assert.True(World.runUntil(() => me.hp > 1f, 600));
+				Assert.Equal(100f, me.hp);
+				Assert.Equal(0, me.getClassIndex());
+				Assert.Equal("Grenade (3)", me.getWeaponByIndex(3).ToString());
+				Assert.Equal(-20f, pos.z, 1);
+				Assert.False(Game.instance.state_inGame.GetComponent<RespawnUI>().enabled);
+			}
+		}
+
+		[Fact]
+		public void ASupportersAccountTakesThePayingClassAndItsSkinsAtTheNextRespawn()
+		{
+			using (Services svc = new Services())
+			{
+				svcOf = svc;
+				signIn(svc, "carol");
+				svc.post("/_admin/setAccountType", "u", "carol", "at", "OGAT_supporter");
+				restart();
+				Assert.Equal("OGAT_supporter", NetworkGame.instance._userProfile.accountType);
+				singlePlayerMatch();
+				blowUpOwnGrenade();
+				Engine.RunFrames(20);
+				click(KeyCode.C);
+				// the guard's second skin is the supporters'
+				Assert.Contains("Skin: Guard", screen);
+				Assert.True(World.click(">"));
+				Engine.RunFrames(2);
+				Assert.Contains("Skin: Guard elite", screen);
+				Assert.True(World.click("Sniper"));
+				Engine.RunFrames(2);
+				Assert.Equal(2, Game.instance.state_inGame.classSelection.selectedClassIndex);
+				Assert.Contains("Codename: Sniper", screen);
+				Assert.Contains("Health points: 80", screen);
+				Assert.False(GUIHost.Has("Developer"));
+				Assert.True(World.click("OK"));
+				Assert.True(World.runUntil(() => me.hp > 1f, 600));
+				Assert.Equal(2, me.getClassIndex());
+				Assert.Equal(80f, me.hp);
+				Assert.Null(me.getWeaponByIndex(3));
+			}
+		}
+
+		[Fact]
+		public void SwitchesLightsAndDoorsAndHidesInABush()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				Light lamp = GameObject.Find("RoomLight").GetComponent<Light>();
+				GameObject door = GameObject.Find("Door");
+
+				// standing under the lamp while it is off: not in the light
+				walkTo(new Vector3(30f, 0f, -20f));
+				Assert.Equal(0, me.actor.inLight);
+
+				// the light switch: its prompt names the action key, E switches the lamp on
+				walkTo(new Vector3(24f, 0f, -26f));
+				Assert.Contains("Press [E] to use the light", screen);
+				click(KeyCode.E);
+				Assert.True(lamp.enabled);
+				Assert.True(heard("switch_light"));
+				walkTo(new Vector3(30f, 0f, -20f));
+				Assert.Equal(1, me.actor.inLight);
+				Assert.DoesNotContain("to use the light", screen);
+				// out of its range, out of its light
+				walkTo(new Vector3(30f, 0f, -30f));
+				Assert.Equal(0, me.actor.inLight);
+
+				// the door switch opens the door (it is gone) and closes it again
+				walkTo(new Vector3(24f, 0f, -12f));
+				click(KeyCode.E);
+				Assert.False(door.activeSelf);
+				click(KeyCode.E);
+				Assert.True(door.activeSelf);
+
+				// in the bush: its rustle, and half the pace of open ground
+				Vector3 start = pos;
+				Input.SetHeld(KeyCode.D, true);
+				Engine.RunFrames(50);
+				Input.SetHeld(KeyCode.D, false);
+				float openGround = pos.x - start.x;
+				walkTo(new Vector3(29f, 0f, -4f));
+				Assert.Single(me.actor.bushes);
+				Assert.True(me.actor.bushSlowdown);
+				Assert.True(heard("bush_enter"));
+				start = pos;
+				Input.SetHeld(KeyCode.D, true);
+				Engine.RunFrames(50);
+				Input.SetHeld(KeyCode.D, false);
+				Assert.True(pos.x - start.x < openGround * 0.75f, "bush " + (pos.x - start.x) + " open " + openGround);
+				walkTo(new Vector3(30f, 0f, 4f));
+				Assert.Empty(me.actor.bushes);
+				Assert.True(heard("bush_exit"));
+			}
+		}
+
+		[Fact]
+		public void PlacesAMineQuickChatsAndShowsTheScoreboard()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+
+				// the mine (key 5): placed where the player stands, its id comes from the server
+				click(KeyCode.Alpha5);
+				Assert.Equal("Mine", me.weapon.settings.name_en);
+				aimAt(pos + new Vector3(0f, 0f, 3f));
+				click(KeyCode.Mouse0);
+				NetIDSetter mine = UnityEngine.Object.FindObjectOfType<NetIDSetter>();
+				Assert.NotNull(mine);
+				Assert.Equal(mine.transform.GetInstanceID().ToString(), mine.netID);
+				Assert.Equal(pos.x, mine.transform.position.x, 1);
+				Assert.Equal(0, me.weapon.bulletsLeft.val);
+
+				// the quick chat wheel (middle button held): the pointer above the centre picks "Move!", the
+				// release sends it to the team, shown over the player's name
+				Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f + 120f, 0f));
+				Input.SetMouseHeld(2, true);
+				Engine.RunFrames(3);
+				Assert.Contains("Follow me!", screen);
+				Input.SetMouseHeld(2, false);
+				Engine.RunFrames(3);
+				Assert.DoesNotContain("Follow me!", screen);
+				Assert.Contains("[label] Move!", screen);
+				Engine.RunFrames(300);
+				Assert.DoesNotContain("Move!", screen);
+
+				// the scoreboard while Tab is held
+				Assert.DoesNotContain("Friendly Fire:", screen);
+				Input.SetHeld(KeyCode.Tab, true);
+				Engine.RunFrames(2);
+				Assert.Contains("Friendly Fire:", screen);
+				Assert.Contains("Mode:", screen);
+				Input.SetHeld(KeyCode.Tab, false);
+				Engine.RunFrames(2);
+				Assert.DoesNotContain("Friendly Fire:", screen);
+			}
+		}
+
+		[Fact]
+		public void AThiefStabsACrateToPieces()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				GameObject sp = GameObject.Find("btn_singlePlayer");
+				UIHost.Enter(sp);
+				UIHost.Click(sp);
+				Assert.True(World.click("Switch team"));
+				Assert.True(World.runUntil(() => me.team == 1, 100));
+				Assert.True(World.click("Start match!", 1000));
+				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
+				Assert.Equal("Knife", me.weapon.ToString());
+
+				// a stab at the air: the swing, nothing hit
+				BreakableObject crate = UnityEngine.Object.FindObjectOfType<BreakableObject>();
+				walkTo(new Vector3(34.6f, 0f, -20f), 0.3f);
+				aimAt(new Vector3(32f, 0f, -20f));
+				click(KeyCode.Mouse0);
+				Assert.Equal(60, crate.HP);
+				// at the crate within reach: one stab (50, doubled) breaks it
+				aimAt(new Vector3(36f, 0f, -20f));
+				click(KeyCode.Mouse0, 30);
+				Assert.True(crate.isBroken);
+				Assert.Equal(-40, crate.HP);
+			}
+		}
+
+		static string dedicatedIni(Services svc, int mode)
+		{
+			int hour = (DateTime.UtcNow.Hour + 3) % 24;
+			return "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + svc.master + "\n" +
+				"dedicated_country=IT\ndedicated_name=RP server\ndedicated_password=\ndedicated_min_match_players=1\n" +
+				"dedicated_maxPlayers=8\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=boss\ndedicated_use_upnp=0\n" +
+				"dedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\ndedicated_teamAutoSwap=0\n" +
+				"dedicated_shutdown_hour=" + hour + "\ndedicated_shutdown_min=0\n";
+		}
+
+		/// <summary>A typed command of the peer, then the peer's and this world's frames until the condition holds.</summary>
+		static void act(Peer peer, string command, Func<bool> done)
+		{
+			Assert.True(peer.send(command), command);
+			Assert.True(peer.waitUntil(done, 20), command + "\n" + peer.lastScreen);
+		}
+
+		[Fact]
+		public void RolePlayInventoryMovesEquipsUsesDropsAndTakesItemsOnTheServer()
+		{
+			using (Services svc = new Services())
+			{
+				// this world is the role-play dedicated server; bob plays in a process of his own
+				World.start(svc, dedicatedIni(svc, 12));
+				using (Peer bob = new Peer(svc))
+				{
+					Assert.True(bob.signIn("bob"));
+					bob.send("ui btn_serverList");
+					Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("RP server"), 30));
+					bob.send("click {Server list item}");
+					Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Rifle"), 60), bob.lastScreen);
+					Mode_RP_Base mode = (Mode_RP_Base)Game.instance.gameMode;
+					NetPlayer b = NetPlayer.players.Find(p => p.profile.username == "bob");
+					InventoryBag bag = b.backpack;
+					Equip eq = b.equip;
+
+					// the day clock: the match starts at 6:00 and the day runs ten times faster than real time
+					Assert.Contains("[label] 06:", bob.lastScreen);
+					DayNightCycle sun = UnityEngine.Object.FindObjectOfType<DayNightCycle>();
+					float before = mode._seconds;
+					Engine.RunFrames(50);
+					Assert.Equal(before + 10f, mode._seconds, 1);
+					Assert.Equal(mode._seconds / 86400f, sun.cycle, 4);
+					Assert.True(sun.light.enabled);
+					Assert.False(sun.moon_light.enabled);
+
+					// the inventory (I): the class's equipment, an empty bag
+					act(bob, "press I", () => bob.lastScreen.Contains("[label] PRIMARY"));
+					Assert.Contains("[label] Rifle (30)", bob.lastScreen);
+					Assert.Contains("0.0 / 10 kg", bob.lastScreen);
+
+					// the primary into the bag and back
+					act(bob, "click MOVE TO BAG", () => eq.weapon_primary == null && bag.weapons.Count == 1 && bob.lastScreen.Contains("1.0 / 10 kg"));
+					Assert.Contains("[button] EQUIP", bob.lastScreen);
+					act(bob, "click EQUIP", () => eq.weapon_primary != null && bag.weapons.Count == 0);
+					Assert.Equal("Rifle (30)", eq.weapon_primary.ToString());
+
+					// everything into the bag: two weapons, the medkit and both gadget weapons (the grenades weigh each)
+					for (int i = 1; i <= 5; i++)
+					{
+						int n = i;
+						act(bob, "click MOVE TO BAG", () => bag.weapons.Count + bag.consumables.Count == n);
+					}
+					Assert.Equal(new[] { "Grenade (3)", "Mine", "Pistol (12)", "Rifle (30)" }, bag.weapons.Select(w => w.ToString()).ToArray());
+					Assert.Equal("Medkit", bag.consumables[0].ToString());
+					Assert.True(bob.waitFor("4.6 / 10 kg", 10));
+					Assert.Null(eq.gadget_cons[0]);
+					Assert.Null(eq.gadget_wpn[1]);
+
+					// a gadget weapon into gadget slot 1 (E1), a secondary into its slot
+					act(bob, "click E1", () => eq.gadget_wpn[0] != null);
+					Assert.Equal("Grenade (3)", eq.gadget_wpn[0].ToString());
+					act(bob, "click EQUIP", () => eq.weapon_secondary != null);
+					Assert.Equal("Pistol (12)", eq.weapon_secondary.ToString());
+
+					// a bag that cannot take the weight: the server says so and keeps the weapon equipped
+					bag.maxWeight = 2.5f;
+					act(bob, "click MOVE TO BAG", () => bob.lastScreen.Contains("Backpack is full"));
+					Assert.NotNull(eq.weapon_secondary);
+					Assert.Equal(2, bag.weapons.Count);
+					bag.maxWeight = 10f;
+
+					// the medkit heals
+					b.hp = 30f;
+					Server.instance.networkView.RPC("C_newHP", RPCMode.All, b.networkView.viewID, b.hp);
+					act(bob, "click USE", () => bag.consumables.Count == 0 && bob.lastScreen.Contains("[label] 80"));
+					Assert.Equal(80f, b.hp);
+
+					// dropped, the mine lies in a backpack at bob's feet, shown to him; taken back, the empty backpack goes
+					act(bob, "click DROP", () => bag.weapons.Count == 1 && bob.lastScreen.Contains("[button] TAKE"));
+					DroppedBackpack dropped = UnityEngine.Object.FindObjectOfType<DroppedBackpack>();
+					Assert.Equal("Mine", dropped.bag.weapons[0].ToString());
+					Assert.True(Vector3.Distance(dropped.transform.position, b.actor.transform.position) < 1f);
+					act(bob, "click TAKE", () => bag.weapons.Count == 2 && dropped == null);
+					Assert.True(bob.waitUntil(() => !bob.lastScreen.Contains("[button] TAKE"), 10));
+
+					// a magazine used: it goes into the rifle in hand, the rifle's own back into the bag
+					act(bob, "click EQUIP", () => eq.weapon_primary != null && bag.weapons.Count == 1);
+					act(bob, "click E3", () => eq.gadget_wpn[2] != null && bag.weapons.Count == 0);
+					eq.weapon_primary.bulletsLeft.val = 5;
+					Magazine full = new Magazine(MagazineType.loadFromResources("M1"));
+					full.numBullets.val = 30;
+					bag.magazines.Add(full);
+					mode.S_sendInventory(b);
+					Assert.True(bob.waitFor("Rifle magazine (30)", 10));
+					act(bob, "click USE", () => eq.weapon_primary.bulletsLeft.val == 30 && bob.lastScreen.Contains("Rifle magazine (5)"));
+					Assert.Equal(5, bag.magazines[0].numBullets.val);
+
+					// the magazine, a consumable and a resource dropped, each in a backpack of its own
+					act(bob, "click DROP", () => bag.magazines.Count == 0);
+					bag.consumables.Add(new Consumable(ConsumableType.loadFromResources("C1")));
+					bag.resources.Add(new Resource(ResourceType.loadFromResources("R1")));
+					mode.S_sendInventory(b);
+					Assert.True(bob.waitFor("Wood", 10));
+					act(bob, "click DROP", () => bag.consumables.Count == 0);
+					act(bob, "click DROP", () => bag.resources.Count == 0);
+					DroppedBackpack[] all = UnityEngine.Object.FindObjectsOfType<DroppedBackpack>();
+					Assert.Equal(3, all.Length);
+					Assert.Contains(all, d => d.bag.magazines.Count == 1 && d.bag.magazines[0].numBullets.val == 5);
+					Assert.Contains(all, d => d.bag.consumables.Count == 1);
+					Assert.Contains(all, d => d.bag.resources.Count == 1 && d.bag.resources[0].ToString() == "Wood");
+				}
+			}
+		}
+
+		[Fact]
+		public void ASpectatorJoinsTheMatchIsShotDownAndSeesHisKiller()
+		{
+			using (Services svc = new Services())
+			{
+				// alice hosts a game from the server list and starts the match alone
+				signIn(svc, "alice");
+				PlayerPrefs.SetInt("use_upnp", 0);
+				GameObject sl = GameObject.Find("btn_serverList");
+				UIHost.Enter(sl);
+				UIHost.Click(sl);
+				Assert.True(World.click("Host a new game"));
+				Assert.True(World.runUntil(() => World.state() == "CreateServer" && GUIHost.Has("Host game")));
+				GUIHost.Type("0", "Alice room");
+				Assert.True(World.click("Host game"));
+				Assert.True(World.click("Start match!", 1000));
+				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f, 1000));
+
+				using (Peer bob = new Peer(svc))
+				{
+					// bob comes in during the match: he watches, and may join
+					Assert.True(bob.signIn("bob"));
+					bob.send("ui btn_serverList");
+					Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("Alice room"), 30));
+					bob.send("click {Server list item}");
+					Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Spectator mode"), 60), bob.lastScreen);
+					NetPlayer b = NetPlayer.players.Find(p => p.profile.username == "bob");
+					Assert.True(b.spectator);
+					Assert.Contains("Join match", bob.lastScreen);
+					// joining: the smaller team, its classes to choose from, the spawn at OK
+					act(bob, "click Join match", () => !b.spectator && bob.lastScreen.Contains("Choose your class"));
+					Assert.Equal(1, b.team);
+					Assert.Contains("[button] Thief", bob.lastScreen);
+					act(bob, "click OK", () => b.hp > 1f);
+					Assert.Equal(20f, b.actor.transform.position.z, 1);
+
+					// alice aims at bob across the map and fires until he falls
+					Input.SetMouseHeld(0, true);
+					Assert.True(bob.waitUntil(() => { aimAt(b.actor.transform.position); return b.hp <= 1f; }, 30));
+					Input.SetMouseHeld(0, false);
+					Engine.RunFrames(5);
+					Assert.Contains("You killed bob", screen);
+					Assert.Equal(1, me.kills);
+					Assert.True(bob.waitFor("Killed by alice", 20), bob.lastScreen);
+					Console.WriteLine("BOB3\n" + bob.lastScreen);
+					Input.SetHeld(KeyCode.Tab, true);
+					Engine.RunFrames(2);
+					Console.WriteLine("ALICE\n" + screen);
+					Input.SetHeld(KeyCode.Tab, false);
+				}
+			}
+		}
+
+		[Fact]
+		public void ExploreRP()
+		{
+			using (Services svc = new Services())
+			{
+				World.start(svc, dedicatedIni(svc, 12));
+				World.runUntil(() => false, 200);
+				Console.WriteLine("STATE " + World.state() + " mode " + Game.instance.gameMode);
+				using (Peer bob = new Peer(svc))
+				{
+					Assert.True(bob.signIn("bob"));
+					bob.send("ui btn_serverList");
+					bool listed = bob.waitUntil(() => { World.runUntil(() => false, 10); return bob.lastScreen.Contains("RP server"); }, 30);
+					Console.WriteLine("LISTED " + listed + "\n" + bob.lastScreen);
+					bob.send("click {Server list item}");
+					bool ingame = bob.waitUntil(() => { World.runUntil(() => false, 10); return bob.state == "InGame"; }, 60);
+					Console.WriteLine("INGAME " + ingame + " server state " + World.state() + "\n" + bob.lastScreen);
+					bob.send("press I");
+					bob.send("frames 20");
+					Console.WriteLine(bob.lastScreen);
+					Console.WriteLine("BOBOUT " + bob.output.Substring(Math.Max(0, bob.output.Length - 6000)));
+				}
+			}
+		}
+
+		[Fact]
+		public void Explore()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				Console.WriteLine("POS " + pos + " weapons " + me.getWeaponByIndex(2) + " " + me.getWeaponByIndex(3) + " " + me.getWeaponByIndex(4));
+				// light switch
+				walkTo(new Vector3(24f, 0f, -26f));
+				Console.WriteLine("inLight " + me.actor.inLight + " screen has use: " + GUIHost.Screen().Contains("light"));
+				Input.Press(KeyCode.E);
+				Engine.RunFrames(3);
+				Console.WriteLine("light " + GameObject.Find("RoomLight").GetComponent<Light>().enabled + " inLight " + me.actor.inLight);
+				walkTo(new Vector3(30f, 0f, -20f));
+				Console.WriteLine("under lamp inLight " + me.actor.inLight);
+				walkTo(new Vector3(24f, 0f, -12f));
+				Input.Press(KeyCode.E);
+				Engine.RunFrames(3);
+				Console.WriteLine("door active " + (GameObject.Find("Door") != null));
+				walkTo(new Vector3(30f, 0f, -4f));
+				Console.WriteLine("bushes " + me.actor.bushes.Count + " slow " + me.actor.bushSlowdown + " f " + me.actor.bushSlowdownFactor);
+				walkTo(new Vector3(33f, 0f, -20f));
+				aimAt(new Vector3(36f, 1f, -20f));
+				Console.WriteLine("rot " + me.actor.transform.eulerAngles + " bullets " + me.weapon + " pos " + pos);
+				foreach (RaycastHit h in Physics.RaycastAll(pos + new Vector3(0f, 1.5f, 0f), new Vector3(1f, 0f, 0f), 50f)) Console.WriteLine("HIT " + h.collider.name + " " + h.distance + " trig " + h.collider.isTrigger);
+				Console.WriteLine("full active " + GameObject.Find("crate_full"));
+				for (int i = 0; i < 4; i++) { Input.PressMouse(0); Engine.RunFrames(10); }
+				Console.WriteLine("bullets " + me.weapon + " shotDir " + me.localPlayer.shotDir + " hit " + me.localPlayer.shotHitPos);
+				BreakableObject bo = UnityEngine.Object.FindObjectOfType<BreakableObject>();
+				Console.WriteLine("crate HP " + bo.HP + " broken " + bo.isBroken);
+				// grenade
+				Input.Press(KeyCode.Alpha4);
+				Engine.RunFrames(3);
+				Console.WriteLine("weapon " + me.weapon);
+				aimAt(pos + new Vector3(-2f, 0f, 0f));
+				Input.PressMouse(0);
+				Engine.RunFrames(3);
+				Console.WriteLine("after throw " + me.weapon + " grenades " + UnityEngine.Object.FindObjectsOfType<Granade>().Length);
+				Engine.RunFrames(150);
+				Console.WriteLine("hp " + me.hp + " countdown " + me.respawnCountdown);
+				Console.WriteLine(GUIHost.Screen());
+				World.runUntil(() => me.hp > 1f, 1000);
+				Console.WriteLine("respawned hp " + me.hp + " pos " + pos);
+			}
+		}
+	}
+}
