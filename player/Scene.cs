@@ -396,6 +396,18 @@ namespace OGATPlayer
 			// what a dropped item lies in on the ground in the role-play modes
 			GameObject backpackGO = Engine.NewPrefab("DroppedBackpack");
 			backpackGO.AddComponent<DroppedBackpack>();
+			// the role-play mode's zombie: it wanders, and chases who comes near
+			GameObject zombieGO = Engine.NewPrefab("Zombie");
+			NetworkView zombieView = zombieGO.AddComponent<NetworkView>();
+			zombieView.stateSynchronization = NetworkStateSynchronization.Off;
+			Rigidbody zombieBody = zombieGO.AddComponent<Rigidbody>();
+			zombieBody.drag = 5f;
+			SphereCollider zombieSight = zombieGO.AddComponent<SphereCollider>();
+			zombieSight.isTrigger = true;
+			zombieSight.radius = 25f;
+			zombieGO.AddComponent<NPCZombie>();
+			Resources.Register("Zombie", zombieGO);
+			((Mode_RP_Base)game.gameModes[12]).prefab_npc = zombieGO.transform;
 			foreach (int i in new int[] { 12, 18, 19 })
 			{
 				((Mode_RP_Base)game.gameModes[i]).prefab_dropped_backpack = backpackGO.transform;
@@ -646,6 +658,25 @@ namespace OGATPlayer
 				cycle.amb_r = cycle.amb_g = cycle.amb_b = day;
 				cycle.sun_r = cycle.sun_g = cycle.sun_b = day;
 				sun.SetActive(true);
+				car("Car1", new Vector3(-14f, 0.5f, -20f));
+			}
+			// the map editor's levels: its six tile layers, each saved in a stream of its own
+			if (levelName.StartsWith("MAP_"))
+			{
+				string[] layers = { "FLOOR", "LAYOUT", "MISC", "GAMEPLAY", "NATURE", "FURNITURE" };
+				for (int i = 0; i < layers.Length; i++)
+				{
+					GameObject go = new GameObject("Layer " + layers[i]);
+					MapLayer layer = go.AddComponent<MapLayer>();
+					layer.id = i;
+					layer.saveStreamName = layers[i].ToLowerInvariant();
+					layer.saveRotY = i != 0;
+					MapLayer.Tileset tileset = new MapLayer.Tileset();
+					tileset.name = layers[i].Substring(0, 1) + layers[i].Substring(1).ToLowerInvariant();
+					tileset.icon = tex("tileset_" + tileset.name);
+					tileset.prefab_list = new Transform[] { tile(layers[i] + " tile 0"), tile(layers[i] + " tile 1") };
+					layer.tilesets = new MapLayer.Tileset[] { tileset };
+				}
 			}
 
 			GameObject lamp = new GameObject("RoomLight");
@@ -695,6 +726,69 @@ namespace OGATPlayer
 			bushCollider.sfx_bush_enter = clip("bush_enter");
 			bushCollider.sfx_bush_exit = clip("bush_exit");
 			bushCollider.sfx_footstep_bush = new AudioClip[] { clip("bush_step1"), clip("bush_step2") };
+		}
+
+		// a car, its driver's door a box over the blue spawns: it drives straight on (nothing turns it in
+		// this world), with no springs to lift it
+		static void car(string name, Vector3 pos)
+		{
+			GameObject go = new GameObject(name);
+			go.SetActive(false);
+			Rigidbody body = go.AddComponent<Rigidbody>();
+			body.mass = 100f;
+			go.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
+			RENNOTIA.OGAT.Car.Car c = go.AddComponent<RENNOTIA.OGAT.Car.Car>();
+			c.settings.maxEngineTorque = 1000f;
+			c.settings.maxBrakeForce = 1000f;
+			c.settings.engineBrakeForce = 400f;
+			c.settings.engineBrakeByVel = linear();
+			c.dragBySpeed = go.AddComponent<RENNOTIA.OGAT.Car.DragBySpeed>();
+			c.dragBySpeed.curve = new AnimationCurve(new Keyframe(0f, 0.5f), new Keyframe(200f, 2f));
+			c.steeringBySpeed = go.AddComponent<RENNOTIA.OGAT.Car.SteeringBySpeed>();
+			c.steeringBySpeed.curve = new AnimationCurve(new Keyframe(0f, 30f), new Keyframe(150f, 5f));
+			c.lights = new Light[] { child(go, "headlight L").AddComponent<Light>(), child(go, "headlight R").AddComponent<Light>() };
+			c.playerEnterAnchor = child(go, "enterAnchor").transform;
+			c.playerEnterAnchor.localPosition = new Vector3(0f, -0.5f, 0f);
+			c.playerExitAnchor = child(go, "exitAnchor").transform;
+			c.playerExitAnchor.localPosition = new Vector3(-2f, -0.5f, 0f);
+			c.cameraAnchor = child(go, "cameraAnchor").transform;
+			RENNOTIA.OGAT.Car.TyreSettings tyreSettings = go.AddComponent<RENNOTIA.OGAT.Car.TyreSettings>();
+			tyreSettings.sideGripBySlipAngle = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(90f, 0.2f));
+			tyreSettings.gripBySpeed = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(200f, 0.8f));
+			tyreSettings.suspSpringForce = 0f;
+			c.FL_tyre = tyre(go, c, tyreSettings, "tyre FL", new Vector3(-0.8f, 0f, 1.2f));
+			c.FR_tyre = tyre(go, c, tyreSettings, "tyre FR", new Vector3(0.8f, 0f, 1.2f));
+			c.RL_tyre = tyre(go, c, tyreSettings, "tyre RL", new Vector3(-0.8f, 0f, -1.2f));
+			c.RR_tyre = tyre(go, c, tyreSettings, "tyre RR", new Vector3(0.8f, 0f, -1.2f));
+			GameObject door = child(go, "DriverTrigger");
+			BoxCollider doorBox = door.AddComponent<BoxCollider>();
+			doorBox.size = new Vector3(16f, 4f, 6f);
+			doorBox.isTrigger = true;
+			door.AddComponent<RENNOTIA.OGAT.Car.CarDriverTrigger>().car = c;
+			go.transform.position = pos;
+			go.SetActive(true);
+		}
+
+		static RENNOTIA.OGAT.Car.Tyre tyre(GameObject car, RENNOTIA.OGAT.Car.Car c, RENNOTIA.OGAT.Car.TyreSettings settings, string name, Vector3 localPos)
+		{
+			GameObject go = child(car, name);
+			go.transform.localPosition = localPos;
+			RENNOTIA.OGAT.Car.Tyre t = go.AddComponent<RENNOTIA.OGAT.Car.Tyre>();
+			t.car = c;
+			t.settings = settings;
+			t.gfx = child(go, "wheel").transform;
+			t.raycastMask = LayerMask.GetMask("floor", "Tarmac");
+			return t;
+		}
+
+		// a map editor tile: a mesh that the layer merges with its neighbours
+		static Transform tile(string name)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			go.AddComponent<MeshFilter>().sharedMesh = new Mesh();
+			go.AddComponent<MeshRenderer>();
+			go.AddComponent<TileProperties>().isStatic = true;
+			return go.transform;
 		}
 
 		// a switch: standing in its box and pressing the action key uses the targets
@@ -856,6 +950,7 @@ namespace OGATPlayer
 			mi.name_en = flag + " map " + n;
 			mi.premiumOnly = premiumOnly;
 			mi.mapIcon = tex(mi.levelName + "_icon");
+			mi.mapTexture = tex(mi.levelName + "_overview");
 			typeof(MapInfo).GetField("mode_" + flag).SetValue(mi, true);
 			return mi;
 		}

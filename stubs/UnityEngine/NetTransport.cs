@@ -323,9 +323,13 @@ namespace UnityEngine
 			byte[] bye = Begin(M_Bye).ToArray();
 			if (_server != null) _server.Send(bye);
 			foreach (NetConn c in _clients.Values) c.Send(bye);
+			NetworkPeerType was = peerType;
 			CloseAll();
 			_views.Clear();
+			// as in the engine, isServer/isClient still tell during the callback what this peer was
+			peerType = was;
 			if (wasConnected) Broadcast("OnDisconnectedFromServer", NetworkDisconnection.Disconnected);
+			peerType = NetworkPeerType.Disconnected;
 		}
 
 		internal static void CloseConnection(NetworkPlayer target, bool sendDisconnectionNotification)
@@ -638,7 +642,6 @@ namespace UnityEngine
 			int count = pgo == null ? 0 : pgo.GetComponentsInChildren<NetworkView>(true).Length;
 			int first = _nextViewId;
 			_nextViewId += count;
-			Object clone = InstantiateWithIds(prefab, pos, rot, first, localPlayer.index);
 			MemoryStream ms; BinaryWriter w = Begin(M_Instantiate, out ms);
 			w.Write(PrefabName(prefab));
 			WriteVec(w, pos);
@@ -655,7 +658,8 @@ namespace UnityEngine
 				Relay(frame, -1);
 			}
 			else _server.Send(frame);
-			return clone;
+			// the peers hear of the object before anything its scripts send as they wake (an RPC from OnEnable)
+			return InstantiateWithIds(prefab, pos, rot, first, localPlayer.index);
 		}
 
 		// Clones the prefab with its NetworkViews carrying ids first, first+1, ... (set on the prefab for the copy, then

@@ -5,54 +5,16 @@ using RENNOTIA.OGAT;
 using RENNOTIA.OGATMOD;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace OGAT.Tests
 {
-	/// <summary>The services and two accounts signed up once for all the mode tests: an unpaid one and one whose
-	/// account type the services' own admin call made premium.</summary>
-	public sealed class ModeAccounts : IDisposable
-	{
-		public readonly Services svc = new Services();
-		readonly Dictionary<string, string> _dataDirs = new Dictionary<string, string>();
-
-		/// <summary>A fresh world signed in as that account (signed up on first use), on the News page.</summary>
-		public Game signIn(string name, string accountType = "")
-		{
-			string data;
-			if (!_dataDirs.TryGetValue(name, out data))
-			{
-				ServerTests.signIn(svc, name);
-				data = Application.dataPath;
-				_dataDirs[name] = data;
-				if (accountType == string.Empty) return Game.instance;
-				Assert.Equal("ok", svc.post("/_admin/setAccountType", "u", name, "at", accountType));
-			}
-			// the next start logs the same identity in again: the login reads the account type
-			World.start(svc, dataDir: data);
-			for (int i = 0; i < 20 && World.state() != "News"; i++)
-			{
-				if (World.state() == "ActivationReminder") World.click("I'll do it later");
-				World.runUntil(() => World.state() == "News" || World.state() == "ActivationReminder" && GUIHost.Has("I'll do it later"), 500);
-			}
-			Assert.True(World.runUntil(() => World.state() == "News" && GameObject.Find("btn_singlePlayer") != null));
-			Assert.Equal(accountType, NetworkGame.instance._userProfile.accountType);
-			return Game.instance;
-		}
-
-		public void Dispose()
-		{
-			svc.Dispose();
-		}
-	}
-
 	/// <summary>Each game mode plays a match through its own code: chosen in the lobby, started, its objective
 	/// reached through the level's own triggers, its win decided and the results shown.</summary>
-	public class ModeTests : IClassFixture<ModeAccounts>
+	[Collection("players")]
+	public class ModeTests
 	{
-		readonly ModeAccounts _accounts;
-		readonly ITestOutputHelper _out;
-		public ModeTests(ModeAccounts accounts, ITestOutputHelper o) { _accounts = accounts; _out = o; }
+		readonly Players _accounts;
+		public ModeTests(Players accounts) { _accounts = accounts; }
 
 		static Game game { get { return Game.instance; } }
 		static NetPlayer me { get { return NetPlayer.myNetPlayer; } }
@@ -155,10 +117,204 @@ namespace OGAT.Tests
 			Input.SetHeld(KeyCode.E, true);
 			Engine.RunFrames(5);
 			Assert.Equal(me, brain._eater);
-			results(false);
+			Assert.True(World.runUntil(() => brain.model_empty.gameObject.activeSelf, (int)(brain.maxCountdown * 50) + 50));
 			Input.SetHeld(KeyCode.E, false);
-			Assert.True(brain == null || brain.model_empty.gameObject.activeSelf);
+			Assert.Equal("InGame", World.state());
+			results(false);
 			Assert.Equal(1, game.match.nWin_red.val);
+		}
+
+		/// <summary>The premium host's listen server with the mode chosen in its lobby, bob joined (in the red team).</summary>
+		NetPlayer withBob(string room, string tab, string modeButton, out Peer bob)
+		{
+			_accounts.signIn("paula", premium);
+			ServerTests.hostGame(room);
+			Assert.True(World.click(game.gameMode.config.modeName));
+			Assert.True(World.click(tab));
+			Assert.True(World.click(modeButton));
+			Assert.True(World.runUntil(() => modeButton.EndsWith("[" + game.gameMode.config.modeNameShort + "]"), 10));
+			Assert.True(World.click("OK"));
+			NetPlayer bobNP = _accounts.joinBob(room, out bob);
+			Assert.True(World.runUntil(() => bobNP.team == 1, 500));
+			ServerTests.startMatch();
+			Assert.True(World.runUntil(() => bobNP.nRespawns.val == 1 && bobNP.actor.transform.position.z > 10f, 1000));
+			return bobNP;
+		}
+
+		/// <summary>The host walks up to bob and shoots until he is dead (the rifle, doubled: two shots).</summary>
+		static void kill(NetPlayer bobNP)
+		{
+			ServerTests.walkTo(bobNP.actor.transform.position + new Vector3(0f, 0f, -6f));
+			for (int i = 0; i < 6 && bobNP.hp > 1f; i++)
+			{
+				ServerTests.shoot(bobNP);
+				Engine.RunFrames(10);
+			}
+			Assert.True(bobNP.hp <= 1f);
+		}
+
+		/// <summary>TDM rules: a death counts for the other team; max_kills (1) wins after 5 s.</summary>
+		void killRace(string room, string tab, string modeButton)
+		{
+			Peer bob;
+			NetPlayer bobNP = withBob(room, tab, modeButton, out bob);
+			Assert.True(bob.waitFor("Reach 1 kills to win the match", 10));
+			kill(bobNP);
+			results(true);
+			Assert.Equal(1, game.match.nWin_blue.val);
+			Assert.True(bob.waitForState("Results", 10));
+		}
+
+		[Fact]
+		public void TDM_AKillReachesTheKillTarget()
+		{
+			killRace("Room TDM", "Competitive", "Team deathmatch [TDM]");
+			Assert.Equal(1, ((Mode_TDM)game.gameMode).kills_blue);
+		}
+
+		[Fact]
+		public void MB_AKillReachesTheKillTarget()
+		{
+			killRace("Room MB", "Fun", "Mad Ball [MB]");
+			Assert.Equal(1, ((Mode_MB)game.gameMode).kills_blue);
+		}
+
+		[Fact]
+		public void IG_AKillReachesTheKillTarget()
+		{
+			killRace("Room IG", "Competitive", "Instagib [IG]");
+		}
+
+		[Fact]
+		public void gTDM_ATieAtTheEndOfTheClockGoesToAGoldenKill()
+		{
+			Peer bob;
+			NetPlayer bobNP = withBob("Room gTDM", "Competitive", "Guards - Team deathmatch [gTDM]", out bob);
+			Mode_TDM tdm = (Mode_TDM)game.gameMode;
+
+			// the clock runs out at 0-0: golden kill, no more time limit
+			game.countdown.val = 1f;
+			Engine.RunFrames(60);
+			Assert.Equal("InGame", World.state());
+			Assert.True(tdm.goldenKillActive);
+			Assert.False(tdm.config.hasTimeLimit);
+			Assert.True(game.countdown.val > 1000f);
+
+			kill(bobNP);
+			results(true);
+			Assert.Equal(1, tdm.kills_blue);
+		}
+
+		// ---- modes the lobby does not offer: a dedicated server (settings.ini's dedicated_gamemode) runs them ----
+
+		/// <summary>A dedicated server in this world running that mode; with no player needed (dedicated_min_match_players
+		/// 0) it starts its match at once.</summary>
+		Game dedicated(int mode)
+		{
+			DateTime shutdown = DateTime.UtcNow.AddHours(3);
+			string ini = "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
+				+ "dedicated_country=IT\ndedicated_name=Modes\ndedicated_password=\ndedicated_min_match_players=0\n"
+				+ "dedicated_maxPlayers=6\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=bob\n"
+				+ "dedicated_use_upnp=0\ndedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\n"
+				+ "dedicated_teamAutoSwap=1\ndedicated_shutdown_hour=" + shutdown.Hour + "\ndedicated_shutdown_min=" + shutdown.Minute + "\n";
+			// a data folder one level down: ServerStats writes beside it
+			World.start(_accounts.svc, ini, Path.Combine(Path.GetTempPath(), "ogat_ded_" + Guid.NewGuid().ToString("N"), "Data"));
+			Assert.True(World.runUntil(() => World.state() == "InGame", 2000));
+			Assert.Equal(mode, game.match.selectedGameModeIndex);
+			return game;
+		}
+
+		/// <summary>A placeholder mode: nothing to do but wait; the guards win when the clock runs out.</summary>
+		void guardsHoldOut(int mode, string shortName)
+		{
+			dedicated(mode);
+			Assert.Equal(shortName, game.gameMode.config.modeNameShort);
+			Assert.True(game.gameMode.config.locked);
+			Assert.Equal(300f, game.match.matchLength.val);
+			// the last seconds of the clock (as the admin's /abort leaves them)
+			game.countdown.val = 1f;
+			results(true);
+			Assert.Equal(1, game.match.nWin_blue.val);
+			Assert.True(World.runUntil(() => World.state() == "Lobby", (Config.resultsTime + 1) * 50));
+		}
+
+		[Fact]
+		public void RES_TheGuardsHoldOutToTheEndOfTheClock()
+		{
+			guardsHoldOut(4, "RES");
+		}
+
+		[Fact]
+		public void MC_TheGuardsHoldOutToTheEndOfTheClock()
+		{
+			guardsHoldOut(7, "MC");
+		}
+
+		[Fact]
+		public void TR_TrainingRunsWithoutAClockAndSingleplayerSwitchesToGuardsAndThieves()
+		{
+			// the single player button opens the training server in Training, then picks Guards and Thieves
+			_accounts.signIn("fred");
+			ServerTests.training();
+			Assert.True(game.isTrainingServer);
+			Assert.Equal(0, Network.maxConnections);
+			Assert.Equal("GaT", game.gameMode.config.modeNameShort);
+
+			// Training itself plays where a dedicated server is told to run it: no clock ends it
+			dedicated(9);
+			Assert.Equal("TR", game.gameMode.config.modeNameShort);
+			Assert.False(game.gameMode.config.hasTimeLimit);
+			float before = game.countdown.val;
+			Engine.RunFrames(500);
+			Assert.Equal("InGame", World.state());
+			Assert.Equal(before, game.countdown.val);
+		}
+
+		[Fact]
+		public void MAP_TilesPlacedAndDeletedByAnEditorReachEveryone()
+		{
+			dedicated(8);
+			Assert.Equal("MAP", game.gameMode.config.modeNameShort);
+			MapLayer floor = GameObject.Find("Layer FLOOR").GetComponent<MapLayer>();
+			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+
+			// an editor's "layer|tileset|tile|x|z|roty" at world (12, -5): the server hands it to everyone, itself included
+			Server.sendGameMsgToServer(null, "newObj", floor.id + "|0|1|12.00|-5.00|0", string.Empty, string.Empty);
+			Assert.Equal(1, floor.getTile(62, 45).prefabIndex);
+			Server.sendGameMsgToServer(null, "delObj", floor.id.ToString(), "12.00|-5.00", string.Empty);
+			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+
+			// the editor has no clock: the match stays
+			Engine.RunFrames(100);
+			Assert.Equal("InGame", World.state());
+		}
+
+		[Fact]
+		public void RP_TheRolePlaySandboxRunsItsDayWithoutAnEnd()
+		{
+			dedicated(12);
+			Assert.Equal("RP", game.gameMode.config.modeNameShort);
+			Assert.False(game.gameMode.config.hasTimeLimit);
+			// the day starts at 06:00 and runs ten times faster than the match
+			Mode_RP rp = (Mode_RP)game.gameMode;
+			Assert.InRange(rp._seconds, 21600f, 21700f);
+			Engine.RunFrames(500);
+			Assert.InRange(rp._seconds, 21600f + 90f, 21600f + 200f);
+			Assert.Equal("InGame", World.state());
+			Assert.Equal(0, Server.instance.numMatches);
+		}
+
+		[Fact]
+		public void sbTDM_ATieAtTheEndOfTheSandboxClockGoesToAGoldenKill()
+		{
+			dedicated(18);
+			Mode_sbTDM sb = (Mode_sbTDM)game.gameMode;
+			Assert.Equal(1800f, game.match.matchLength.val);
+			game.countdown.val = 1f;
+			Engine.RunFrames(60);
+			Assert.Equal("InGame", World.state());
+			Assert.True(sb.goldenKillActive);
+			Assert.False(sb.config.hasTimeLimit);
 		}
 
 		// ---- premium modes: the account type set through the services' admin call, then a new login ----
@@ -194,6 +350,7 @@ namespace OGAT.Tests
 			Engine.RunFrames(2);
 			Assert.Equal("InGame", World.state());
 			results(true);
+			Assert.Equal(1, game.match.nWin_blue.val);
 		}
 
 		[Fact]
@@ -292,6 +449,27 @@ namespace OGAT.Tests
 			Assert.Equal(4f, me.getProperty("sheets", 0f));
 			results(true);
 			Assert.Equal(1, game.match.nWin_blue.val);
+		}
+
+		[Fact]
+		public void RAC_ALapTimeBecomesTheBestTimeAndTheClockEndsTheRace()
+		{
+			lobby("paula", premium, "Fun", "Racing [RAC]");
+			ServerTests.startMatch();
+			Assert.True(World.runUntil(() => GUIHost.Has("Race!"), 50));
+			Assert.Equal(900f, game.match.matchLength.val);
+
+			// the first checkpoint reports a finished lap as its car's driver: a best time for everyone, a lap counted
+			Server.sendGameMsgToServer(me, "LapTime", "42.5", string.Empty, string.Empty);
+			Assert.Equal(42.5f, me.getProperty("LapTime", -1f));
+			Assert.Equal(1f, me.getProperty("nLaps", 0f));
+			Server.sendGameMsgToServer(me, "LapTime", "50", string.Empty, string.Empty);
+			Assert.Equal(42.5f, me.getProperty("LapTime", -1f));
+			Assert.Equal(2f, me.getProperty("nLaps", 0f));
+
+			// the last seconds of the clock (as the admin's /abort leaves them): the race ends (red is named winner)
+			game.countdown.val = 1f;
+			results(false);
 		}
 
 		[Fact]

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using RENNOTIA.OGAT;
-using RENNOTIA.Util;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
@@ -154,6 +153,34 @@ namespace OGAT.Tests
 				Assert.True(World.runUntil(() => player("bob").team == 1 - before));
 				Assert.Equal(player("alice").team, player("bob").team);
 				Assert.Equal(lobbyTeam(bob.lastScreen, "alice"), lobbyTeam(bob.lastScreen, "bob"));
+			}
+		}
+
+		/// <summary>A host that is still listed but no longer there: the join fails with the game's error and the
+		/// player is back on the server list.</summary>
+		[Fact]
+		public void JoiningAListedHostThatIsGoneFailsWithTheConnectionError()
+		{
+			using (Services svc = new Services())
+			{
+				// a registration whose game port nobody listens on (the master server's line protocol)
+				using (System.Net.Sockets.TcpClient c = new System.Net.Sockets.TcpClient("127.0.0.1", svc.master))
+				{
+					StreamWriter w = new StreamWriter(c.GetStream());
+					w.Write("REG\tOGAT_710\tGone room\tH|IT|7|2|GaT|GaT_map1|L|carol||S|A|\t" + Services.freePort() + "\t1\t8\t0\t0\t0\n");
+					w.Flush();
+					Assert.Equal("OK", new StreamReader(c.GetStream()).ReadLine());
+				}
+				World.start(svc);
+				signIn("dave");
+				GameObject btn = GameObject.Find("btn_serverList");
+				UIHost.Enter(btn);
+				UIHost.Click(btn);
+				Assert.True(World.runUntil(() => GUIHost.Has("Gone room")));
+				Assert.True(World.click("{Server list item}"));
+				Assert.True(World.runUntil(() => GUIHost.Has("Error: ConnectionFailed")));
+				Assert.Equal("ServerList", World.state());
+				Assert.Equal(NetworkPeerType.Disconnected, Network.peerType);
 			}
 		}
 

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
@@ -39,7 +38,8 @@ namespace OGAT.Tests
 
 		public Peer(Services services, string settingsIni = null, bool dedicated = false)
 		{
-			dataDir = Path.Combine(Path.GetTempPath(), "ogat_peer_" + Guid.NewGuid().ToString("N"));
+			// one level down: a dedicated server writes stats.txt beside its data folder
+			dataDir = Path.Combine(Path.GetTempPath(), "ogat_peer_" + Guid.NewGuid().ToString("N"), "Data");
 			Directory.CreateDirectory(dataDir);
 			if (settingsIni != null) File.WriteAllText(Path.Combine(dataDir, "settings.ini"), settingsIni);
 			ProcessStartInfo psi = new ProcessStartInfo("dotnet");

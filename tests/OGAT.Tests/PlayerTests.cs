@@ -202,9 +202,14 @@ namespace OGAT.Tests
 				// no magazine in the bag: R reloads nothing
 				click(KeyCode.R, 50);
 				Assert.Equal(0, me.weapon.bulletsLeft.val);
-				// the rifle still has its own
+				// the rifle still has its own; the wheel steps through the weapon bar (down: the next one)
 				click(KeyCode.Alpha1);
 				Assert.Equal(27, me.weapon.bulletsLeft.val);
+				Input.SetAxis("Mouse ScrollWheel", -0.1f);
+				Engine.RunFrame();
+				Input.SetAxis("Mouse ScrollWheel", 0f);
+				Engine.RunFrame();
+				Assert.Equal(1, me.weaponIndex);
 			}
 		}
 
@@ -375,7 +380,7 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
-		public void PlacesAMineQuickChatsAndShowsTheScoreboard()
+		public void PlacesAMineQuickChatsAndShowsTheScoreboardAndTheMap()
 		{
 			using (Services svc = new Services())
 			{
@@ -415,6 +420,14 @@ namespace OGAT.Tests
 				Input.SetHeld(KeyCode.Tab, false);
 				Engine.RunFrames(2);
 				Assert.DoesNotContain("Friendly Fire:", screen);
+
+				// the map key (M) shows the level's overview and hides it again
+				MapUI map = Game.instance.state_inGame.GetComponent<MapUI>();
+				click(KeyCode.M);
+				Assert.True(map.showUI);
+				Assert.Equal(Screen.height - 100, map.size);
+				click(KeyCode.M);
+				Assert.False(map.showUI);
 			}
 		}
 
@@ -465,7 +478,7 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
-		public void RolePlayInventoryMovesEquipsUsesDropsAndTakesItemsOnTheServer()
+		public void RolePlayOnTheDedicatedServerClockZombieInventoryAndCar()
 		{
 			using (Services svc = new Services())
 			{
@@ -492,6 +505,17 @@ namespace OGAT.Tests
 					Assert.Equal(mode._seconds / 86400f, sun.cycle, 4);
 					Assert.True(sun.light.enabled);
 					Assert.False(sun.moon_light.enabled);
+
+					// the zombie: one at the match start, its id from the server (on bob's side too); it has bob in
+					// sight (a chase starts once it faces him) and wanders, a new way every five seconds
+					NPCZombie zombie = UnityEngine.Object.FindObjectOfType<NPCZombie>();
+					Assert.Equal(1, zombie.myID);
+					Assert.Contains(zombie, NPCSync.instance.npcList);
+					Assert.True(bob.waitUntil(() => bob.output.Contains("Ricevo ID dal server: 1"), 10));
+					Assert.Contains(b, zombie._nearPlayers);
+					Vector3 start = zombie.transform.position;
+					Engine.RunFrames(350);
+					Assert.True(Vector3.Distance(start, zombie.transform.position) > 1f);
 
 					// the inventory (I): the class's equipment, an empty bag
 					act(bob, "press I", () => bob.lastScreen.Contains("[label] PRIMARY"));
@@ -568,6 +592,24 @@ namespace OGAT.Tests
 					Assert.Contains(all, d => d.bag.magazines.Count == 1 && d.bag.magazines[0].numBullets.val == 5);
 					Assert.Contains(all, d => d.bag.consumables.Count == 1);
 					Assert.Contains(all, d => d.bag.resources.Count == 1 && d.bag.resources[0].ToString() == "Wood");
+
+					// the car parked over the spawns: E gets bob in, W drives it on, E gets him out beside it
+					act(bob, "press I", () => !bob.lastScreen.Contains("[label] PRIMARY"));
+					RENNOTIA.OGAT.Car.Car car = GameObject.Find("Car1").GetComponent<RENNOTIA.OGAT.Car.Car>();
+					Assert.Contains("Press [E] to enter", bob.lastScreen);
+					act(bob, "press E", () => car.playerInside == b && b.car == car);
+					Assert.False(b.actor.collider.enabled);
+					Assert.True(car.lights[0].enabled);
+					Vector3 parked = car.transform.position;
+					act(bob, "hold W", () => car.transform.position.z > parked.z + 3f);
+					Assert.Equal(parked.x, car.transform.position.x, 1);
+					Assert.True(Vector3.Distance(b.actor.transform.position, car.playerEnterAnchor.position) < 0.5f);
+					act(bob, "release W", () => true);
+					Assert.True(bob.waitUntil(() => { bob.send("press E"); return car.playerInside == null; }, 20));
+					Assert.Null(b.car);
+					Assert.True(b.actor.collider.enabled);
+					Assert.False(car.lights[0].enabled);
+					Assert.True(bob.waitUntil(() => Vector3.Distance(b.actor.transform.position, car.playerExitAnchor.position) < 1f, 10));
 				}
 			}
 		}
@@ -608,92 +650,63 @@ namespace OGAT.Tests
 					act(bob, "click OK", () => b.hp > 1f);
 					Assert.Equal(20f, b.actor.transform.position.z, 1);
 
-					// alice aims at bob across the map and fires until he falls
-					Input.SetMouseHeld(0, true);
-					Assert.True(bob.waitUntil(() => { aimAt(b.actor.transform.position); return b.hp <= 1f; }, 30));
-					Input.SetMouseHeld(0, false);
+					// alice walks up to bob and shoots him, a shot at a time
+					walkTo(b.actor.transform.position + new Vector3(0f, 0f, -8f));
+					Assert.True(bob.waitUntil(() =>
+					{
+						aimAt(b.actor.transform.position);
+						click(KeyCode.Mouse0, 20);
+						return b.hp <= 1f;
+					}, 30));
 					Engine.RunFrames(5);
 					Assert.Contains("You killed bob", screen);
 					Assert.Equal(1, me.kills);
-					Assert.True(bob.waitFor("Killed by alice", 20), bob.lastScreen);
-					Console.WriteLine("BOB3\n" + bob.lastScreen);
+					// bob: his killer's name, his photo, the countdown
+					Assert.True(bob.waitFor("Killed by alice / Respawn in", 20), bob.lastScreen);
+					Assert.Contains("[label] alice", bob.lastScreen);
+
+					// the scoreboard: alice 1/0, bob 0/1 and dead
 					Input.SetHeld(KeyCode.Tab, true);
 					Engine.RunFrames(2);
-					Console.WriteLine("ALICE\n" + screen);
+					string board = screen;
 					Input.SetHeld(KeyCode.Tab, false);
+					Assert.Contains("[label] alice\n[label] Guard\n[label] 200\n[label] 1/0", board);
+					Assert.Contains("[label disabled] D\n[label disabled] bob\n[label disabled] Thief\n[label disabled] 0\n[label disabled] 0/1", board);
 				}
 			}
 		}
 
 		[Fact]
-		public void ExploreRP()
+		public void TheMapEditorsSaveHoldsWhatWasPlacedOnEveryLayerAndLoadsItBack()
 		{
-			using (Services svc = new Services())
+			World.start();
+			Engine.RunFrames(2);
+			Application.LoadLevel("MAP_map1");
+			Engine.RunFrames(2);
+			string[] names = { "FLOOR", "LAYOUT", "MISC", "GAMEPLAY", "NATURE", "FURNITURE" };
+			MapLayer[] layers = names.Select(n => GameObject.Find("Layer " + n).GetComponent<MapLayer>()).ToArray();
+			// a tile on each layer, as the editor places them (the layers after the floor keep their rotation)
+			for (int i = 0; i < layers.Length; i++)
 			{
-				World.start(svc, dedicatedIni(svc, 12));
-				World.runUntil(() => false, 200);
-				Console.WriteLine("STATE " + World.state() + " mode " + Game.instance.gameMode);
-				using (Peer bob = new Peer(svc))
-				{
-					Assert.True(bob.signIn("bob"));
-					bob.send("ui btn_serverList");
-					bool listed = bob.waitUntil(() => { World.runUntil(() => false, 10); return bob.lastScreen.Contains("RP server"); }, 30);
-					Console.WriteLine("LISTED " + listed + "\n" + bob.lastScreen);
-					bob.send("click {Server list item}");
-					bool ingame = bob.waitUntil(() => { World.runUntil(() => false, 10); return bob.state == "InGame"; }, 60);
-					Console.WriteLine("INGAME " + ingame + " server state " + World.state() + "\n" + bob.lastScreen);
-					bob.send("press I");
-					bob.send("frames 20");
-					Console.WriteLine(bob.lastScreen);
-					Console.WriteLine("BOBOUT " + bob.output.Substring(Math.Max(0, bob.output.Length - 6000)));
-				}
+				layers[i].updateFloorTile(10 + i, 20, (short)(i == 0 ? 0 : 90), 0, (short)(i % 2));
+				layers[i].combine(10 + i, 20);
 			}
-		}
+			CustomMaps.instance.saveMap("map42", "My map", "1");
+			foreach (string n in names)
+				Assert.True(System.IO.File.Exists(System.IO.Path.Combine(Application.dataPath, "maps", "map42", n.ToLowerInvariant())), n);
 
-		[Fact]
-		public void Explore()
-		{
-			using (Services svc = new Services())
+			// emptied and loaded from the files: each layer holds its tile again, and only it
+			foreach (MapLayer l in layers) l.clear();
+			Assert.Equal(-1, layers[1].getTile(11, 20).prefabIndex);
+			foreach (MapLayer l in layers) l.loadFromFile("map42");
+			for (int i = 0; i < layers.Length; i++)
 			{
-				signIn(svc, "alice");
-				singlePlayerMatch();
-				Console.WriteLine("POS " + pos + " weapons " + me.getWeaponByIndex(2) + " " + me.getWeaponByIndex(3) + " " + me.getWeaponByIndex(4));
-				// light switch
-				walkTo(new Vector3(24f, 0f, -26f));
-				Console.WriteLine("inLight " + me.actor.inLight + " screen has use: " + GUIHost.Screen().Contains("light"));
-				Input.Press(KeyCode.E);
-				Engine.RunFrames(3);
-				Console.WriteLine("light " + GameObject.Find("RoomLight").GetComponent<Light>().enabled + " inLight " + me.actor.inLight);
-				walkTo(new Vector3(30f, 0f, -20f));
-				Console.WriteLine("under lamp inLight " + me.actor.inLight);
-				walkTo(new Vector3(24f, 0f, -12f));
-				Input.Press(KeyCode.E);
-				Engine.RunFrames(3);
-				Console.WriteLine("door active " + (GameObject.Find("Door") != null));
-				walkTo(new Vector3(30f, 0f, -4f));
-				Console.WriteLine("bushes " + me.actor.bushes.Count + " slow " + me.actor.bushSlowdown + " f " + me.actor.bushSlowdownFactor);
-				walkTo(new Vector3(33f, 0f, -20f));
-				aimAt(new Vector3(36f, 1f, -20f));
-				Console.WriteLine("rot " + me.actor.transform.eulerAngles + " bullets " + me.weapon + " pos " + pos);
-				foreach (RaycastHit h in Physics.RaycastAll(pos + new Vector3(0f, 1.5f, 0f), new Vector3(1f, 0f, 0f), 50f)) Console.WriteLine("HIT " + h.collider.name + " " + h.distance + " trig " + h.collider.isTrigger);
-				Console.WriteLine("full active " + GameObject.Find("crate_full"));
-				for (int i = 0; i < 4; i++) { Input.PressMouse(0); Engine.RunFrames(10); }
-				Console.WriteLine("bullets " + me.weapon + " shotDir " + me.localPlayer.shotDir + " hit " + me.localPlayer.shotHitPos);
-				BreakableObject bo = UnityEngine.Object.FindObjectOfType<BreakableObject>();
-				Console.WriteLine("crate HP " + bo.HP + " broken " + bo.isBroken);
-				// grenade
-				Input.Press(KeyCode.Alpha4);
-				Engine.RunFrames(3);
-				Console.WriteLine("weapon " + me.weapon);
-				aimAt(pos + new Vector3(-2f, 0f, 0f));
-				Input.PressMouse(0);
-				Engine.RunFrames(3);
-				Console.WriteLine("after throw " + me.weapon + " grenades " + UnityEngine.Object.FindObjectsOfType<Granade>().Length);
-				Engine.RunFrames(150);
-				Console.WriteLine("hp " + me.hp + " countdown " + me.respawnCountdown);
-				Console.WriteLine(GUIHost.Screen());
-				World.runUntil(() => me.hp > 1f, 1000);
-				Console.WriteLine("respawned hp " + me.hp + " pos " + pos);
+				MapLayer.TileInfo t = layers[i].getTile(10 + i, 20);
+				Assert.Equal(i % 2, t.prefabIndex);
+				Assert.Equal(i == 0 ? 0 : 90, t.rotY);
+				Assert.NotNull(t.tile);
+				Assert.Equal(new Vector3(10 + i, 0f, 20f), t.tile.localPosition);
+				Assert.Equal(-1, layers[i].getTile(10 + (i + 1) % 6, 20).prefabIndex);
 			}
 		}
 	}

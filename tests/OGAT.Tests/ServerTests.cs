@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using RENNOTIA.OGAT;
-using RENNOTIA.OGATMOD;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace OGAT.Tests
 {
@@ -52,7 +49,6 @@ namespace OGAT.Tests
 			}
 			bob = _bob;
 			Peer peer = _bob;
-			System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
 			// back from an earlier host's server: the error note is dismissed, the server list opened anew (it asks
 			// the master server a second after it opens)
 			World.runUntil(() => false, 20);
@@ -65,12 +61,8 @@ namespace OGAT.Tests
 				if (peer.lastScreen.Contains("[button] OK")) peer.send("click OK");
 				return peer.lastScreen.Contains(serverName) && peer.lastScreen.Contains("[button] Quick join");
 			}, 30));
-			Console.WriteLine("T listed " + sw.ElapsedMilliseconds + " " + peer.state);
 			peer.send("click Quick join");
-			bool joined = peer.waitUntil(() => { World.runUntil(() => false, 10); return peer.state == "Lobby"; }, 30);
-			if (!joined) { string o = peer.output; Console.WriteLine("PEER " + o.Substring(Math.Max(0, o.Length - 6000))); }
-			Assert.True(joined);
-			Console.WriteLine("T lobby " + sw.ElapsedMilliseconds);
+			Assert.True(peer.waitUntil(() => { World.runUntil(() => false, 10); return peer.state == "Lobby"; }, 30), peer.lastScreen);
 			NetPlayer np = null;
 			Assert.True(World.runUntil(() => (np = NetPlayer.players.Find(p => p.profile.username == "bob")) != null, 2000));
 			return np;
@@ -83,12 +75,15 @@ namespace OGAT.Tests
 		}
 	}
 
+	[CollectionDefinition("players")]
+	public class PlayersCollection : ICollectionFixture<Players> { }
+
 	/// <summary>The match server (RENNOTIA.OGAT.Server): its routing and the match lifecycle, run from the start.</summary>
-	public class ServerTests : IClassFixture<Players>
+	[Collection("players")]
+	public class ServerTests
 	{
 		readonly Players _players;
-		readonly ITestOutputHelper _out;
-		public ServerTests(Players players, ITestOutputHelper o) { _players = players; _out = o; }
+		public ServerTests(Players players) { _players = players; }
 
 		/// <summary>Signs a new identity in through the sign-in form and the tutorial: ends on the News page.</summary>
 		public static Game signIn(Services svc, string name)
@@ -244,7 +239,7 @@ namespace OGAT.Tests
 		}
 
 		/// <summary>The host aims its weapon at the player (where this world sees him) and fires once.</summary>
-		static void shoot(NetPlayer target)
+		public static void shoot(NetPlayer target)
 		{
 			for (int i = 0; i < 20; i++)
 			{
@@ -259,11 +254,11 @@ namespace OGAT.Tests
 		public void ShotsDamageWithDoubleDamageKillAndRespawnButSpareTeammates()
 		{
 			_players.signIn("alice");
-			hostGame("Alice room");
+			hostGame("Damage room");
 			Game game = Game.instance;
 			NetPlayer me = NetPlayer.myNetPlayer;
 			Peer bob;
-			NetPlayer bobNP = _players.joinBob("Alice room", out bob);
+			NetPlayer bobNP = _players.joinBob("Damage room", out bob);
 			Assert.True(World.runUntil(() => bobNP.team == 1, 500));
 			Assert.False(match.opt_friendlyFire);
 			Assert.True(match.opt_doubleDamage);
@@ -319,6 +314,41 @@ namespace OGAT.Tests
 			Assert.Equal(1, match.getPlayerByUID(me.profile.uid).stat_nShots);
 			Assert.Equal(100f, bobNP.hp);
 			Assert.Equal(0f, me.score);
+		}
+
+		[Fact]
+		public void ALateJoinerWatchesThenJoinsAndHisLeavingEmptiesHisTeam()
+		{
+			_players.signIn("alice");
+			hostGame("Late room");
+			NetPlayer me = NetPlayer.myNetPlayer;
+			startMatch();
+			Mode_GaT gat = (Mode_GaT)Game.instance.gameMode;
+
+			// bob comes in while the match runs: he loads its level and watches as a spectator
+			Peer bob;
+			NetPlayer bobNP = _players.joinBob("Late room", out bob);
+			Assert.True(bob.waitForState("InGame", 20));
+			Assert.True(World.runUntil(() => bobNP.spectator && bobNP.isLevelLoaded, 500));
+			Assert.True(bob.waitFor("Spectator mode", 10));
+
+			// he joins: the server puts him in the smaller team, his class chosen he spawns
+			bob.send("click Join match");
+			Assert.True(World.runUntil(() => !bobNP.spectator && bobNP.team == 1, 500));
+			Assert.NotNull(match.getPlayerByUID(bobNP.profile.uid));
+			Assert.True(bob.waitFor("[button] OK", 10));
+			bob.send("click OK");
+			Assert.True(World.runUntil(() => bobNP.nRespawns.val == 1, 500));
+			Assert.True(bob.waitFor("Steal the Golden statue", 10));
+
+			// he leaves: the thieves' team is empty, the match ends for the guards
+			bob.send("press Escape");
+			Assert.True(bob.waitFor("[button] Disconnect from server", 10));
+			bob.send("click Disconnect from server");
+			Assert.True(World.runUntil(() => World.state() == "Results", 500));
+			Assert.True(match.blueTeamWin);
+			Assert.Equal(1, Server.instance.numMatches);
+			Assert.DoesNotContain(bobNP, NetPlayer.players);
 		}
 
 		[Fact]

@@ -82,6 +82,9 @@ namespace OGAT.Tests
 			Environment.SetEnvironmentVariable("OGAT_DATA", data);
 			Environment.SetEnvironmentVariable("OGAT_PREFS", null);
 			Environment.SetEnvironmentVariable("OGAT_SERVICES", services == null ? null : services.url);
+			// no test asks the machine's real gateway: without a router stand-in, UPnP asks a closed loopback port
+			if (Environment.GetEnvironmentVariable("OGAT_GATEWAY") == null)
+				Environment.SetEnvironmentVariable("OGAT_GATEWAY", "127.0.0.1:" + Services.freePort());
 			return OGATPlayer.Scene.Build();
 		}
 

@@ -321,6 +321,22 @@ namespace RENNOTIA.OGAT
 
 		
 		/// <summary>
+		/// A tile placed or deleted by an editing player goes to everyone (the server's own handler
+		/// included), in the form the client handlers read.
+		/// </summary>
+		public override void S_handleMsg(NetPlayer caller, string msgType, string arg1, string arg2, string arg3)
+		{
+			if (msgType == "newObj" || msgType == "delObj")
+			{
+				_sendGameMsgToAll(msgType, arg1, arg2, arg3);
+			}
+			else
+			{
+				Debug.LogError("[MAP] Unhandled server msg: " + msgType);
+			}
+		}
+
+		/// <summary>
 		/// "newObj" places a tile and rebuilds the combined mesh for that cell. "setObj" comes from
 		/// the bulk map sync and skips combining; mapEnd does it once for each layer. Malformed
 		/// payloads are logged and dropped.

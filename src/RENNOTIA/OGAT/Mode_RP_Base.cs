@@ -120,6 +120,8 @@ namespace RENNOTIA.OGAT
 			_seconds = 21600f;
 			
 			Network.Instantiate(prefab_npc_sync, Vector3.zero, Quaternion.identity, 0);
+			if ( prefab_npc != null )
+				Network.Instantiate( prefab_npc, Vector3.zero, Quaternion.identity, 0 );
 			
 			_cleanPlayerScore();
 			_sendGameMsgToAll( "tod", ((int) _seconds).ToString(), string.Empty, string.Empty );

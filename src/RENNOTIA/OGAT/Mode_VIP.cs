@@ -259,11 +259,13 @@ namespace RENNOTIA.OGAT
 		IEnumerator S_onVIPDeath ()
 		{
 			yield return new WaitForSeconds(5);
+			_addTeamScore(false);
 			endMatch(false);
 		}
 		IEnumerator S_onVIPEscaped ()
 		{
 			yield return new WaitForSeconds(5);
+			_addTeamScore(true);
 			endMatch(true);
 		}
 		
