@@ -14,13 +14,27 @@ namespace OGAT.Tests
 	/// <summary>The stand-in services (stubs/Services) as a process of their own on free loopback ports.</summary>
 	public sealed class Services : IDisposable
 	{
-		public readonly int http = freePort(), chat = freePort(), chatStats = freePort(), master = freePort();
+		public int http, chat, chatStats, master;
 		public string url { get { return "http://127.0.0.1:" + http; } }
 		Process _proc;
 		static readonly HttpClient _client = new HttpClient();
 
 		public Services(params string[] extra)
 		{
+			// a free port may be taken again before the services bind it: then they start over on others
+			string why = null;
+			for (int attempt = 0; attempt < 3; attempt++)
+			{
+				why = start(extra);
+				if (why == null) return;
+				Dispose();
+			}
+			throw new Exception("the services did not start: " + why);
+		}
+
+		string start(string[] extra)
+		{
+			http = freePort(); chat = freePort(); chatStats = freePort(); master = freePort();
 			string dll = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../stubs/Services/bin/Debug/net10.0/Services.dll"));
 			string data = Path.Combine(Path.GetTempPath(), "ogat_svc_" + Guid.NewGuid().ToString("N") + ".json");
 			ProcessStartInfo psi = new ProcessStartInfo("dotnet");
@@ -31,12 +45,15 @@ namespace OGAT.Tests
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
 			_proc = Process.Start(psi);
-			_proc.ErrorDataReceived += (s, e) => { };
+			string errors = "";
+			_proc.ErrorDataReceived += (s, e) => { if (e.Data != null) errors += e.Data + "\n"; };
 			_proc.BeginErrorReadLine();
 			ManualResetEventSlim up = new ManualResetEventSlim();
 			_proc.OutputDataReceived += (s, e) => { if (e.Data != null && e.Data.StartsWith("[services] master on ")) up.Set(); };
 			_proc.BeginOutputReadLine();
-			if (!up.Wait(30000)) throw new Exception("the services did not start");
+			for (int i = 0; i < 300 && !up.IsSet; i++)
+				if (up.Wait(100) || _proc.HasExited) break;
+			return up.IsSet ? null : (_proc.HasExited ? "exited: " : "no answer in 30 s: ") + errors;
 		}
 
 		public string post(string path, params string[] kv)
