@@ -169,8 +169,10 @@ namespace UnityEngine
 			_registered = handler;
 		}
 
+		// the engine hands the registered handlers only what is logged on its main thread
 		internal static void _log(string condition, string stackTrace, LogType type)
 		{
+			if (System.Threading.Thread.CurrentThread != Engine._mainThread) return;
 			LogCallback r = _registered;
 			LogCallback m = logMessageReceived;
 			if (r != null) r(condition, stackTrace, type);

@@ -34,11 +34,14 @@ namespace UnityEngine
 		internal static readonly List<PendingInvoke> _invokes = new List<PendingInvoke>();
 		static readonly List<PendingDestroy> _destroys = new List<PendingDestroy>();
 		static readonly HashSet<Object> _beingDestroyed = new HashSet<Object>();
+		// the thread the host runs the world on
+		internal static System.Threading.Thread _mainThread = System.Threading.Thread.CurrentThread;
 
 		// ---- host entry ----
 
 		public static void RunFrame()
 		{
+			_mainThread = System.Threading.Thread.CurrentThread;
 			Time._advance();
 			_hook(FrameStart);
 
@@ -81,6 +84,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
+			_mainThread = System.Threading.Thread.CurrentThread;
 			foreach (GameObject go in _gameObjects.ToArray())
 				if (!go._destroyed && go._transform._parent == null) _destroyNow(go);
 			foreach (GameObject go in _gameObjects.ToArray()) go._destroyed = true;
