@@ -122,6 +122,8 @@ namespace OGATPlayer
 			cam.tag = "MainCamera";
 			cam.AddComponent<Camera>().renderingPath = RenderingPath.DeferredLighting;
 			cam.AddComponent<AudioListener>();
+			// the sound mix's overall gain, loaded from the saved volume when the filter comes alive
+			cam.AddComponent<SFXAudioFilter>().audioSFXSettings = audioSFX;
 			PlayerCamera playerCamera = cam.AddComponent<PlayerCamera>();
 			playerCamera.settings = new CamSettings[] { camSettings("GaT", 60f, 20f), camSettings("MAP", 90f, 30f) };
 			// the main camera's image effects
@@ -141,6 +143,11 @@ namespace OGATPlayer
 			audioManager.audioSettings = audioSFX;
 			audioManager.sfx_click = clip("click");
 			audioManager.sfx_invalidAction = clip("invalidAction");
+
+			// the clock heard in a match's last ten seconds
+			GameObject clockSound = child(root, "EndOfMatchClockSound");
+			clockSound.AddComponent<AudioSource>().clip = clip("clock");
+			clockSound.AddComponent<EndOfMatchClockSound>();
 
 			int floorMask = LayerMask.GetMask("floor", "floor2", "ObjInfo");
 			GameObject input = child(root, "PlayerInput");
@@ -338,6 +345,7 @@ namespace OGATPlayer
 				classModel("VIP", guardModel, string.Empty));
 			PlayerClass thief = playerClass("Thief", modeShortNames, string.Empty, knife, pistol, medkit,
 				classModel("Thief", thiefModel, string.Empty));
+			thief.walkableWindow = true;
 			game.prefab_blueClasses = new PlayerClass[] { guard, vip };
 			game.prefab_redClasses = new PlayerClass[] { thief };
 			playerKit(game, guard, rifle, pistol, knife, guardModel, thiefModel);
@@ -726,6 +734,30 @@ namespace OGATPlayer
 			bushCollider.sfx_bush_enter = clip("bush_enter");
 			bushCollider.sfx_bush_exit = clip("bush_exit");
 			bushCollider.sfx_footstep_bush = new AudioClip[] { clip("bush_step1"), clip("bush_step2") };
+			windowAndGrass();
+		}
+
+		// a window in a wall east of the bush: thieves climb through it slowly, its pane stops guards; and the
+		// level's grass, shown or hidden by the "Show grass" setting
+		static void windowAndGrass()
+		{
+			GameObject window = new GameObject("Window");
+			window.transform.position = new Vector3(44f, 0f, -12f);
+			GameObject climb = child(window, "ThiefSlowdownTrigger");
+			climb.transform.localPosition = Vector3.zero;
+			BoxCollider climbBox = climb.AddComponent<BoxCollider>();
+			climbBox.size = new Vector3(3f, 2f, 2f);
+			climbBox.center = new Vector3(0f, 1f, 0f);
+			climbBox.isTrigger = true;
+			climb.AddComponent<ThiefSlowdownTrigger>();
+			GameObject pane = child(window, "GuardOnlyCollider");
+			pane.transform.localPosition = Vector3.zero;
+			BoxCollider paneBox = pane.AddComponent<BoxCollider>();
+			paneBox.size = new Vector3(0.2f, 2f, 2f);
+			paneBox.center = new Vector3(0f, 1f, 0f);
+			pane.AddComponent<GuardOnlyCollider>();
+
+			new GameObject("Grass").AddComponent<TerrainEnabler>();
 		}
 
 		// a car, its driver's door a box over the blue spawns: it drives straight on (nothing turns it in

@@ -460,6 +460,46 @@ namespace OGAT.Tests
 			}
 		}
 
+		[Fact]
+		public void AThiefClimbsThroughTheWindowSlowlyAGuardWalksOn()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				string data = Application.dataPath;
+				singlePlayerMatch();
+				float open = eastward(-16f);
+				Assert.InRange(eastward(-12f), open * 0.9f, open * 1.1f);
+
+				// a second start as a thief: the window takes most of the pace
+				World.start(svc, dataDir: data);
+				toNews();
+				GameObject sp = GameObject.Find("btn_singlePlayer");
+				UIHost.Enter(sp);
+				UIHost.Click(sp);
+				Assert.True(World.click("Switch team"));
+				Assert.True(World.runUntil(() => me.team == 1, 100));
+				Assert.True(World.click("Start match!", 1000));
+				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
+				Assert.Equal("Thief", me.playerClass.className);
+				open = eastward(-16f);
+				float window = eastward(-12f);
+				Assert.True(window < open * 0.6f, "window " + window + " open " + open);
+			}
+		}
+
+		/// <summary>From x 40 on that line, two seconds of the right key: the way made east (the window's box
+		/// spans x 42.5 to 45.5 at z -13 to -11).</summary>
+		static float eastward(float z)
+		{
+			walkTo(new Vector3(40f, 0f, z));
+			Vector3 start = pos;
+			Input.SetHeld(KeyCode.D, true);
+			Engine.RunFrames(100);
+			Input.SetHeld(KeyCode.D, false);
+			return pos.x - start.x;
+		}
+
 		static string dedicatedIni(Services svc, int mode)
 		{
 			int hour = (DateTime.UtcNow.Hour + 3) % 24;
