@@ -195,13 +195,10 @@ namespace OGAT.Tests
 				aimAt(new Vector3(32f, 0f, -14f));
 				for (int i = 0; i < 12; i++) click(KeyCode.Mouse0, 20);
 				Assert.Equal(0, me.weapon.bulletsLeft.val);
-				Assert.Contains("Out of bullets", screen);
+				Assert.Contains("Press [R] to reload", screen);
 				Assert.False(heard("nobullets"));
 				click(KeyCode.Mouse0);
 				Assert.True(heard("nobullets"));
-				// no magazine in the bag: R reloads nothing
-				click(KeyCode.R, 50);
-				Assert.Equal(0, me.weapon.bulletsLeft.val);
 				// the rifle still has its own; the wheel steps through the weapon bar (down: the next one)
 				click(KeyCode.Alpha1);
 				Assert.Equal(27, me.weapon.bulletsLeft.val);
@@ -210,6 +207,36 @@ namespace OGAT.Tests
 				Input.SetAxis("Mouse ScrollWheel", 0f);
 				Engine.RunFrame();
 				Assert.Equal(1, me.weaponIndex);
+			}
+		}
+
+		[Fact]
+		public void RReloadsFromTheSparesOfTheSpawnUntilTheyAreUsedUp()
+		{
+			using (Services svc = new Services())
+			{
+				signIn(svc, "alice");
+				singlePlayerMatch();
+				// the HUD: bullets in the magazine, then the spare magazines (three for the rifle, three for the pistol);
+				// with a full magazine R does nothing
+				Func<int, int, string> hud = (bullets, spares) => "[label] " + bullets + "\n[label] " + spares + "\n";
+				click(KeyCode.R, 50);
+				Assert.Contains(hud(30, 3), screen);
+				click(KeyCode.Alpha2);
+				Assert.Contains(hud(12, 3), screen);
+				click(KeyCode.Alpha1);
+				aimAt(pos + new Vector3(0f, 0f, 6f));
+				for (int spares = 3; spares >= 0; spares--)
+				{
+					Input.SetMouseHeld(0, true);
+					Assert.True(World.runUntil(() => me.weapon.bulletsLeft.val == 0, 500));
+					Input.SetMouseHeld(0, false);
+					Engine.RunFrames(5);
+					Assert.Contains(spares > 0 ? "Press [R] to reload" : "Out of bullets", screen);
+					// R swaps in a full spare; after the last one it does nothing
+					click(KeyCode.R, 50);
+					Assert.Contains(spares > 0 ? hud(30, spares - 1) : hud(0, 0), screen);
+				}
 			}
 		}
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Threading;
 using RENNOTIA.OGAT;
 using UnityEngine;
@@ -93,6 +94,10 @@ namespace OGAT.Tests
 			Config.dedicated_server_active = false;
 			Config.serverPort = Services.freePort();
 			NetPlayer.players.Clear();
+			// a start is a new process: no item type keeps its cache of an earlier world's Resources
+			foreach (Type t in new[] { typeof(PlayerWeapon), typeof(MagazineType), typeof(ConsumableType), typeof(ResourceType) })
+				foreach (FieldInfo f in t.GetFields(BindingFlags.Static | BindingFlags.NonPublic))
+					if (f.FieldType.IsArray) f.SetValue(null, null);
 			string data = dataDir ?? Path.Combine(Path.GetTempPath(), "ogat_data_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(data, "maps"));
 			if (settingsIni != null) File.WriteAllText(Path.Combine(data, "settings.ini"), settingsIni);

@@ -1103,6 +1103,9 @@ namespace RENNOTIA.OGAT {
 			np.hp = np.maxHP;
 			np.createWeaponArray();
 			for (int w = 0; w < 5; w++) if (np.getWeaponByIndex(w) != null) np.getWeaponByIndex(w).fullMagazine();
+			if (Network.isServer && !(game.gameMode is Mode_RP_Base)) {
+				_S_giveSpareMagazines(np);
+			}
 			np._setColliderYOffset(false);
 			Transform blood = np.localPlayer != null ? np.localPlayer.blood : (np.remotePlayer != null ? np.remotePlayer.blood : null);
 			if (blood != null) {
@@ -1115,6 +1118,28 @@ namespace RENNOTIA.OGAT {
 				return;
 			}
 			np.setSpawnPos(sp.transform.position);
+		}
+		
+		/// <summary>
+		/// The full spare magazines a match spawn puts in the backpack for each weapon of the class that
+		/// takes one (role play keeps its own bags; throwables are used up, not reloaded).
+		/// </summary>
+		public const int spareMagazines = 3;
+		
+		void _S_giveSpareMagazines(NetPlayer np) {
+			np.backpack.magazines.Clear();
+			for (int w = 0; w < 5; w++) {
+				Weapon wpn = np.getWeaponByIndex(w);
+				if (wpn == null || wpn.settings.magazineType == null || wpn.settings.weaponType == PlayerWeapon.WeaponType.THROWABLE) {
+					continue;
+				}
+				for (int i = 0; i < spareMagazines; i++) {
+					Magazine mag = new Magazine(wpn.settings.magazineType);
+					mag.numBullets.val = wpn.settings.magazineType.maxNumBullets;
+					np.backpack.magazines.Add(mag);
+				}
+			}
+			game.gameMode.S_sendInventory(np);
 		}
 		#endregion
 		
