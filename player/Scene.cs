@@ -328,6 +328,8 @@ namespace OGATPlayer
 			PlayerWeapon knife = weapon("WPN_3 Knife", PlayerWeapon.WeaponType.KNIFE, PlayerWeapon.EquipSlot.PRIMARY_WPN, null, 50f, 0.5f, false);
 			ConsumableType medkit = consumable("CONS_1 Medkit", "Medkit", 50);
 			resource("RES_1 Wood", "Wood");
+			groundItems = new Transform[] { groundItem("WPN_1 Rifle", rifle, null), groundItem("WPN_2 Pistol", pistol, null),
+				groundItem("WPN_1_MAG", null, mag1), groundItem("WPN_2_MAG", null, mag2) };
 
 			// ---- classes ----
 			GameObject guardModel = characterModel("Model_Guard");
@@ -533,6 +535,9 @@ namespace OGATPlayer
 					trigger(new GameObject("Goal red"), new Vector3(12f, 40f, 2f), new Vector3(0f, 0f, 30f)).AddComponent<GoalTrigger>().goalID = "red";
 					trigger(new GameObject("Goal blue"), new Vector3(12f, 40f, 2f), new Vector3(0f, 0f, -30f)).AddComponent<GoalTrigger>().goalID = "blue";
 					break;
+				case "RP":
+					itemSpawner(new Vector3(-14f, 0f, -28f));
+					break;
 				case "SL":
 					// eight notes along the middle of the map
 					for (int i = 0; i < 8; i++)
@@ -542,6 +547,33 @@ namespace OGATPlayer
 		}
 
 		static AudioSFXSettings levelSfx;
+		static Transform[] groundItems;
+
+		// what lies on the ground in the role-play level: a weapon or a magazine (Mode_RP_Base finds the prefab by its item id)
+		static Transform groundItem(string name, PlayerWeapon weapon, MagazineType magazine)
+		{
+			GameObject go = Engine.NewPrefab(name);
+			go.layer = LayerMask.NameToLayer("ObjInfo");
+			go.AddComponent<BoxCollider>().size = new Vector3(1f, 0.3f, 1f);
+			ObjectInfo oi = go.AddComponent<ObjectInfo>();
+			oi.weaponType = weapon;
+			oi.magazineType = magazine;
+			Resources.Register("GroundItems/" + name, go);
+			return go.transform;
+		}
+
+		// the server scatters three to five ground items around pos, within 4 units
+		static void itemSpawner(Vector3 pos)
+		{
+			GameObject go = new GameObject("ItemSpawner");
+			go.transform.position = pos;
+			go.transform.localScale = new Vector3(8f, 1f, 8f);
+			ItemSpawner spawner = go.AddComponent<ItemSpawner>();
+			spawner.itemsPool = groundItems;
+			spawner.minItemsToSpawn = 3;
+			spawner.maxItemsToSpawn = 6;
+			spawner.placeOnFloorLayers = LayerMask.GetMask("floor");
+		}
 
 		// a trigger box on go, placed at pos
 		static GameObject trigger(GameObject go, Vector3 size, Vector3 pos = default(Vector3))

@@ -615,6 +615,47 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
+		public void RolePlayItemsOnTheGroundLieAtTheSamePlacesForEveryPlayer()
+		{
+			using (Services svc = new Services())
+			using (Peer server = new Peer(svc, dedicatedIni(svc, 12), dedicated: true))
+			using (Peer bob = new Peer(svc))
+			{
+				// bob is there when the role-play match starts; alice, in this world, comes in later and joins it
+				Assert.True(bob.signIn("bob"));
+				bob.send("ui btn_serverList");
+				Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("RP server"), 30));
+				bob.send("click {Server list item}");
+				Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Rifle"), 60), bob.lastScreen);
+				signIn(svc, "alice");
+				GameObject sl = GameObject.Find("btn_serverList");
+				UIHost.Enter(sl);
+				UIHost.Click(sl);
+				Assert.True(World.click("{Server list item}"));
+				Assert.True(World.click("Join match"));
+				Assert.True(World.click("OK"));
+				Assert.True(World.runUntil(() => me.hp > 1f && me.localPlayer != null));
+				NetPlayer b = NetPlayer.players.Find(p => p.profile.username == "bob");
+				walkTo(b.actor.transform.position + new Vector3(-4f, 0f, 2f));
+
+				// each item alice sees: pointing at it shows its name and full bullets, and bob sees the same there
+				ObjectInfo[] items = GameObject.Find("_GROUND ITEMS_").GetComponentsInChildren<ObjectInfo>();
+				Assert.InRange(items.Length, 3, 5);
+				string[] names = { "Rifle (30)", "Pistol (12)", "Rifle magazine (30)", "Pistol magazine (12)" };
+				foreach (ObjectInfo item in items)
+				{
+					aimAt(item.transform.position);
+					// (items may lie one over another: every name shown there)
+					string[] shown = names.Where(n => screen.Contains("[label] " + n)).ToArray();
+					Assert.NotEmpty(shown);
+					// bob's camera follows him as alice's follows her
+					Vector3 m = Camera.main.WorldToScreenPoint(item.transform.position - b.actor.transform.position + pos);
+					act(bob, "mouse " + (int)m.x + " " + (int)m.y, () => shown.All(n => bob.lastScreen.Contains("[label] " + n)));
+				}
+			}
+		}
+
+		[Fact]
 		public void ASpectatorJoinsTheMatchIsShotDownAndSeesHisKiller()
 		{
 			using (Services svc = new Services())

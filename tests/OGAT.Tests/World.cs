@@ -93,6 +93,10 @@ namespace OGAT.Tests
 			Config.dedicated_server_active = false;
 			Config.serverPort = Services.freePort();
 			NetPlayer.players.Clear();
+			// the item types' lookups keep what Resources held in the last world (PlayerWeapon._allPlayerWeapon, ...)
+			foreach (Type t in new[] { typeof(PlayerWeapon), typeof(MagazineType), typeof(ConsumableType), typeof(ResourceType) })
+				foreach (System.Reflection.FieldInfo f in t.GetFields(System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic))
+					if (f.FieldType == t.MakeArrayType()) f.SetValue(null, null);
 			string data = dataDir ?? Path.Combine(Path.GetTempPath(), "ogat_data_" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(data, "maps"));
 			if (settingsIni != null) File.WriteAllText(Path.Combine(data, "settings.ini"), settingsIni);

@@ -343,6 +343,7 @@ namespace RENNOTIA.OGAT {
 					sendGameMsgToPlayer(np, "_brokenObj", bo.UID, string.Empty, string.Empty);
 				}
 			}
+			_S_sendGroundItems(np);
 			
 			game.gameMode.S_onPlayerConnectedBase(np);
 		}
@@ -1223,6 +1224,40 @@ namespace RENNOTIA.OGAT {
 			
 			foreach (ItemSpawner itemSpawner in FindObjectsOfType<ItemSpawner>()) {
 				itemSpawner.spawnItems();
+			}
+			_S_sendGroundItems(null);
+		}
+		
+		/// <summary>
+		/// Every item on the ground (ItemSpawner's, under "_GROUND ITEMS_") to one player, or with null to
+		/// every other player in the level, as Mode_RP_Base's "spawnGroundItem": item id, "prefabID,bullets",
+		/// "x|y|z|rot" (the floor point: the client adds the prefab's own y again).
+		/// </summary>
+		void _S_sendGroundItems(NetPlayer dest) {
+			GameObject root = GameObject.Find("_GROUND ITEMS_");
+			if (root == null) {
+				return;
+			}
+			ObjectInfo[] prefabs = Resources.LoadAll<ObjectInfo>("");
+			foreach (Transform t in root.transform) {
+				ObjectInfo oi = t.GetComponent<ObjectInfo>();
+				if (oi == null) {
+					continue;
+				}
+				ObjectInfo prefab = System.Array.Find(prefabs, p => p.weaponType == oi.weaponType && p.magazineType == oi.magazineType);
+				if (prefab == null) {
+					Debug.LogWarning("[SRV] No ground prefab for " + t.name);
+					continue;
+				}
+				Vector3 pos = t.position;
+				string s_item = GameMode.getItemID(prefab.name, true) + "," + oi.numBullets;
+				string s_pos = string.Format("{0:0.00}|{1:0.00}|{2:0.00}|{3}", pos.x, pos.y - prefab.transform.localPosition.y, pos.z, Mathf.RoundToInt(t.eulerAngles.y) % 360);
+				foreach (NetPlayer np in NetPlayer.players) {
+					if (np.networkView.isMine || (dest != null ? np != dest : !np.isLevelLoaded)) {
+						continue;
+					}
+					sendGameMsgToPlayer(np, "spawnGroundItem", t.name, s_item, s_pos);
+				}
 			}
 		}
 		
