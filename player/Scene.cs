@@ -332,17 +332,19 @@ namespace OGATPlayer
 			// ---- classes ----
 			GameObject guardModel = characterModel("Model_Guard");
 			GameObject thiefModel = characterModel("Model_Thief");
-			PlayerClass guard = playerClass("Guard", modeShortNames, string.Empty, rifle, pistol, medkit,
+			PlayerClass guard = playerClass("Guard", modesBut("MAP", "IG", "igCTF"), string.Empty, rifle, pistol, medkit,
 				classModel("Guard", guardModel, string.Empty), classModel("Guard elite", guardModel, "OGAT_supporter"));
 			PlayerClass vip = playerClass("VIP", new string[] { "VIP" }, string.Empty, pistol, knife, null,
 				classModel("VIP", guardModel, string.Empty));
-			PlayerClass thief = playerClass("Thief", modeShortNames, string.Empty, knife, pistol, medkit,
+			PlayerClass thief = playerClass("Thief", modesBut("MAP", "IG", "igCTF", "gTDM", "gCTF"), string.Empty, knife, pistol, medkit,
 				classModel("Thief", thiefModel, string.Empty));
 			game.prefab_blueClasses = new PlayerClass[] { guard, vip };
 			game.prefab_redClasses = new PlayerClass[] { thief };
 			playerKit(game, guard, rifle, pistol, knife, guardModel, thiefModel);
+			modeClasses(game, guard, pistol, medkit, mag1, guardModel, thiefModel);
 			((Mode_VIP)game.gameModes[2]).vip_class = vip;
 			((Mode_MAP)game.gameModes[8])._classSelectionUI = classSelection;
+			mapLayers((Mode_MAP)game.gameModes[8]);
 			GameObject lapTimes = uiObject(canvas, "panel_lapTimes");
 			lapTimes.SetActive(false);
 			((Mode_RAC)game.gameModes[19]).panel_lapTimes = lapTimes.AddComponent<Image>();
@@ -626,15 +628,75 @@ namespace OGATPlayer
 			guard.gadget3_wpn = mine;
 
 			// classes for paying accounts (shown locked to others) and one for developers (not shown to others)
-			PlayerClass sniper = playerClass("Sniper", modeShortNames, "OGAT_supporter", rifle, pistol, null,
+			PlayerClass sniper = playerClass("Sniper", modesBut("MAP", "IG", "igCTF"), "OGAT_supporter", rifle, pistol, null,
 				classModel("Sniper", guardModel, string.Empty));
-			PlayerClass developer = playerClass("Developer", modeShortNames, "dev", rifle, pistol, null,
+			PlayerClass developer = playerClass("Developer", modesBut("MAP", "IG", "igCTF"), "dev", rifle, pistol, null,
 				classModel("Developer", guardModel, string.Empty));
-			PlayerClass ninja = playerClass("Ninja", modeShortNames, "OGAT_supporter", knife, pistol, null,
+			PlayerClass ninja = playerClass("Ninja", modesBut("MAP", "IG", "igCTF", "gTDM", "gCTF"), "OGAT_supporter", knife, pistol, null,
 				classModel("Ninja", thiefModel, string.Empty));
 			sniper.max_hp = new SafeFloat(80f);
 			game.prefab_blueClasses = new PlayerClass[] { game.prefab_blueClasses[0], game.prefab_blueClasses[1], sniper, developer };
 			game.prefab_redClasses = new PlayerClass[] { game.prefab_redClasses[0], ninja };
+		}
+
+		// every mode's short name but these
+		static string[] modesBut(params string[] left)
+		{
+			return Array.FindAll(modeShortNames, m => Array.IndexOf(left, m) < 0);
+		}
+
+		// the classes of the modes named after them: the map editor's builder (the build tool, index 0, and a
+		// pistol to play with, index 1), the guards' red team (gTDM, gCTF), the instagib rifle that kills at a hit
+		// (a negative damage) in IG and igCTF
+		static void modeClasses(Game game, PlayerClass guard, PlayerWeapon pistol, ConsumableType medkit, MagazineType mag, GameObject guardModel, GameObject thiefModel)
+		{
+			PlayerWeapon buildTool = weapon("WPN_6 Build tool", PlayerWeapon.WeaponType.BUILDTOOLS, PlayerWeapon.EquipSlot.PRIMARY_WPN, null, 0f, 0.2f, false);
+			buildTool.showOutOfBulletsMsg = false;
+			PlayerWeapon railgun = weapon("WPN_7 Instagib rifle", PlayerWeapon.WeaponType.RIFLE, PlayerWeapon.EquipSlot.PRIMARY_WPN, mag, -1f, 1f, false);
+			PlayerClass builder = playerClass("Builder", new string[] { "MAP" }, string.Empty, buildTool, pistol, null,
+				classModel("Builder", guardModel, string.Empty));
+			PlayerClass redGuard = playerClass("Guard", new string[] { "gTDM", "gCTF" }, string.Empty, guard.weapon_primary, pistol, medkit, guard.skins);
+			redGuard.gadget2_wpn = guard.gadget2_wpn;
+			redGuard.gadget3_wpn = guard.gadget3_wpn;
+			string[] instagib = { "IG", "igCTF" };
+			PlayerClass blueIG = playerClass("Instagib guard", instagib, string.Empty, railgun, pistol, null,
+				classModel("Instagib guard", guardModel, string.Empty));
+			PlayerClass redIG = playerClass("Instagib thief", instagib, string.Empty, railgun, pistol, null,
+				classModel("Instagib thief", thiefModel, string.Empty));
+			List<PlayerClass> blue = new List<PlayerClass>(game.prefab_blueClasses);
+			blue.AddRange(new PlayerClass[] { builder, blueIG });
+			game.prefab_blueClasses = blue.ToArray();
+			List<PlayerClass> red = new List<PlayerClass>(game.prefab_redClasses);
+			red.AddRange(new PlayerClass[] { builder, redGuard, redIG });
+			game.prefab_redClasses = red.ToArray();
+		}
+
+		// the map editor's six tile layers, each saved in a stream of its own: the mode's own objects (its fields
+		// hold them), so they are there while the mode is on, whatever level is loaded
+		static void mapLayers(Mode_MAP mode)
+		{
+			string[] layers = { "FLOOR", "LAYOUT", "MISC", "GAMEPLAY", "NATURE", "FURNITURE" };
+			MapLayer[] made = new MapLayer[layers.Length];
+			for (int i = 0; i < layers.Length; i++)
+			{
+				GameObject go = child(mode.gameObject, "Layer " + layers[i]);
+				MapLayer layer = go.AddComponent<MapLayer>();
+				layer.id = i;
+				layer.saveStreamName = layers[i].ToLowerInvariant();
+				layer.saveRotY = i != 0;
+				MapLayer.Tileset tileset = new MapLayer.Tileset();
+				tileset.name = layers[i].Substring(0, 1) + layers[i].Substring(1).ToLowerInvariant();
+				tileset.icon = tex("tileset_" + tileset.name);
+				tileset.prefab_list = new Transform[] { tile(layers[i] + " tile 0"), tile(layers[i] + " tile 1") };
+				layer.tilesets = new MapLayer.Tileset[] { tileset };
+				made[i] = layer;
+			}
+			mode._layerFloor = made[0];
+			mode._layerLayout = made[1];
+			mode._layerMisc = made[2];
+			mode._layerGameplay = made[3];
+			mode._layerNature = made[4];
+			mode._layerFurniture = made[5];
 		}
 
 		// the props of every level, east of the blue spawns: a room light and its switch, a door and its
@@ -660,25 +722,6 @@ namespace OGATPlayer
 				sun.SetActive(true);
 				car("Car1", new Vector3(-14f, 0.5f, -20f));
 			}
-			// the map editor's levels: its six tile layers, each saved in a stream of its own
-			if (levelName.StartsWith("MAP_"))
-			{
-				string[] layers = { "FLOOR", "LAYOUT", "MISC", "GAMEPLAY", "NATURE", "FURNITURE" };
-				for (int i = 0; i < layers.Length; i++)
-				{
-					GameObject go = new GameObject("Layer " + layers[i]);
-					MapLayer layer = go.AddComponent<MapLayer>();
-					layer.id = i;
-					layer.saveStreamName = layers[i].ToLowerInvariant();
-					layer.saveRotY = i != 0;
-					MapLayer.Tileset tileset = new MapLayer.Tileset();
-					tileset.name = layers[i].Substring(0, 1) + layers[i].Substring(1).ToLowerInvariant();
-					tileset.icon = tex("tileset_" + tileset.name);
-					tileset.prefab_list = new Transform[] { tile(layers[i] + " tile 0"), tile(layers[i] + " tile 1") };
-					layer.tilesets = new MapLayer.Tileset[] { tileset };
-				}
-			}
-
 			GameObject lamp = new GameObject("RoomLight");
 			lamp.transform.position = new Vector3(30f, 3f, -20f);
 			Light lampLight = lamp.AddComponent<Light>();

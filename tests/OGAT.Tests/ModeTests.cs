@@ -4,6 +4,7 @@ using System.IO;
 using RENNOTIA.OGAT;
 using RENNOTIA.OGATMOD;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace OGAT.Tests
@@ -211,17 +212,21 @@ namespace OGAT.Tests
 		/// 0) it starts its match at once.</summary>
 		Game dedicated(int mode)
 		{
+			// a data folder one level down: ServerStats writes beside it
+			World.start(_accounts.svc, dedicatedIni(mode), Path.Combine(Path.GetTempPath(), "ogat_ded_" + Guid.NewGuid().ToString("N"), "Data"));
+			Assert.True(World.runUntil(() => World.state() == "InGame", 2000));
+			Assert.Equal(mode, game.match.selectedGameModeIndex);
+			return game;
+		}
+
+		string dedicatedIni(int mode)
+		{
 			DateTime shutdown = DateTime.UtcNow.AddHours(3);
-			string ini = "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
+			return "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
 				+ "dedicated_country=IT\ndedicated_name=Modes\ndedicated_password=\ndedicated_min_match_players=0\n"
 				+ "dedicated_maxPlayers=6\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=bob\n"
 				+ "dedicated_use_upnp=0\ndedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\n"
 				+ "dedicated_teamAutoSwap=1\ndedicated_shutdown_hour=" + shutdown.Hour + "\ndedicated_shutdown_min=" + shutdown.Minute + "\n";
-			// a data folder one level down: ServerStats writes beside it
-			World.start(_accounts.svc, ini, Path.Combine(Path.GetTempPath(), "ogat_ded_" + Guid.NewGuid().ToString("N"), "Data"));
-			Assert.True(World.runUntil(() => World.state() == "InGame", 2000));
-			Assert.Equal(mode, game.match.selectedGameModeIndex);
-			return game;
 		}
 
 		/// <summary>A placeholder mode: nothing to do but wait; the guards win when the clock runs out.</summary>
@@ -273,20 +278,50 @@ namespace OGAT.Tests
 		[Fact]
 		public void MAP_TilesPlacedAndDeletedByAnEditorReachEveryone()
 		{
-			dedicated(8);
-			Assert.Equal("MAP", game.gameMode.config.modeNameShort);
-			MapLayer floor = GameObject.Find("Layer FLOOR").GetComponent<MapLayer>();
-			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+			// the map editor's dedicated server, its match on at once; eddie edits, this world (alice) looks on
+			using (Peer server = new Peer(_accounts.svc, dedicatedIni(8), dedicated: true))
+			using (Peer eddie = new Peer(_accounts.svc))
+			{
+				Assert.True(eddie.signIn("eddie"));
+				_accounts.signIn("alice");
+				GameObject sl = GameObject.Find("btn_serverList");
+				UIHost.Enter(sl);
+				UIHost.Click(sl);
+				Assert.True(World.runUntil(() => GUIHost.Has("Modes"), 3000));
+				Assert.True(World.click("{Server list item}"));
+				Assert.True(World.runUntil(() => World.state() == "InGame" && GUIHost.Has("Join match"), 3000));
+				MapLayer misc = GameObject.Find("Layer MISC").GetComponent<MapLayer>();
+				Func<int> tiles = () => { int n = 0; for (int i = 0; i < 10000; i++) if (misc.getTile(i / 100, i % 100).prefabIndex == 1) n++; return n; };
 
-			// an editor's "layer|tileset|tile|x|z|roty" at world (12, -5): the server hands it to everyone, itself included
-			Server.sendGameMsgToServer(null, "newObj", floor.id + "|0|1|12.00|-5.00|0", string.Empty, string.Empty);
-			Assert.Equal(1, floor.getTile(62, 45).prefabIndex);
-			Server.sendGameMsgToServer(null, "delObj", floor.id.ToString(), "12.00|-5.00", string.Empty);
-			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+				// eddie joins the match: the editor's class only, the build tool in hand
+				eddie.send("ui btn_serverList");
+				Assert.True(eddie.waitFor("Modes", 30));
+				eddie.send("click {Server list item}");
+				Assert.True(eddie.waitFor("[button] Join match", 60), eddie.lastScreen);
+				eddie.send("click Join match");
+				Assert.True(eddie.waitFor("Choose your class - Map editor", 20));
+				Assert.Contains("[button] Builder\n[button] {Weapon box}\n[label] Build tool\n[button] {Weapon box}\n[label] Pistol", eddie.lastScreen);
+				eddie.send("click OK");
 
-			// the editor has no clock: the match stays
-			Engine.RunFrames(100);
-			Assert.Equal("InGame", World.state());
+				// Build, the Misc layer, its second tile; two tiles placed, the second deleted
+				eddie.send("click Build");
+				Assert.True(eddie.waitFor("[label] Layers", 20), eddie.lastScreen);
+				eddie.send("click Misc");
+				eddie.send("click {tile}");
+				foreach (string command in new[] { "mouse 300 300", "press Mouse0", "mouse 400 300", "press Mouse0" }) eddie.send(command);
+				Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
+				eddie.send("press Mouse1");
+				Assert.True(eddie.waitUntil(() => tiles() == 1, 20));
+
+				// alice leaves the server
+				List<string> exceptions = new List<string>();
+				Application.logMessageReceived += (c, st, t) => { if (t == LogType.Exception) exceptions.Add(c); };
+				Input.Press(KeyCode.Escape);
+				Assert.True(World.click("Disconnect from server"));
+				Assert.True(World.runUntil(() => World.state() == "ServerList", 500));
+				Engine.RunFrames(5);
+				Assert.Empty(exceptions);
+			}
 		}
 
 		[Fact]

@@ -681,7 +681,8 @@ namespace OGAT.Tests
 		{
 			World.start();
 			Engine.RunFrames(2);
-			Application.LoadLevel("MAP_map1");
+			// the map editor's mode holds the layers
+			Game.instance.match.selectedGameModeIndex = 8;
 			Engine.RunFrames(2);
 			string[] names = { "FLOOR", "LAYOUT", "MISC", "GAMEPLAY", "NATURE", "FURNITURE" };
 			MapLayer[] layers = names.Select(n => GameObject.Find("Layer " + n).GetComponent<MapLayer>()).ToArray();
