@@ -646,7 +646,7 @@ namespace OGATPlayer
 		}
 
 		// the classes of the modes named after them: the map editor's builder (the build tool, index 0, and a
-		// pistol to play with, index 1), the guards' red team (gTDM, gCTF), the instagib rifle that kills at a hit
+		// pistol to play with, index 1), the guard and sniper of the red team (gTDM, gCTF), the instagib rifle that kills at a hit
 		// (a negative damage) in IG and igCTF
 		static void modeClasses(Game game, PlayerClass guard, PlayerWeapon pistol, ConsumableType medkit, MagazineType mag, GameObject guardModel, GameObject thiefModel)
 		{
@@ -655,9 +655,13 @@ namespace OGATPlayer
 			PlayerWeapon railgun = weapon("WPN_7 Instagib rifle", PlayerWeapon.WeaponType.RIFLE, PlayerWeapon.EquipSlot.PRIMARY_WPN, mag, -1f, 1f, false);
 			PlayerClass builder = playerClass("Builder", new string[] { "MAP" }, string.Empty, buildTool, pistol, null,
 				classModel("Builder", guardModel, string.Empty));
-			PlayerClass redGuard = playerClass("Guard", new string[] { "gTDM", "gCTF" }, string.Empty, guard.weapon_primary, pistol, medkit, guard.skins);
+			string[] guardsOnly = { "gTDM", "gCTF" };
+			PlayerClass redGuard = playerClass("Guard", guardsOnly, string.Empty, guard.weapon_primary, pistol, medkit, guard.skins);
 			redGuard.gadget2_wpn = guard.gadget2_wpn;
 			redGuard.gadget3_wpn = guard.gadget3_wpn;
+			PlayerClass sniper = game.prefab_blueClasses[2];
+			PlayerClass redSniper = playerClass("Sniper", guardsOnly, sniper.requiredAccount, sniper.weapon_primary, pistol, null, sniper.skins);
+			redSniper.max_hp = new SafeFloat(sniper.max_hp.val);
 			string[] instagib = { "IG", "igCTF" };
 			PlayerClass blueIG = playerClass("Instagib guard", instagib, string.Empty, railgun, pistol, null,
 				classModel("Instagib guard", guardModel, string.Empty));
@@ -667,7 +671,8 @@ namespace OGATPlayer
 			blue.AddRange(new PlayerClass[] { builder, blueIG });
 			game.prefab_blueClasses = blue.ToArray();
 			List<PlayerClass> red = new List<PlayerClass>(game.prefab_redClasses);
-			red.AddRange(new PlayerClass[] { builder, redGuard, redIG });
+			// the same index on both teams (ClassSelection keeps its index when the team changes)
+			red.AddRange(new PlayerClass[] { redGuard, redSniper, builder, redIG });
 			game.prefab_redClasses = red.ToArray();
 		}
 

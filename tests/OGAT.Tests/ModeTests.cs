@@ -223,7 +223,7 @@ namespace OGAT.Tests
 		{
 			DateTime shutdown = DateTime.UtcNow.AddHours(3);
 			return "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
-				+ "dedicated_country=IT\ndedicated_name=Modes\ndedicated_password=\ndedicated_min_match_players=0\n"
+				+ "dedicated_country=IT\ndedicated_name=Mode " + mode + " server\ndedicated_password=\ndedicated_min_match_players=0\n"
 				+ "dedicated_maxPlayers=6\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=bob\n"
 				+ "dedicated_use_upnp=0\ndedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\n"
 				+ "dedicated_teamAutoSwap=1\ndedicated_shutdown_hour=" + shutdown.Hour + "\ndedicated_shutdown_min=" + shutdown.Minute + "\n";
@@ -275,43 +275,64 @@ namespace OGAT.Tests
 			Assert.Equal(before, game.countdown.val);
 		}
 
+		/// <summary>This world (signed in) joins the running match of the dedicated server of that mode from the server list
+		/// (filtered by its name): a spectator, who may join.</summary>
+		static void joinModes(Peer server, int mode)
+		{
+			Assert.True(server.waitForState("InGame", 60));
+			GameObject sl = GameObject.Find("btn_serverList");
+			UIHost.Enter(sl);
+			UIHost.Click(sl);
+			Assert.True(World.runUntil(() => GUIHost.Has("Filter by name"), 500));
+			GUIHost.Type("FilterByName", "Mode " + mode + " server");
+			Assert.True(World.runUntil(() => GUIHost.Screen().Contains("[label] Mode " + mode + " server"), 3000));
+			Assert.True(World.click("{Server list item}"));
+			Assert.True(World.click("Join match", 3000));
+			Assert.True(World.runUntil(() => GUIHost.Screen().Contains("Choose your class"), 500));
+		}
+
+		/// <summary>A new player process, signed in, in the running match of that mode's server: "Join match", at the class choice.</summary>
+		Peer peerJoinsModes(string name, int mode)
+		{
+			Peer p = new Peer(_accounts.svc);
+			Assert.True(p.signIn(name));
+			p.send("ui btn_serverList");
+			p.send("type FilterByName Mode " + mode + " server");
+			Assert.True(p.waitFor("[label] Mode " + mode + " server", 30));
+			p.send("click {Server list item}");
+			Assert.True(p.waitFor("[button] Join match", 60), p.lastScreen);
+			p.send("click Join match");
+			Assert.True(p.waitFor("Choose your class", 20), p.lastScreen);
+			return p;
+		}
+
 		[Fact]
 		public void MAP_TilesPlacedAndDeletedByAnEditorReachEveryone()
 		{
 			// the map editor's dedicated server, its match on at once; eddie edits, this world (alice) looks on
 			using (Peer server = new Peer(_accounts.svc, dedicatedIni(8), dedicated: true))
-			using (Peer eddie = new Peer(_accounts.svc))
 			{
-				Assert.True(eddie.signIn("eddie"));
 				_accounts.signIn("alice");
-				GameObject sl = GameObject.Find("btn_serverList");
-				UIHost.Enter(sl);
-				UIHost.Click(sl);
-				Assert.True(World.runUntil(() => GUIHost.Has("Modes"), 3000));
-				Assert.True(World.click("{Server list item}"));
-				Assert.True(World.runUntil(() => World.state() == "InGame" && GUIHost.Has("Join match"), 3000));
+				joinModes(server, 8);
+				Assert.True(World.click("OK"));
 				MapLayer misc = GameObject.Find("Layer MISC").GetComponent<MapLayer>();
 				Func<int> tiles = () => { int n = 0; for (int i = 0; i < 10000; i++) if (misc.getTile(i / 100, i % 100).prefabIndex == 1) n++; return n; };
+				using (Peer eddie = peerJoinsModes("eddie", 8))
+				{
+					// the editor's class only: the build tool and a pistol
+					Assert.Contains("[button] Builder\n[button] {Weapon box}\n[label] Build tool\n[button] {Weapon box}\n[label] Pistol", eddie.lastScreen);
+					eddie.send("click OK");
 
-				// eddie joins the match: the editor's class only, the build tool in hand
-				eddie.send("ui btn_serverList");
-				Assert.True(eddie.waitFor("Modes", 30));
-				eddie.send("click {Server list item}");
-				Assert.True(eddie.waitFor("[button] Join match", 60), eddie.lastScreen);
-				eddie.send("click Join match");
-				Assert.True(eddie.waitFor("Choose your class - Map editor", 20));
-				Assert.Contains("[button] Builder\n[button] {Weapon box}\n[label] Build tool\n[button] {Weapon box}\n[label] Pistol", eddie.lastScreen);
-				eddie.send("click OK");
-
-				// Build, the Misc layer, its second tile; two tiles placed, the second deleted
-				eddie.send("click Build");
-				Assert.True(eddie.waitFor("[label] Layers", 20), eddie.lastScreen);
-				eddie.send("click Misc");
-				eddie.send("click {tile}");
-				foreach (string command in new[] { "mouse 300 300", "press Mouse0", "mouse 400 300", "press Mouse0" }) eddie.send(command);
-				Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
-				eddie.send("press Mouse1");
-				Assert.True(eddie.waitUntil(() => tiles() == 1, 20));
+					// Build, the Misc layer, its second tile; two tiles placed, the second deleted
+					eddie.send("click Build");
+					Assert.True(eddie.waitFor("[label] Layers", 20), eddie.lastScreen);
+					eddie.send("click Misc");
+					eddie.send("click {tile}");
+					foreach (string command in new[] { "mouse 300 300", "press Mouse0", "mouse 400 300", "press Mouse0" }) eddie.send(command);
+					Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
+					eddie.send("press Mouse1");
+					Assert.True(eddie.waitUntil(() => tiles() == 1, 20));
+				}
 
 				// alice leaves the server
 				List<string> exceptions = new List<string>();
@@ -321,6 +342,35 @@ namespace OGAT.Tests
 				Assert.True(World.runUntil(() => World.state() == "ServerList", 500));
 				Engine.RunFrames(5);
 				Assert.Empty(exceptions);
+			}
+		}
+
+		[Fact]
+		public void IG_EachTeamIsOfferedItsInstagibClassWhoseRifleKillsAtAShot()
+		{
+			using (Peer server = new Peer(_accounts.svc, dedicatedIni(11), dedicated: true))
+			{
+				_accounts.signIn("alice");
+				joinModes(server, 11);
+				Assert.True(World.runUntil(() => GUIHost.Screen().Contains("Codename: Instagib guard"), 50));
+				Assert.Contains("[button] Instagib guard\n[button] {Weapon box}\n[label] Instagib rifle", GUIHost.Screen());
+				Assert.DoesNotContain("[button] Guard\n", GUIHost.Screen());
+				Assert.True(World.click("OK"));
+				using (Peer ivan = peerJoinsModes("ivan", 11))
+				{
+					Assert.True(ivan.waitFor("Codename: Instagib thief", 10));
+					Assert.Contains("[button] Instagib thief\n[button] {Weapon box}\n[label] Instagib rifle", ivan.lastScreen);
+					Assert.DoesNotContain("[button] Thief\n", ivan.lastScreen);
+					ivan.send("click OK");
+					NetPlayer ivanNP = null;
+					Assert.True(World.runUntil(() => (ivanNP = NetPlayer.players.Find(p => p.profile.username == "ivan")) != null && ivanNP.hp > 1f && me.hp > 1f, 2000));
+					Assert.Equal("Instagib rifle", me.weapon.settings.name_en);
+
+					// one shot, one kill
+					ServerTests.walkTo(ivanNP.actor.transform.position + new Vector3(0f, 0f, -6f));
+					ServerTests.shoot(ivanNP);
+					Assert.True(World.runUntil(() => ivanNP.hp <= 1f, 50));
+				}
 			}
 		}
 
