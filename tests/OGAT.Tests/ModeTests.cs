@@ -4,6 +4,7 @@ using System.IO;
 using RENNOTIA.OGAT;
 using RENNOTIA.OGATMOD;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 
 namespace OGAT.Tests
@@ -211,17 +212,21 @@ namespace OGAT.Tests
 		/// 0) it starts its match at once.</summary>
 		Game dedicated(int mode)
 		{
-			DateTime shutdown = DateTime.UtcNow.AddHours(3);
-			string ini = "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
-				+ "dedicated_country=IT\ndedicated_name=Modes\ndedicated_password=\ndedicated_min_match_players=0\n"
-				+ "dedicated_maxPlayers=6\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=bob\n"
-				+ "dedicated_use_upnp=0\ndedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\n"
-				+ "dedicated_teamAutoSwap=1\ndedicated_shutdown_hour=" + shutdown.Hour + "\ndedicated_shutdown_min=" + shutdown.Minute + "\n";
 			// a data folder one level down: ServerStats writes beside it
-			World.start(_accounts.svc, ini, Path.Combine(Path.GetTempPath(), "ogat_ded_" + Guid.NewGuid().ToString("N"), "Data"));
+			World.start(_accounts.svc, dedicatedIni(mode), Path.Combine(Path.GetTempPath(), "ogat_ded_" + Guid.NewGuid().ToString("N"), "Data"));
 			Assert.True(World.runUntil(() => World.state() == "InGame", 2000));
 			Assert.Equal(mode, game.match.selectedGameModeIndex);
 			return game;
+		}
+
+		string dedicatedIni(int mode)
+		{
+			DateTime shutdown = DateTime.UtcNow.AddHours(3);
+			return "dedicated_active=1\ndedicated_masterServer_ip=127.0.0.1\ndedicated_masterServer_port=" + _accounts.svc.master + "\n"
+				+ "dedicated_country=IT\ndedicated_name=Mode " + mode + " server\ndedicated_password=\ndedicated_min_match_players=0\n"
+				+ "dedicated_maxPlayers=6\ndedicated_port=" + Services.freePort() + "\ndedicated_gamemode=" + mode + "\ndedicated_admin=bob\n"
+				+ "dedicated_use_upnp=0\ndedicated_useRandomGamemode=0\ndedicated_useAutoJoin=1\ndedicated_premiumOnly=0\n"
+				+ "dedicated_teamAutoSwap=1\ndedicated_shutdown_hour=" + shutdown.Hour + "\ndedicated_shutdown_min=" + shutdown.Minute + "\n";
 		}
 
 		/// <summary>A placeholder mode: nothing to do but wait; the guards win when the clock runs out.</summary>
@@ -270,23 +275,103 @@ namespace OGAT.Tests
 			Assert.Equal(before, game.countdown.val);
 		}
 
+		/// <summary>This world (signed in) joins the running match of the dedicated server of that mode from the server list
+		/// (filtered by its name): a spectator, who may join.</summary>
+		static void joinModes(Peer server, int mode)
+		{
+			Assert.True(server.waitForState("InGame", 60));
+			GameObject sl = GameObject.Find("btn_serverList");
+			UIHost.Enter(sl);
+			UIHost.Click(sl);
+			Assert.True(World.runUntil(() => GUIHost.Has("Filter by name"), 500));
+			GUIHost.Type("FilterByName", "Mode " + mode + " server");
+			Assert.True(World.runUntil(() => GUIHost.Screen().Contains("[label] Mode " + mode + " server"), 3000));
+			Assert.True(World.click("{Server list item}"));
+			Assert.True(World.click("Join match", 3000));
+			Assert.True(World.runUntil(() => GUIHost.Screen().Contains("Choose your class"), 500));
+		}
+
+		/// <summary>A new player process, signed in, in the running match of that mode's server: "Join match", at the class choice.</summary>
+		Peer peerJoinsModes(string name, int mode)
+		{
+			Peer p = new Peer(_accounts.svc);
+			Assert.True(p.signIn(name));
+			p.send("ui btn_serverList");
+			p.send("type FilterByName Mode " + mode + " server");
+			Assert.True(p.waitFor("[label] Mode " + mode + " server", 30));
+			p.send("click {Server list item}");
+			Assert.True(p.waitFor("[button] Join match", 60), p.lastScreen);
+			p.send("click Join match");
+			Assert.True(p.waitFor("Choose your class", 20), p.lastScreen);
+			return p;
+		}
+
 		[Fact]
 		public void MAP_TilesPlacedAndDeletedByAnEditorReachEveryone()
 		{
-			dedicated(8);
-			Assert.Equal("MAP", game.gameMode.config.modeNameShort);
-			MapLayer floor = GameObject.Find("Layer FLOOR").GetComponent<MapLayer>();
-			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+			// the map editor's dedicated server, its match on at once; eddie edits, this world (alice) looks on
+			using (Peer server = new Peer(_accounts.svc, dedicatedIni(8), dedicated: true))
+			{
+				_accounts.signIn("alice");
+				joinModes(server, 8);
+				Assert.True(World.click("OK"));
+				MapLayer misc = GameObject.Find("Layer MISC").GetComponent<MapLayer>();
+				Func<int> tiles = () => { int n = 0; for (int i = 0; i < 10000; i++) if (misc.getTile(i / 100, i % 100).prefabIndex == 1) n++; return n; };
+				using (Peer eddie = peerJoinsModes("eddie", 8))
+				{
+					// the editor's class only: the build tool and a pistol
+					Assert.Contains("[button] Builder\n[button] {Weapon box}\n[label] Build tool\n[button] {Weapon box}\n[label] Pistol", eddie.lastScreen);
+					eddie.send("click OK");
 
-			// an editor's "layer|tileset|tile|x|z|roty" at world (12, -5): the server hands it to everyone, itself included
-			Server.sendGameMsgToServer(null, "newObj", floor.id + "|0|1|12.00|-5.00|0", string.Empty, string.Empty);
-			Assert.Equal(1, floor.getTile(62, 45).prefabIndex);
-			Server.sendGameMsgToServer(null, "delObj", floor.id.ToString(), "12.00|-5.00", string.Empty);
-			Assert.Equal(-1, floor.getTile(62, 45).prefabIndex);
+					// Build, the Misc layer, its second tile; two tiles placed, the second deleted
+					eddie.send("click Build");
+					Assert.True(eddie.waitFor("[label] Layers", 20), eddie.lastScreen);
+					eddie.send("click Misc");
+					eddie.send("click {tile}");
+					foreach (string command in new[] { "mouse 300 300", "press Mouse0", "mouse 400 300", "press Mouse0" }) eddie.send(command);
+					Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
+					eddie.send("press Mouse1");
+					Assert.True(eddie.waitUntil(() => tiles() == 1, 20));
+				}
 
-			// the editor has no clock: the match stays
-			Engine.RunFrames(100);
-			Assert.Equal("InGame", World.state());
+				// alice leaves the server
+				List<string> exceptions = new List<string>();
+				Application.logMessageReceived += (c, st, t) => { if (t == LogType.Exception) exceptions.Add(c); };
+				Input.Press(KeyCode.Escape);
+				Assert.True(World.click("Disconnect from server"));
+				Assert.True(World.runUntil(() => World.state() == "ServerList", 500));
+				Engine.RunFrames(5);
+				Assert.Empty(exceptions);
+			}
+		}
+
+		[Fact]
+		public void IG_EachTeamIsOfferedItsInstagibClassWhoseRifleKillsAtAShot()
+		{
+			using (Peer server = new Peer(_accounts.svc, dedicatedIni(11), dedicated: true))
+			{
+				_accounts.signIn("alice");
+				joinModes(server, 11);
+				Assert.True(World.runUntil(() => GUIHost.Screen().Contains("Codename: Instagib guard"), 50));
+				Assert.Contains("[button] Instagib guard\n[button] {Weapon box}\n[label] Instagib rifle", GUIHost.Screen());
+				Assert.DoesNotContain("[button] Guard\n", GUIHost.Screen());
+				Assert.True(World.click("OK"));
+				using (Peer ivan = peerJoinsModes("ivan", 11))
+				{
+					Assert.True(ivan.waitFor("Codename: Instagib thief", 10));
+					Assert.Contains("[button] Instagib thief\n[button] {Weapon box}\n[label] Instagib rifle", ivan.lastScreen);
+					Assert.DoesNotContain("[button] Thief\n", ivan.lastScreen);
+					ivan.send("click OK");
+					NetPlayer ivanNP = null;
+					Assert.True(World.runUntil(() => (ivanNP = NetPlayer.players.Find(p => p.profile.username == "ivan")) != null && ivanNP.hp > 1f && me.hp > 1f, 2000));
+					Assert.Equal("Instagib rifle", me.weapon.settings.name_en);
+
+					// one shot, one kill
+					ServerTests.walkTo(ivanNP.actor.transform.position + new Vector3(0f, 0f, -6f));
+					ServerTests.shoot(ivanNP);
+					Assert.True(World.runUntil(() => ivanNP.hp <= 1f, 50));
+				}
+			}
 		}
 
 		[Fact]
