@@ -1081,6 +1081,7 @@ namespace OGATPlayer
 			weaponCollider.isTrigger = true;
 			LineRenderer trail = child(go, "bulletTrail").AddComponent<LineRenderer>();
 			Transform blood = child(go, "blood").transform;
+			slenderDamageTrigger(go);
 			if (local)
 			{
 				// the soccer kick zone in front of the player
@@ -1118,6 +1119,25 @@ namespace OGATPlayer
 				rp.mat_thief_outline = new Material((Shader)null);
 			}
 			return go;
+		}
+
+		// the Faceless' reach in the Slender mode (SL), a trigger child of the body on the Default layer (the level's
+		// triggers look for actors only): his presence hurts a human within 5 m, a human's torch on him as far as
+		// the torch ray goes (15 m); the collider switches itself off in the other modes
+		static void slenderDamageTrigger(GameObject body)
+		{
+			GameObject go = child(body, "SlenderDamageTrigger");
+			SphereCollider reach = go.AddComponent<SphereCollider>();
+			reach.isTrigger = true;
+			reach.radius = 15f;
+			SlenderDamageTrigger sdt = go.AddComponent<SlenderDamageTrigger>();
+			sdt.areaDmgByDistance = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(5f, 0f));
+			sdt.torchDmgByDistance = new AnimationCurve(new Keyframe(0f, 1f), new Keyframe(15f, 0f));
+			sdt.layerMask = LayerMask.GetMask("Default", "actors");
+			sdt.noiseSrc = go.AddComponent<AudioSource>();
+			sdt.noiseSrc.clip = clip("slender_noise");
+			sdt.heartBeatSrc = go.AddComponent<AudioSource>();
+			sdt.heartBeatSrc.clip = clip("heartbeat");
 		}
 	}
 }

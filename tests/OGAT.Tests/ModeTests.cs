@@ -452,6 +452,38 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
+		public void SL_TheFacelessHurtsWhoTorchesOrNearsHimAndHidesWhenUnlit()
+		{
+			Peer bob;
+			NetPlayer bobNP = withBob("Room SL", "Fun", "Faceless [SL]", out bob);
+			Assert.True(bob.waitForState("InGame", 20));
+			Vector3 faceless = bobNP.actor.transform.position;
+			float full = me.hp;
+
+			// 8 m south of him his presence does not reach, but the human's torch (on since the spawn) on him hurts and
+			// keeps him from hiding
+			ServerTests.walkTo(faceless + new Vector3(0f, 0f, -8f));
+			aim(faceless);
+			Assert.True(bob.waitUntil(() => me.hp < full - 5f, 10));
+			bob.send("press Mouse1");
+			Assert.False(World.runUntil(() => bobNP.useInvisibleMat, 100));
+
+			// the torch off (right click): his right click turns him invisible to the others, and so he hurts nobody
+			Input.PressMouse(1);
+			Assert.True(World.runUntil(() => !me.localPlayer.spotlightEnabled, 10));
+			bob.send("press Mouse1");
+			Assert.True(World.runUntil(() => bobNP.useInvisibleMat, 100));
+			float hp = me.hp;
+			ServerTests.walkTo(faceless + new Vector3(0f, 0f, -1.5f));
+			Assert.Equal(hp, me.hp);
+
+			// visible again, close by: the human dies of it
+			bob.send("press Mouse1");
+			Assert.True(World.runUntil(() => !bobNP.useInvisibleMat && me.deaths == 1, 300));
+			Assert.Equal(1, bobNP.kills);
+		}
+
+		[Fact]
 		public void RAC_ALapTimeBecomesTheBestTimeAndTheClockEndsTheRace()
 		{
 			lobby("paula", premium, "Fun", "Racing [RAC]");
