@@ -225,7 +225,7 @@ namespace RENNOTIA.OGAT
         }
         
         // Only the target of the attack will listen to the sound for this to be realistic
-        if (NetPlayer.myNetPlayer.team == 1) 
+        if (NetPlayer.myNetPlayer == null || NetPlayer.myNetPlayer.team == 1) 
         {
           if (netPlayer != NetPlayer.myNetPlayer)
           {
