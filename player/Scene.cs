@@ -346,6 +346,7 @@ namespace OGATPlayer
 			GameObject lapTimes = uiObject(canvas, "panel_lapTimes");
 			lapTimes.SetActive(false);
 			((Mode_RAC)game.gameModes[19]).panel_lapTimes = lapTimes.AddComponent<Image>();
+			lapTimesBoard(lapTimes);
 
 			// what the modes' inspectors hold: the dropped bomb, the carried flags, the soccer options
 			levelSfx = audioSFX;
@@ -538,6 +539,9 @@ namespace OGATPlayer
 					for (int i = 0; i < 8; i++)
 						trigger(new GameObject("SlenderSheet " + (i + 1)), new Vector3(2f, 2f, 2f), new Vector3(-14f + 4f * i, 0f, 0f)).AddComponent<SlenderSheet>().UID = i + 1;
 					break;
+				case "RAC":
+					raceTrack();
+					break;
 			}
 		}
 
@@ -551,6 +555,42 @@ namespace OGATPlayer
 			box.size = size;
 			box.isTrigger = true;
 			return go;
+		}
+
+		// the race: a car for each player slot on the grid over the blue spawns and on east of them, and a closed
+		// chain of checkpoints north of it, the start line first. Cars here drive only straight on, so a lap
+		// goes out through the middle to the turn and back over the start line in reverse.
+		static void raceTrack()
+		{
+			for (int i = 0; i < 8; i++)
+				car("Car" + (i + 1), new Vector3(-20f + 4f * i, 0.5f, -20f)).transform.Find("DriverTrigger").GetComponent<BoxCollider>().size = new Vector3(3f, 4f, 6f);
+			RacingCheckpoint start = checkpoint("Checkpoint start", -16f);
+			RacingCheckpoint middle = checkpoint("Checkpoint middle", -6f);
+			RacingCheckpoint turn = checkpoint("Checkpoint turn", 4f);
+			start.isFirst = true;
+			start.previousCheckpoint = turn;
+			middle.previousCheckpoint = start;
+			turn.previousCheckpoint = middle;
+			// armed: the cars stand behind the start line, so the middle counts first
+			start.passed = true;
+		}
+
+		// a checkpoint across every lane of the grid
+		static RacingCheckpoint checkpoint(string name, float z)
+		{
+			GameObject go = trigger(new GameObject(name), new Vector3(34f, 4f, 1f), new Vector3(-6f, 0f, z));
+			go.AddComponent<MeshRenderer>();
+			return go.AddComponent<RacingCheckpoint>();
+		}
+
+		// the race's lap board: the last lap and a line for each player a server can hold
+		static void lapTimesBoard(GameObject panel)
+		{
+			LapTimes board = panel.AddComponent<LapTimes>();
+			board.text_lastLap = uiObject(panel, "text_lastLap").AddComponent<Text>();
+			board.text_time = new Text[12];
+			for (int i = 0; i < board.text_time.Length; i++)
+				board.text_time[i] = uiObject(panel, "text_time " + (i + 1)).AddComponent<Text>();
 		}
 
 		static void ctfFlag(CTF_Flag.Team team, string uid, Vector3 pos)
@@ -730,13 +770,16 @@ namespace OGATPlayer
 
 		// a car, its driver's door a box over the blue spawns: it drives straight on (nothing turns it in
 		// this world), with no springs to lift it
-		static void car(string name, Vector3 pos)
+		static GameObject car(string name, Vector3 pos)
 		{
 			GameObject go = new GameObject(name);
 			go.SetActive(false);
 			Rigidbody body = go.AddComponent<Rigidbody>();
 			body.mass = 100f;
-			go.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
+			// the body's collider two levels below the car, on the actors layer (where RacingCheckpoint looks)
+			GameObject hull = child(child(go, "model"), "collider");
+			hull.layer = LayerMask.NameToLayer("actors");
+			hull.AddComponent<BoxCollider>().size = new Vector3(2f, 1f, 4f);
 			RENNOTIA.OGAT.Car.Car c = go.AddComponent<RENNOTIA.OGAT.Car.Car>();
 			c.settings.maxEngineTorque = 1000f;
 			c.settings.maxBrakeForce = 1000f;
@@ -767,6 +810,7 @@ namespace OGATPlayer
 			door.AddComponent<RENNOTIA.OGAT.Car.CarDriverTrigger>().car = c;
 			go.transform.position = pos;
 			go.SetActive(true);
+			return go;
 		}
 
 		static RENNOTIA.OGAT.Car.Tyre tyre(GameObject car, RENNOTIA.OGAT.Car.Car c, RENNOTIA.OGAT.Car.TyreSettings settings, string name, Vector3 localPos)

@@ -451,21 +451,58 @@ namespace OGAT.Tests
 			Assert.Equal(1, game.match.nWin_blue.val);
 		}
 
+		/// <summary>The car driven with a held key (W on, S back in reverse) until done.</summary>
+		static void drive(KeyCode key, Func<bool> done)
+		{
+			Input.SetHeld(key, true);
+			Assert.True(World.runUntil(done, 2000));
+			Input.SetHeld(key, false);
+		}
+
 		[Fact]
-		public void RAC_ALapTimeBecomesTheBestTimeAndTheClockEndsTheRace()
+		public void RAC_LapsDrivenThroughTheCheckpointsInOrderAreTimedAndCounted()
 		{
 			lobby("paula", premium, "Fun", "Racing [RAC]");
 			ServerTests.startMatch();
 			Assert.True(World.runUntil(() => GUIHost.Has("Race!"), 50));
 			Assert.Equal(900f, game.match.matchLength.val);
 
-			// the first checkpoint reports a finished lap as its car's driver: a best time for everyone, a lap counted
-			Server.sendGameMsgToServer(me, "LapTime", "42.5", string.Empty, string.Empty);
-			Assert.Equal(42.5f, me.getProperty("LapTime", -1f));
+			// E at the door of the nearest car on the grid gets the player in
+			RENNOTIA.OGAT.Car.Car car = null;
+			foreach (RENNOTIA.OGAT.Car.Car c in UnityEngine.Object.FindObjectsOfType<RENNOTIA.OGAT.Car.Car>())
+				if (car == null || Vector3.Distance(c.transform.position, me.actor.transform.position) < Vector3.Distance(car.transform.position, me.actor.transform.position)) car = c;
+			ServerTests.walkTo(car.transform.position);
+			action();
+			Assert.True(World.runUntil(() => me.car == car, 50));
+			RacingCheckpoint start = GameObject.Find("Checkpoint start").GetComponent<RacingCheckpoint>();
+			Func<bool> behindStart = () => car.transform.position.z < pos("Checkpoint start").z - 3f;
+			Action lap = () =>
+			{
+				drive(KeyCode.W, () => car.transform.position.z > pos("Checkpoint turn").z + 3f);
+				drive(KeyCode.S, behindStart);
+			};
+
+			// out to the middle and back over the start line, the turn skipped: nothing counts
+			drive(KeyCode.W, () => car.transform.position.z > pos("Checkpoint middle").z + 3f);
+			drive(KeyCode.S, behindStart);
+			Assert.Equal(0f, me.getProperty("nLaps", 0f));
+			Assert.Equal(-1f, me.getProperty("LapTime", -1f));
+
+			// a lap through the turn: the server's best time, in the Last lap and on the board
+			lap();
 			Assert.Equal(1f, me.getProperty("nLaps", 0f));
-			Server.sendGameMsgToServer(me, "LapTime", "50", string.Empty, string.Empty);
-			Assert.Equal(42.5f, me.getProperty("LapTime", -1f));
+			float first = start.lapTime;
+			Assert.Equal(first, me.getProperty("LapTime", -1f));
+			Engine.RunFrames(60);
+			LapTimes board = UnityEngine.Object.FindObjectOfType<LapTimes>();
+			Assert.Equal(string.Format("{0:00.000} Last lap", first), board.text_lastLap.text);
+			Assert.Contains(string.Format("{0:00.000} paula", first), board.text_time[0].text);
+
+			// the second lap counts too, and (timed from the first) is the new best
+			lap();
 			Assert.Equal(2f, me.getProperty("nLaps", 0f));
+			Assert.True(start.lapTime < first);
+			Assert.Equal(start.lapTime, me.getProperty("LapTime", -1f));
 
 			// the last seconds of the clock (as the admin's /abort leaves them): the race ends (red is named winner)
 			game.countdown.val = 1f;
