@@ -363,13 +363,13 @@ namespace OGAT.Tests
 					Assert.DoesNotContain("[button] Thief\n", ivan.lastScreen);
 					ivan.send("click OK");
 					NetPlayer ivanNP = null;
-					Assert.True(World.runUntil(() => (ivanNP = NetPlayer.players.Find(p => p.profile.username == "ivan")) != null && ivanNP.hp > 1f && me.hp > 1f, 2000));
+					Assert.True(ivan.waitUntil(() => (ivanNP = NetPlayer.players.Find(p => p.profile.username == "ivan")) != null && ivanNP.hp > 1f && me.hp > 1f, 20));
 					Assert.Equal("Instagib rifle", me.weapon.settings.name_en);
 
 					// one shot, one kill
 					ServerTests.walkTo(ivanNP.actor.transform.position + new Vector3(0f, 0f, -6f));
 					ServerTests.shoot(ivanNP);
-					Assert.True(World.runUntil(() => ivanNP.hp <= 1f, 50));
+					Assert.True(ivan.waitUntil(() => ivanNP.hp <= 1f, 10));
 				}
 			}
 		}
@@ -565,14 +565,14 @@ namespace OGAT.Tests
 			Input.PressMouse(1);
 			Assert.True(World.runUntil(() => !me.localPlayer.spotlightEnabled, 10));
 			bob.send("press Mouse1");
-			Assert.True(World.runUntil(() => bobNP.useInvisibleMat, 100));
+			Assert.True(bob.waitUntil(() => bobNP.useInvisibleMat, 10));
 			float hp = me.hp;
 			ServerTests.walkTo(faceless + new Vector3(0f, 0f, -1.5f));
 			Assert.Equal(hp, me.hp);
 
 			// visible again, close by: the human dies of it
 			bob.send("press Mouse1");
-			Assert.True(World.runUntil(() => !bobNP.useInvisibleMat && me.deaths == 1, 300));
+			Assert.True(bob.waitUntil(() => !bobNP.useInvisibleMat && me.deaths == 1, 20));
 			Assert.Equal(1, bobNP.kills);
 		}
 
