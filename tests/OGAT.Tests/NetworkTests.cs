@@ -103,7 +103,7 @@ namespace OGAT.Tests
 		}
 
 		// the peer: sign in, server list, the host's line
-		static void findHost(Peer peer, string nickname, string serverName)
+		internal static void findHost(Peer peer, string nickname, string serverName)
 		{
 			Assert.True(peer.signIn(nickname), peer.lastScreen);
 			peer.send("ui btn_serverList");

@@ -553,9 +553,7 @@ namespace OGAT.Tests
 				World.start(svc, dedicatedIni(svc, 12));
 				using (Peer bob = new Peer(svc))
 				{
-					Assert.True(bob.signIn("bob"));
-					bob.send("ui btn_serverList");
-					Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("RP server"), 30));
+					NetworkTests.findHost(bob, "bob", "RP server");
 					bob.send("click {Server list item}");
 					Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Rifle"), 60), bob.lastScreen);
 					Mode_RP_Base mode = (Mode_RP_Base)Game.instance.gameMode;
@@ -689,9 +687,7 @@ namespace OGAT.Tests
 			using (Peer bob = new Peer(svc))
 			{
 				// bob is there when the role-play match starts; alice, in this world, comes in later and joins it
-				Assert.True(bob.signIn("bob"));
-				bob.send("ui btn_serverList");
-				Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("RP server"), 30));
+				NetworkTests.findHost(bob, "bob", "RP server");
 				bob.send("click {Server list item}");
 				Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Rifle"), 60), bob.lastScreen);
 				signIn(svc, "alice");
@@ -743,9 +739,7 @@ namespace OGAT.Tests
 				using (Peer bob = new Peer(svc))
 				{
 					// bob comes in during the match: he watches, and may join
-					Assert.True(bob.signIn("bob"));
-					bob.send("ui btn_serverList");
-					Assert.True(bob.waitUntil(() => bob.lastScreen.Contains("Alice room"), 30));
+					NetworkTests.findHost(bob, "bob", "Alice room");
 					bob.send("click {Server list item}");
 					Assert.True(bob.waitUntil(() => bob.state == "InGame" && bob.lastScreen.Contains("Spectator mode"), 60), bob.lastScreen);
 					NetPlayer b = NetPlayer.players.Find(p => p.profile.username == "bob");
