@@ -42,11 +42,16 @@ namespace OGAT.Tests
 		}
 
 		/// <summary>Single player (the training server) and its lobby's "Start match!": ends in the match, alive.</summary>
-		static void singlePlayerMatch()
+		static void singlePlayerMatch(bool asThief = false)
 		{
 			GameObject sp = GameObject.Find("btn_singlePlayer");
 			UIHost.Enter(sp);
 			UIHost.Click(sp);
+			if (asThief)
+			{
+				Assert.True(World.click("Switch team"));
+				Assert.True(World.runUntil(() => me.team == 1, 100));
+			}
 			Assert.True(World.click("Start match!", 1000));
 			Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
 		}
@@ -464,13 +469,7 @@ namespace OGAT.Tests
 			using (Services svc = new Services())
 			{
 				signIn(svc, "alice");
-				GameObject sp = GameObject.Find("btn_singlePlayer");
-				UIHost.Enter(sp);
-				UIHost.Click(sp);
-				Assert.True(World.click("Switch team"));
-				Assert.True(World.runUntil(() => me.team == 1, 100));
-				Assert.True(World.click("Start match!", 1000));
-				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
+				singlePlayerMatch(true);
 				Assert.Equal("Knife", me.weapon.ToString());
 
 				// a stab at the air: the swing, nothing hit
@@ -501,13 +500,7 @@ namespace OGAT.Tests
 				// a second start as a thief: the window takes most of the pace
 				World.start(svc, dataDir: data);
 				toNews();
-				GameObject sp = GameObject.Find("btn_singlePlayer");
-				UIHost.Enter(sp);
-				UIHost.Click(sp);
-				Assert.True(World.click("Switch team"));
-				Assert.True(World.runUntil(() => me.team == 1, 100));
-				Assert.True(World.click("Start match!", 1000));
-				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f && me.localPlayer != null, 1000));
+				singlePlayerMatch(true);
 				Assert.Equal("Thief", me.playerClass.className);
 				open = eastward(-16f);
 				float window = eastward(-12f);
@@ -725,14 +718,7 @@ namespace OGAT.Tests
 			{
 				// alice hosts a game from the server list and starts the match alone
 				signIn(svc, "alice");
-				PlayerPrefs.SetInt("use_upnp", 0);
-				GameObject sl = GameObject.Find("btn_serverList");
-				UIHost.Enter(sl);
-				UIHost.Click(sl);
-				Assert.True(World.click("Host a new game"));
-				Assert.True(World.runUntil(() => World.state() == "CreateServer" && GUIHost.Has("Host game")));
-				GUIHost.Type("0", "Alice room");
-				Assert.True(World.click("Host game"));
+				ServerTests.hostGame("Alice room");
 				Assert.True(World.click("Start match!", 1000));
 				Assert.True(World.runUntil(() => World.state() == "InGame" && me.hp > 1f, 1000));
 
