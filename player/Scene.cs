@@ -333,6 +333,7 @@ namespace OGATPlayer
 			PlayerWeapon rifle = weapon("WPN_1 Rifle", PlayerWeapon.WeaponType.RIFLE, PlayerWeapon.EquipSlot.PRIMARY_WPN, mag1, 25f, 0.1f, true);
 			PlayerWeapon pistol = weapon("WPN_2 Pistol", PlayerWeapon.WeaponType.GUN, PlayerWeapon.EquipSlot.SECONDARY_WPN, mag2, 20f, 0.3f, false);
 			PlayerWeapon knife = weapon("WPN_3 Knife", PlayerWeapon.WeaponType.KNIFE, PlayerWeapon.EquipSlot.PRIMARY_WPN, null, 50f, 0.5f, false);
+			knife.showOutOfBulletsMsg = false;
 			ConsumableType medkit = consumable("CONS_1 Medkit", "Medkit", 50);
 			resource("RES_1 Wood", "Wood");
 			groundItems = new Transform[] { groundItem("WPN_1 Rifle", rifle, null), groundItem("WPN_2 Pistol", pistol, null),
@@ -765,6 +766,8 @@ namespace OGATPlayer
 			for (int i = 0; i < layers.Length; i++)
 			{
 				GameObject go = child(mode.gameObject, "Layer " + layers[i]);
+				// a tile stands at its grid indices under its layer, and grid (50, 50) is the world's origin
+				go.transform.position = new Vector3(-50f, 0f, -50f);
 				MapLayer layer = go.AddComponent<MapLayer>();
 				layer.id = i;
 				layer.saveStreamName = layers[i].ToLowerInvariant();

@@ -518,8 +518,9 @@ namespace UnityEngine
 			}
 			var before = new HashSet<Pair>(_touching);
 			var exits = new List<Pair>();
+			// as in the engine: a collider destroyed or switched off inside a trigger sends no exit
 			foreach (Pair p in _touching)
-				if (!nowSet.Contains(p)) exits.Add(p);
+				if (!nowSet.Contains(p) && index.ContainsKey(p.a) && index.ContainsKey(p.b)) exits.Add(p);
 			_touching = now;
 			foreach (Pair p in now)
 			{

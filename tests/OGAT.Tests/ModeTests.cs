@@ -183,7 +183,16 @@ namespace OGAT.Tests
 		[Fact]
 		public void IG_AKillReachesTheKillTarget()
 		{
-			killRace("Room IG", "Competitive", "Instagib [IG]");
+			// started from the lobby, both teams spawn as the class the mode offers: the instagib rifle kills at a shot
+			Peer bob;
+			NetPlayer bobNP = withBob("Room IG", "Competitive", "Instagib [IG]", out bob);
+			Assert.Equal("Instagib rifle", me.weapon.settings.name_en);
+			Assert.Equal("Instagib rifle", bobNP.weapon.settings.name_en);
+			Assert.True(bob.waitFor("Reach 1 kills to win the match", 10));
+			ServerTests.walkTo(bobNP.actor.transform.position + new Vector3(0f, 0f, -6f));
+			ServerTests.shoot(bobNP);
+			Assert.True(World.runUntil(() => bobNP.hp <= 1f, 50));
+			results(true);
 		}
 
 		[Fact]
@@ -309,29 +318,54 @@ namespace OGAT.Tests
 		[Fact]
 		public void MAP_TilesPlacedAndDeletedByAnEditorReachEveryone()
 		{
-			// the map editor's dedicated server, its match on at once; eddie edits, this world (alice) looks on
+			// the map editor's dedicated server, its match on at once; eddie edits, this world (alice) comes in later
 			using (Peer server = new Peer(_accounts.svc, dedicatedIni(8), dedicated: true))
 			{
 				_accounts.signIn("alice");
-				joinModes(server, 8);
-				Assert.True(World.click("OK"));
-				MapLayer misc = GameObject.Find("Layer MISC").GetComponent<MapLayer>();
-				Func<int> tiles = () => { int n = 0; for (int i = 0; i < 10000; i++) if (misc.getTile(i / 100, i % 100).prefabIndex == 1) n++; return n; };
 				using (Peer eddie = peerJoinsModes("eddie", 8))
 				{
 					// the editor's class only: the build tool and a pistol
 					Assert.Contains("[button] Builder\n[button] {Weapon box}\n[label] Build tool\n[button] {Weapon box}\n[label] Pistol", eddie.lastScreen);
 					eddie.send("click OK");
 
-					// Build, the Misc layer, its second tile; two tiles placed, the second deleted
+					// Build, the Misc layer, its second tile; two tiles placed
 					eddie.send("click Build");
 					Assert.True(eddie.waitFor("[label] Layers", 20), eddie.lastScreen);
 					eddie.send("click Misc");
 					eddie.send("click {tile}");
 					foreach (string command in new[] { "mouse 300 300", "press Mouse0", "mouse 400 300", "press Mouse0" }) eddie.send(command);
-					Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
+
+					// alice joins the running match: the server sends her the map as it stands
+					joinModes(server, 8);
+					Assert.True(World.click("OK"));
+					MapLayer misc = GameObject.Find("Layer MISC").GetComponent<MapLayer>();
+					Func<int> tiles = () => { int n = 0; for (int i = 0; i < 10000; i++) if (misc.getTile(i / 100, i % 100).prefabIndex == 1) n++; return n; };
+					Assert.True(eddie.waitUntil(() => tiles() == 2, 40));
+
+					// a tile placed and deleted after she came
+					foreach (string command in new[] { "mouse 500 300", "press Mouse0" }) eddie.send(command);
+					Assert.True(eddie.waitUntil(() => tiles() == 3, 20));
 					eddie.send("press Mouse1");
-					Assert.True(eddie.waitUntil(() => tiles() == 1, 20));
+					Assert.True(eddie.waitUntil(() => tiles() == 2, 20));
+
+					// alice builds: a click over the tool panel places nothing, a click on the map places the tile at the ghost
+					Assert.True(World.click("Build"));
+					Assert.True(World.click("Misc", 50));
+					Assert.True(World.click("{tile}", 50));
+					Mode_MAP map = (Mode_MAP)game.gameMode;
+					Input.SetMousePosition(new Vector3(1150f, 300f, 0f));
+					Engine.RunFrames(3);
+					Vector3 panelCell = map.ghost.position + new Vector3(50f, 0f, 50f);
+					Input.PressMouse(0);
+					Engine.RunFrames(3);
+					Input.SetMousePosition(new Vector3(640f, 200f, 0f));
+					Engine.RunFrames(3);
+					Input.PressMouse(0);
+					Assert.True(eddie.waitUntil(() => tiles() == 3, 20));
+					Assert.Equal(-1, misc.getTile((int)panelCell.x, (int)panelCell.z).prefabIndex);
+					Vector3 ghost = map.ghost.position;
+					Vector3 placed = misc.getTile((int)ghost.x + 50, (int)ghost.z + 50).tile.position;
+					Assert.Equal(new Vector2(ghost.x, ghost.z), new Vector2(placed.x, placed.z));
 				}
 
 				// alice leaves the server

@@ -340,6 +340,8 @@ namespace OGAT.Tests
 			bob.send("click OK");
 			Assert.True(World.runUntil(() => bobNP.nRespawns.val == 1, 500));
 			Assert.True(bob.waitFor("Steal the Golden statue", 10));
+			// his body came after the level: it takes his class's model at the spawn
+			Assert.StartsWith("Model_Thief", bobNP.remotePlayer.playerSkinnedMesh.transform.parent.name);
 
 			// he leaves: the thieves' team is empty, the match ends for the guards
 			bob.send("press Escape");

@@ -118,10 +118,10 @@ public class Game : MonoBehaviour {
 		gameModes[oldMode].gm_onDestroy();
 		gameModes[oldMode].gameObject.SetActive(false);
 		gameModes[newMode].gameObject.SetActive(true);
-		gameMode.gm_onInit();
 		if(!Config.dedicated_server_active){
 			Camera.main.rect = new Rect(0, 0, 1, 1);
 		}
+		gameMode.gm_onInit();
 		
 		// Every mode change is pushed to clients and re-advertised to the master server.
 		Server.do_sendMatchInfo();

@@ -321,6 +321,14 @@ namespace RENNOTIA.OGAT
 
 		
 		/// <summary>
+		/// A player who joins the match gets the map as it stands.
+		/// </summary>
+		public override void S_onPlayerJoinMatch(NetPlayer newPlayer)
+		{
+			StartCoroutine(sendMap(newPlayer));
+		}
+
+		/// <summary>
 		/// A tile placed or deleted by an editing player goes to everyone (the server's own handler
 		/// included), in the form the client handlers read.
 		/// </summary>

@@ -1101,8 +1101,10 @@ namespace RENNOTIA.OGAT {
 			np.spawnPointIndex.val = spawnIndex;
 			np.nRespawns.val++;
 			np.respawnCountdown = 0f;
+			_offeredClass(np);
 			np.hp = np.maxHP;
 			np.createWeaponArray();
+			np.loadCharacterModel();
 			for (int w = 0; w < 5; w++) if (np.getWeaponByIndex(w) != null) np.getWeaponByIndex(w).fullMagazine();
 			if (Network.isServer && !(game.gameMode is Mode_RP_Base)) {
 				_S_giveSpareMagazines(np);
@@ -1119,6 +1121,22 @@ namespace RENNOTIA.OGAT {
 				return;
 			}
 			np.setSpawnPos(sp.transform.position);
+		}
+		
+		/// <summary>
+		/// A class the running mode doesn't offer gives way to the first of the team's classes that it does
+		/// (ClassSelection's rule), the same on every machine.
+		/// </summary>
+		void _offeredClass(NetPlayer np) {
+			string mode = game.gameMode.config.modeNameShort;
+			if (System.Array.IndexOf(np.playerClass.modes, mode) >= 0) {
+				return;
+			}
+			PlayerClass[] classes = np.team == 0 ? game.prefab_blueClasses : game.prefab_redClasses;
+			int n = System.Array.FindIndex(classes, pc => System.Array.IndexOf(pc.modes, mode) >= 0);
+			if (n >= 0) {
+				np.setClassIndex(n, 0);
+			}
 		}
 		
 		/// <summary>
