@@ -196,10 +196,11 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
-		public void gTDM_ATieAtTheEndOfTheClockGoesToAGoldenKill()
+		public void gTDM_ATieAtTheEndOfTheClockGoesToAGoldenKillAndAfterTheSwapEachSpawnsInAClassHisAccountMayTake()
 		{
 			Peer bob;
 			NetPlayer bobNP = withBob("Room gTDM", "Competitive", "Guards - Team deathmatch [gTDM]", out bob);
+			Assert.Equal("Guard", bobNP.playerClass.className);
 			Mode_TDM tdm = (Mode_TDM)game.gameMode;
 
 			// the clock runs out at 0-0: golden kill, no more time limit
@@ -213,6 +214,13 @@ namespace OGAT.Tests
 			kill(bobNP);
 			results(true);
 			Assert.Equal(1, tdm.kills_blue);
+
+			// the teams swapped, the unpaid bob keeps his class index: the blue class there is the supporters' sniper
+			Assert.True(World.runUntil(() => World.state() == "Lobby" && bobNP.team == 0 && bobNP.nRespawns.val == 0, (Config.resultsTime + 1) * 50));
+			ServerTests.startMatch();
+			Assert.True(World.runUntil(() => bobNP.nRespawns.val == 1, 1000));
+			Assert.Equal("Guard", bobNP.playerClass.className);
+			Assert.Equal(100f, bobNP.hp);
 		}
 
 		// ---- modes the lobby does not offer: a dedicated server (settings.ini's dedicated_gamemode) runs them ----

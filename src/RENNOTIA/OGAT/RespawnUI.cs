@@ -51,6 +51,7 @@ namespace RENNOTIA.OGAT
 			// only counts once the countdown has reached zero.
 			if (Input.anyKeyDown && ! Input.GetKeyDown(KeyCode.C) && NetPlayer.myNetPlayer.respawnCountdown <= 0f)
 			{
+				Server.setClassIndex(NetPlayer.myNetPlayer, Game.instance.state_inGame.classSelection.selectedClassIndex, Game.instance.state_inGame.classSelection.selectedSkinIndex);
 				Server.sendGameMsgToServer(NetPlayer.myNetPlayer, "_RespawnMe", string.Empty, string.Empty, string.Empty);
 				// Disabling stops both Update and OnGUI, so the request is sent once per death.
 				enabled = false;

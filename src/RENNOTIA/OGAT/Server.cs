@@ -1124,16 +1124,17 @@ namespace RENNOTIA.OGAT {
 		}
 		
 		/// <summary>
-		/// A class the running mode doesn't offer gives way to the first of the team's classes that it does
-		/// (ClassSelection's rule), the same on every machine.
+		/// A class the running mode doesn't offer, or the player's account may not take, gives way to the first
+		/// of the team's classes that is both (ClassSelection's rule), the same on every machine.
 		/// </summary>
 		void _offeredClass(NetPlayer np) {
 			string mode = game.gameMode.config.modeNameShort;
-			if (System.Array.IndexOf(np.playerClass.modes, mode) >= 0) {
+			System.Predicate<PlayerClass> offered = pc => System.Array.IndexOf(pc.modes, mode) >= 0 && pc.isValidForAccount(np);
+			if (offered(np.playerClass)) {
 				return;
 			}
 			PlayerClass[] classes = np.team == 0 ? game.prefab_blueClasses : game.prefab_redClasses;
-			int n = System.Array.FindIndex(classes, pc => System.Array.IndexOf(pc.modes, mode) >= 0);
+			int n = System.Array.FindIndex(classes, offered);
 			if (n >= 0) {
 				np.setClassIndex(n, 0);
 			}
