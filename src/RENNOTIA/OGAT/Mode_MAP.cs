@@ -408,6 +408,7 @@ namespace RENNOTIA.OGAT
 					layer_nature.clear();
 					layer_misc.clear();
 					layer_gameplay.clear();
+					layer_furniture.clear();
 				}
 			}
 			else if (msgType == "mapEnd")
@@ -417,6 +418,7 @@ namespace RENNOTIA.OGAT
 				layer_nature.combineAll();
 				layer_misc.combineAll();
 				layer_gameplay.combineAll();
+				layer_furniture.combineAll();
 			}
 			else
 			{
