@@ -135,6 +135,9 @@ namespace OGAT.Tests
 			Assert.True(World.click(modeButton));
 			Assert.True(World.runUntil(() => modeButton.EndsWith("[" + game.gameMode.config.modeNameShort + "]"), 10));
 			Assert.True(World.click("OK"));
+			// the host's options are kept from his last lobby (a Faceless match turns the team swap off)
+			Engine.RunFrames(2);
+			if (GUIHost.Controls.Exists(c => c.Text == "Auto team swap" && c.Style == "Toggle OFF")) Assert.True(World.click("Auto team swap"));
 			NetPlayer bobNP = _accounts.joinBob(room, out bob);
 			Assert.True(World.runUntil(() => bobNP.team == 1, 500));
 			ServerTests.startMatch();
