@@ -274,12 +274,13 @@ namespace OGATPlayer
 			classSelection.enabled = false;
 			art(classSelection);
 			inGameGO.AddComponent<MatchObjectiveUI>();
-			RespawnUI respawnUI = inGameGO.AddComponent<RespawnUI>();
+			// RespawnUI and InventoryUI check the state themselves and close on a level load: they sit on the Game object, which stays active
+			RespawnUI respawnUI = root.AddComponent<RespawnUI>();
 			respawnUI.enabled = false;
 			respawnUI.killerPhoto = killerCamera.cam.targetTexture;
 			art(respawnUI);
 			inGameGO.AddComponent<KillerUI>().enabled = false;
-			inGameGO.AddComponent<InventoryUI>().enabledGamemodes = new string[] { "RP", "sbTDM" };
+			root.AddComponent<InventoryUI>().enabledGamemodes = new string[] { "RP", "sbTDM" };
 			inGameGO.AddComponent<EquipPanel>();
 			art(inGameGO.AddComponent<MapUI>());
 			St.InGame inGame = game.state_inGame;

@@ -199,7 +199,7 @@ namespace OGAT.Tests
 		}
 
 		[Fact]
-		public void gTDM_ATieAtTheEndOfTheClockGoesToAGoldenKillAndAfterTheSwapEachSpawnsInAClassHisAccountMayTake()
+		public void gTDM_ATieAtTheEndOfTheClockGoesToAGoldenKillAndAfterTheSwapEachSpawnsInAClassHisAccountMayTakeWithNoDeathMessageLeft()
 		{
 			Peer bob;
 			NetPlayer bobNP = withBob("Room gTDM", "Competitive", "Guards - Team deathmatch [gTDM]", out bob);
@@ -224,6 +224,11 @@ namespace OGAT.Tests
 			Assert.True(World.runUntil(() => bobNP.nRespawns.val == 1, 1000));
 			Assert.Equal("Guard", bobNP.playerClass.className);
 			Assert.Equal(100f, bobNP.hp);
+			// killed by the kill that ended match 1, bob has no death message in match 2, and a key does not respawn him
+			Assert.True(bob.waitForState("InGame", 10));
+			Assert.DoesNotContain("Respawn in", bob.lastScreen);
+			bob.send("press Space");
+			Assert.False(World.runUntil(() => bobNP.nRespawns.val > 1, 100));
 		}
 
 		// ---- modes the lobby does not offer: a dedicated server (settings.ini's dedicated_gamemode) runs them ----

@@ -319,7 +319,7 @@ namespace OGAT.Tests
 				Assert.Equal(0, me.getClassIndex());
 				Assert.Equal("Grenade (3)", me.getWeaponByIndex(3).ToString());
 				Assert.Equal(-20f, pos.z, 1);
-				Assert.False(Game.instance.state_inGame.GetComponent<RespawnUI>().enabled);
+				Assert.False(UnityEngine.Object.FindObjectOfType<RespawnUI>().enabled);
 			}
 		}
 
