@@ -322,8 +322,6 @@ namespace RENNOTIA
 						if (wpn.settings == null) {
 							continue;
 						}
-						// Consumables are written under C only, so an F section read by load is
-						// saved back as C.
 						ret += OGATMOD.GameMode.getItemID(wpn.settings.name, false) + "," + wpn.bulletsLeft.val + "|";
 					}
 				}
@@ -338,8 +336,17 @@ namespace RENNOTIA
 				if (consumables.Count != 0) {
 					ret += "C|";
 					consumables.Sort();
+					// Consumables whose name starts with F are written under F, the rest
+					// under C.
 					foreach (Consumable c in consumables) {
-						if (c.settings == null) {
+						if (c.settings == null || c.settings.name.StartsWith("F")) {
+							continue;
+						}
+						ret += OGATMOD.GameMode.getItemID(c.settings.name, false)+"|";
+					}
+					ret += "F|";
+					foreach (Consumable c in consumables) {
+						if (c.settings == null || !c.settings.name.StartsWith("F")) {
 							continue;
 						}
 						ret += OGATMOD.GameMode.getItemID(c.settings.name, false)+"|";
