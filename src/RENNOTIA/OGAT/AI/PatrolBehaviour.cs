@@ -24,9 +24,12 @@ namespace RENNOTIA.OGAT.AI
 
 		void OnEnable()
 		{
-			// Non-owners are disabled, yet the setup below still runs, including starting think.
+			// Non-owners are disabled and skip the setup below, including starting think.
 			if(! networkView.isMine)
+			{
 				enabled = false;
+				return;
+			}
 
 			_targetPOI = null;
 			GuardPOI[] pois = FindObjectsOfType(typeof(GuardPOI)) as GuardPOI[];
@@ -76,6 +79,9 @@ namespace RENNOTIA.OGAT.AI
 
 				foreach(NetPlayer np in _vision.nearPlayers)
 				{
+					if(np == null)
+						continue;
+
 					// Team 0 players are never treated as enemies.
 					if(np.team == 0)
 						continue;
@@ -160,9 +166,9 @@ namespace RENNOTIA.OGAT.AI
 				if(points == null)
 				{
 					Debug.Log("Non trovo un path per raggiungere il POI");
-					// Recursion picks a new POI and retries. This loop still runs to 5 attempts,
-					// so a failed search can chain many recursive calls.
-					_choosePOI();
+					// The target is cleared so that think picks a new POI and retries on its next tick.
+					_targetPOI = null;
+					return;
 				}
 				else
 				{
