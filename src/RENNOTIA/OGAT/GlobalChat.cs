@@ -192,10 +192,20 @@ namespace RENNOTIA.OGAT
             }
         }
 
+        readonly object _recvLock = new object();
+        Socket _receivingSocket;
+
         void _onSend(IAsyncResult result)
         {
             _clientSocket.EndSend(result);
-            askForData();
+            lock (_recvLock)
+            {
+                if (_receivingSocket != _clientSocket)
+                {
+                    _receivingSocket = _clientSocket;
+                    askForData();
+                }
+            }
         }
 
         private void askForData()
@@ -253,7 +263,7 @@ namespace RENNOTIA.OGAT
                             trimmedLine = string.Empty;
                         }
                         else if (msgType == "msg") {
-                            _chatMessages.Add(new ChatMsg("system", data[2]));
+                            lock (_chatMessages) { _chatMessages.Add(new ChatMsg("system", data[2])); }
                         }
                         else if (msgType == "fl") {
                             Debug.LogWarning("Ricevo friendlist");
@@ -325,7 +335,7 @@ namespace RENNOTIA.OGAT
 
 							string chatMsg = cut.Substring(cEnd + 1); // Chat Msg
                 
-							_chatMessages.Add (new ChatMsg(actorName, chatMsg));
+							lock (_chatMessages) { _chatMessages.Add (new ChatMsg(actorName, chatMsg)); }
                         
 						}
 						_globalChatScroll.y = 10000;
@@ -697,6 +707,7 @@ namespace RENNOTIA.OGAT
                 Utils.OpenURL(_motd_url);
             }
             GUI.enabled = true;
+            lock (_chatMessages) {
             while (_chatMessages.Count > 150) {
                 _chatMessages.RemoveAt(0);
             }
@@ -724,6 +735,7 @@ namespace RENNOTIA.OGAT
             catch (Exception ex)
             {
                 Debug.LogWarning(ex);
+            }
             }
             GUILayout.EndScrollView();
 
