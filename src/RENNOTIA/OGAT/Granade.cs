@@ -204,7 +204,11 @@ namespace RENNOTIA.OGAT
 					areaDmgTrigger.localPosition = p;
 				}
 				
+				playersInDamageArea.RemoveAll(p => p == null);
+				HashSet<NetPlayer> damagedPlayers = new HashSet<NetPlayer>();
 				foreach(NetPlayer player in  playersInDamageArea) {
+					// A player listed once per collider is damaged only once per frame.
+					if(!damagedPlayers.Add(player)) continue;
 					// Players at or below 1 hp are skipped, so damage and death are applied once
 					// per player.
 					if(player.hp<0+1) continue;
@@ -317,16 +321,16 @@ namespace RENNOTIA.OGAT
 			float time = Time.realtimeSinceStartup - _lastHitSndTime;
 			
 			// Bounce sounds closer together than pauseBeforeLaunch (0.1 s) are dropped.
-			if(time < pauseBeforeLaunch) return;
-			
-			_lastHitSndTime = Time.realtimeSinceStartup;
+			if(time >= pauseBeforeLaunch) {
+				_lastHitSndTime = Time.realtimeSinceStartup;
 
 
-			//sound and bounce
-			float force = Mathf.Lerp(0,1, coll.relativeVelocity.magnitude / 12);
-			force = Mathf.Clamp01(force);
-			
-			playSnd(snd_bounce1, force*force*0.3f);
+				//sound and bounce
+				float force = Mathf.Lerp(0,1, coll.relativeVelocity.magnitude / 12);
+				force = Mathf.Clamp01(force);
+				
+				playSnd(snd_bounce1, force*force*0.3f);
+			}
 			
 			
 			//hit stuff
