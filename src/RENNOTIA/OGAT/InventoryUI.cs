@@ -154,7 +154,7 @@ public class InventoryUI : MonoBehaviour {
 			GUI.Label(tooltipRect, string.Empty, "tooltip");
 			GUI.color = Color.white;
 			
-			if (weapon != null) {
+			if (weapon != null && weapon.settings != null) {
 				// The icon is drawn at its native pixel size, centred in the box, e.g. a 200x100
 				// icon is offset by 40.5 and 20.
 				tooltipRect.width = weapon.settings.icon.width;
