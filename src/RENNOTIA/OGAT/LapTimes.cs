@@ -25,12 +25,12 @@ namespace RENNOTIA.OGAT
 				if (f1 < 0) f1 = Mathf.Infinity;
 				if (f2 < 0) f2 = Mathf.Infinity;
 
-				// Equals is reference equality here, so two different players with the same time
-				// never compare as 0.
+				// Equals is reference equality here, so two different players are compared by
+				// time alone.
 				if (Equals(up))
 					return 0;
 
-				return f1 > f2 ? 1 : -1;
+				return f1.CompareTo(f2);
 			}
 		}
 
