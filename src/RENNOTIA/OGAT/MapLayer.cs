@@ -291,6 +291,7 @@ public class MapLayer : MonoBehaviour {
 		TileInfo tile = tiles[x,z];
 
 		tile.rotY = roty;
+		tile.tilesetIndex = tilesetIndex;
 		tile.prefabIndex = prefabID;
 
 		// destroy the prefab, if it's there

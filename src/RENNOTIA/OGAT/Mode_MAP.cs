@@ -177,7 +177,7 @@ namespace RENNOTIA.OGAT
 			{
 				string data = string.Format("{0}|{1}|{2}|{3}|{4}|{5}", 
 					layer.id, 
-					layer.currentTileset, 
+					ti.tilesetIndex, 
 					ti.prefabIndex, 
 					x - gridSize, 
 					z - gridSize, 
