@@ -23,6 +23,8 @@ namespace RENNOTIA.OGAT {
 		public bool matchEnded = false;
 		public bool blueFlagDropped = false;
 		public bool redFlagDropped = false;
+		private int blueFlagDropCount = 0;
+		private int redFlagDropCount = 0;
 
 		public NetPlayer _blueFlagCarrier;
 		public NetPlayer _redFlagCarrier;
@@ -243,12 +245,14 @@ namespace RENNOTIA.OGAT {
 		/// then left uncarried still gets a second reset broadcast.
 		/// </summary>
 		IEnumerator resetFlagDelayed(CTF_Flag flag) {
+			int drop = (flag == blueFlag) ? ++blueFlagDropCount : ++redFlagDropCount;
 			yield return new WaitForSeconds(15);
 			// The carrier may have changed during the wait; a flag that was picked up again is not
 			// reset out from under its new carrier.
-			if (flag == blueFlag && blueFlagCarrier == null) { // Double check
+			// A later drop of the same flag starts its own wait, so only the latest one resets it.
+			if (flag == blueFlag && blueFlagCarrier == null && drop == blueFlagDropCount) { // Double check
 				_sendGameMsgToAll("resetFlag", flag.UID, string.Empty, string.Empty);
-			} else if (flag == redFlag && redFlagCarrier == null) { // Double check
+			} else if (flag == redFlag && redFlagCarrier == null && drop == redFlagDropCount) { // Double check
 				_sendGameMsgToAll("resetFlag", flag.UID, string.Empty, string.Empty);
 			}
 		}
