@@ -129,9 +129,15 @@ namespace RENNOTIA.OGAT
             game.match.opt_autoTeamSwap = oldUseAutoSwap;
         }
 
+        void _dropStaleSheets()
+        {
+            if(_sheets != null && System.Array.Exists(_sheets, s => s == null))
+                _sheets = null;
+        }
+
         void _selectSheets(NetPlayer np)
         {
-            _sheets = null;
+            _dropStaleSheets();
             PlayerSheets playerSheets = new PlayerSheets();
             playerSheets.player = np;
 
@@ -379,7 +385,7 @@ namespace RENNOTIA.OGAT
             {
                 Debug.LogWarning("Receiving selected sheets");
 
-                _sheets = null;
+                _dropStaleSheets();
                 string[] uids = arg1.Split(new string[]{"|"}, System.StringSplitOptions.RemoveEmptyEntries);
                 List<int> iuids = new List<int>();
                 
@@ -396,7 +402,7 @@ namespace RENNOTIA.OGAT
                 // nasconde fogli
                 _log("Hide all sheets");
 
-                _sheets = null;
+                _dropStaleSheets();
 
                 foreach(SlenderSheet sheet in sheets)
                 {
