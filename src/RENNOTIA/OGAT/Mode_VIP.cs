@@ -105,9 +105,9 @@ namespace RENNOTIA.OGAT
 			_log("player join match");
 			_sendGameMsgToPlayer(newPlayer,"MatchStart",string.Empty, string.Empty, string.Empty);
 			
-			if (vip==null){
+			if (vip==null && newPlayer.team==0){
 				vip=newPlayer;
-				_sendGameMsgToPlayer (newPlayer,"setVIP",vip.profile.uid, string.Empty, string.Empty);
+				_sendGameMsgToAll ("setVIP",vip.profile.uid, string.Empty, string.Empty);
 				string vipInfo="You're the V.I.P.\nReach the extraction point alive!";
 				setMatchObjectiveMsg(vip,vipInfo, 10);
 				setMatchObjectiveSmallMsg(vip,vipInfo,"");
@@ -276,7 +276,7 @@ namespace RENNOTIA.OGAT
 			{
 				_drawExitArrow();	
 			}
-			else if(NetPlayer.myNetPlayer.team==0){//blue player
+			else if(NetPlayer.myNetPlayer!=null && NetPlayer.myNetPlayer.team==0){//blue player
 				_drawVIPArrow();
 			}
 		}
