@@ -84,6 +84,7 @@ public class NPCZombie : MonoBehaviour {
 		angry--;
 		Vector3 closest = Vector3.zero;
 		float lastMag = float.PositiveInfinity;
+		_nearPlayers.RemoveAll(np => np == null || np.actor == null);
 		foreach(NetPlayer p in _nearPlayers) {
 			Vector3 diff = p.actor.transform.position - rigidbody.position;
 			float nowMag = diff.magnitude;
