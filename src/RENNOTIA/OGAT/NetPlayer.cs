@@ -86,10 +86,11 @@ public class NetPlayer : MonoBehaviour, IComparable
 		if( np == null ) return 1;
 		if( this.Equals(np) ) return 0;
 		
-		float myWinRatio = 	(float)profile.nWins / (float)profile.nPlays;
-		float otherWinRatio = (float)np.profile.nWins / (float)np.profile.nPlays;
+		float myWinRatio = 	profile.nPlays > 0 ? (float)profile.nWins / (float)profile.nPlays : 0f;
+		float otherWinRatio = np.profile.nPlays > 0 ? (float)np.profile.nWins / (float)np.profile.nPlays : 0f;
 		if( myWinRatio < otherWinRatio ) return 1;
-		else return -1;
+		else if( myWinRatio > otherWinRatio ) return -1;
+		else return 0;
 	}
 	#endregion // IComparable Members
 	
