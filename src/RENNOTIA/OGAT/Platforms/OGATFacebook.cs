@@ -54,17 +54,19 @@ namespace RENNOTIA.OGAT.Platforms
 
         void OnMeComplete(FBResult result)
         {
-            // The error is only logged, and the parse below still runs.
-            if (result != null && !string.IsNullOrEmpty(result.Error))
+            // The error is logged and the parse below is skipped.
+            if (result == null || !string.IsNullOrEmpty(result.Error) || string.IsNullOrEmpty(result.Text))
             {
-                Debug.Log("FB.OnMeComplete err: " + result.Error);
+                Debug.Log("FB.OnMeComplete err: " + (result != null ? result.Error : "null result"));
+                return;
             }
             
             string resultString = result.Text;
             Dictionary<string, object> data = (Dictionary<string, object>)RENNOTIA.Util.MiniJSON.Deserialize(resultString);
 
             userID = (string)data["id"];
-            mail = (string)data["email"];
+            object mailValue;
+            mail = data.TryGetValue("email", out mailValue) ? (string)mailValue : string.Empty;
             // A key missing from the /me reply throws here.
             gender = (string)data["gender"]; //male | female
         }
