@@ -21,9 +21,9 @@ namespace RENNOTIA.OGAT {
 		}
 
 		void OnDisable() {
-			// Decrements even if the light is off now.
+			// Decrements only if the light is on now.
 			foreach(var actor in lightedActors) {
-				actor.inLight--;
+				if(light.enabled) actor.inLight--;
 			}
 			lightedActors.Clear();
 		}
