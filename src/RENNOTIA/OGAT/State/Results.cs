@@ -163,9 +163,9 @@ namespace RENNOTIA.OGAT.State
                     }
 
                     GUI.color = colTeam;
-                    // The local player's name is drawn orange instead of the team colour. This
-                    // dereferences myNetPlayer with no null check.
-                    if (mp.uid == NetPlayer.myNetPlayer.profile.uid)
+                    // The local player's name is drawn orange instead of the team colour, when a
+                    // local player exists.
+                    if (NetPlayer.myNetPlayer != null && mp.uid == NetPlayer.myNetPlayer.profile.uid)
                         GUI.color = new Color32(192,112,1,255);
 
                     string playerName = np.profile.username.Trim();
@@ -281,7 +281,7 @@ namespace RENNOTIA.OGAT.State
             GUILayout.BeginHorizontal(); 
             GUILayout.FlexibleSpace();
             // The level progression panel is left out for guest sessions.
-            if (NetPlayer.myNetPlayer.profile.public_session_token != "guest")
+            if (NetPlayer.myNetPlayer != null && NetPlayer.myNetPlayer.profile.public_session_token != "guest")
                 _drawLevelProgression();
 
             // Individual player stats
@@ -289,7 +289,7 @@ namespace RENNOTIA.OGAT.State
             // Finds the local player's match record. Without one, the statistics panel is skipped.
             foreach (MatchPlayer it in m.players)
             {
-                if (it.uid == NetPlayer.myNetPlayer.profile.uid)
+                if (NetPlayer.myNetPlayer != null && it.uid == NetPlayer.myNetPlayer.profile.uid)
                 {
                     mp_me = it;
                     break;
