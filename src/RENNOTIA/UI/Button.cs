@@ -75,6 +75,7 @@ public class Button : MonoBehaviour
 			{
 				state = State.HoverOut;
 				animHoverOut.Start();
+				clicked = false;
 			}
 			else if(clicked)
 			{
