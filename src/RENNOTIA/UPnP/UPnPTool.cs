@@ -118,6 +118,7 @@ namespace RENNOTIA.UPnP
                 if( wc == null )
                     throw new Exception( "webClient is NULL" );
                 string services = wc.DownloadString( locationURL );
+                urlBase = new Uri( locationURL.Trim() ).GetLeftPart( UriPartial.Authority );
                 // Parsing fills urlBase and routerName as a side effect; if it throws, the
                 // description is discarded and an empty string is returned.
                 _parseDescXML( services );
@@ -233,11 +234,12 @@ namespace RENNOTIA.UPnP
                     continue;
 
                 XmlNode urlBaseNode = findChildByName( node, "URLBase" );
-                urlBase = urlBaseNode.FirstChild.InnerText;
+                if( urlBaseNode != null )
+                    urlBase = urlBaseNode.FirstChild.InnerText;
                 return;
             }
-            // Reached only when the document has no root element; a root without URLBase throws a
-            // null reference instead.
+            // Reached only when the document has no root element; a root without URLBase keeps the
+            // base taken from the description's location.
             throw new Exception( "Cant't find URLBase node" );
         }
 
