@@ -168,6 +168,8 @@ namespace RENNOTIA.OGAT
             }
 
             Debug.Log("Connected to ChatServer");
+            // One receive chain per connection: each receive posts the next.
+            askForData();
             string data =
                 string.Format("/login|{0}|{1}|{2}|{3}",
                               _userProfile.username,
@@ -192,20 +194,9 @@ namespace RENNOTIA.OGAT
             }
         }
 
-        readonly object _recvLock = new object();
-        Socket _receivingSocket;
-
         void _onSend(IAsyncResult result)
         {
             _clientSocket.EndSend(result);
-            lock (_recvLock)
-            {
-                if (_receivingSocket != _clientSocket)
-                {
-                    _receivingSocket = _clientSocket;
-                    askForData();
-                }
-            }
         }
 
         private void askForData()
