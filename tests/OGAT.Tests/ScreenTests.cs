@@ -824,6 +824,38 @@ namespace OGAT.Tests
 				FieldInfo newMapId = typeof(CustomMaps).GetField("newMapId", BindingFlags.NonPublic | BindingFlags.Instance);
 				until(() => (string)newMapId.GetValue(CustomMaps.instance) == "2" || exceptions.Count > 0);
 				Assert.Empty(exceptions);
+
+				// signed in on another machine since, a new map is refused
+				bool refused = false;
+				Application.logMessageReceived += (c, st, t) => { if (c == "Errors: 403 Forbidden") refused = true; };
+				svc.post("/webapp.example/api/login", "zendevexPID", ZENDEVEX.Zendevex.User.Current.Pid);
+				click("Create new map");
+				until(() => refused);
+				Engine.RunFrames(5);
+				Assert.Empty(exceptions);
+			}
+		}
+
+		[Fact]
+		public void ACustomMapListTheServerRefusesIsLoggedAndTheLobbyGoesOnWithoutAnError()
+		{
+			using (Services svc = new Services())
+			{
+				toNews(svc, "mapb");
+				svc.post("/_admin/setAccountType", "u", "mapb", "at", "OGAT_supporter");
+				World.start(svc, dataDir: Application.dataPath);
+				until(() => World.state() == "ActivationReminder");
+				click("I'll do it later");
+				until(() => World.state() == "News");
+				List<string> log = new List<string>();
+				Application.logMessageReceived += (c, st, t) => { if (t != LogType.Log && t != LogType.Warning) lock (log) log.Add(c); };
+
+				// the same account signs in on another machine: this session's token is refused from now on
+				svc.post("/webapp.example/api/login", "zendevexPID", ZENDEVEX.Zendevex.User.Current.Pid);
+				host("Mapb's room");
+				until(() => log.Contains("[GetMapList] Errors: 403 Forbidden"));
+				Engine.RunFrames(10);
+				Assert.Equal(new[] { "[GetMapList] Errors: 403 Forbidden" }, log);
 			}
 		}
 

@@ -154,11 +154,11 @@ namespace RENNOTIA.OGAT
 			var www = new WWW(url);
 			yield return www;
 
-			// An error is only logged. Parsing still goes on and fails if the text is not valid
-			// JSON containing "maps".
+			// On an error the old list stays, and the next lobby entry asks for it again.
 			if (www.error != null)
 			{
 				Debug.LogError("[GetMapList] Errors: " + www.error);
+				yield break;
 			}
 
 			// The list is cleared only after the response arrives, so the old entries stay visible
@@ -198,6 +198,8 @@ namespace RENNOTIA.OGAT
 
 			Debug.Log("Errors: " + www.error);
 			Debug.Log(www.text);
+			if (www.error != null)
+				yield break;
 
 			var ht = (System.Collections.Generic.Dictionary<string, object>)MiniJSON.Deserialize(www.text);
 			newMapId = (string)ht["MapID"];
