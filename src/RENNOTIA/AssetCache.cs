@@ -116,9 +116,12 @@ namespace RENNOTIA {
 			Debug.Log(obj.name);
 			
 			for (int i = 0; i < assetIDList.Count; i++) {
-				// A repeated name unloads the earlier object and keeps the newest one.
+				// A repeated name keeps the newest object. The earlier one is unloaded only when it is
+				// of the same type; another type (a prefab's own mesh) may still be used by the newest.
 				if (assetIDList[i] == obj.name) {
-					Resources.UnloadAsset(assetObjList[i]);
+					if (assetObjList[i].GetType() == obj.GetType()) {
+						Resources.UnloadAsset(assetObjList[i]);
+					}
 					assetObjList[i] = obj;
 					return;
 				}

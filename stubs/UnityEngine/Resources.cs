@@ -86,8 +86,11 @@ namespace UnityEngine
 			return (Object[])arr;
 		}
 
+		// as the engine: only a single asset is unloaded, never a game object or a component
 		public static void UnloadAsset(Object assetToUnload)
 		{
+			if (assetToUnload is GameObject || assetToUnload is Component)
+				throw new ArgumentException("UnloadAsset takes a single asset, not a game object or a component");
 		}
 
 		public static AsyncOperation UnloadUnusedAssets()

@@ -208,7 +208,8 @@ namespace OGAT.Tests
 		{
 			Engine.Reset();
 			AudioClip song = asset(new AudioClip(), "SongA");
-			AssetBundle.Register(testerUrl, song, asset(new Texture2D(4, 4), "Image_001"),
+			// the bundle also holds a prefab of the texture's name, loaded before it
+			AssetBundle.Register(testerUrl, song, Engine.NewPrefab("Image_001"), asset(new Texture2D(4, 4), "Image_001"),
 				asset(new TextAsset("{\"level\":3}"), "My JSON Data"), asset(new TextAsset("files"), "manifest"));
 			AudioSource src = testerPanel();
 			Assert.True(GUIHost.Has("Is ready: False"));
