@@ -319,8 +319,14 @@ namespace RENNOTIA.OGATMOD{
 			
 		}
 		
+		// the damage is the one of the caller's own thrown object here, not the one his message names
 		private void S_handleThrowHit(NetPlayer caller, string victimUID, string damageStr) {
-			_sendGameMsgToAll("_throwHit", caller.profile.uid, victimUID, damageStr);
+			foreach (Granade thrown in FindObjectsOfType<Granade>()) {
+				if (thrown.owner == caller && thrown.damageOnTouch) {
+					_sendGameMsgToAll("_throwHit", caller.profile.uid, victimUID, (thrown.onHitDamage/2f).ToString());
+					return;
+				}
+			}
 		}
 		
 		public void _handleJoinMatch(NetPlayer newPlayer) {
