@@ -199,8 +199,7 @@ namespace RENNOTIA.OGAT
 
 		/// <summary>
 		/// Streams the layer's save file in 1000-byte chunks, one per second, each tagged with its
-		/// starting offset. The last chunk may be short, but the whole buffer is still passed along
-		/// with its offset; read is not passed.
+		/// starting offset. The last chunk may be short: only the bytes read are passed.
 		/// </summary>
 		IEnumerator sendMapFile(NetPlayer dest, string mapName, MapLayer layer)
 		{
@@ -224,10 +223,12 @@ namespace RENNOTIA.OGAT
 				if (read == 0)
 					break;
 				
+				byte[] chunk = new byte[read];
+				System.Array.Copy(chunkArray, chunk, read);
 				Server.do_sendData(
 					"level", 
 					pos, 
-					chunkArray, 
+					chunk, 
 					dest
 				);
 				yield return new WaitForSeconds(1);
