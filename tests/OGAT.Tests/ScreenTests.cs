@@ -82,6 +82,16 @@ namespace OGAT.Tests
 			until(() => World.state() == "News");
 		}
 
+		// the signed-in account made a supporter and signed in again, as its type is read at sign-in
+		static void toNewsAsSupporter(Services svc, string name)
+		{
+			svc.post("/_admin/setAccountType", "u", name, "at", "OGAT_supporter");
+			World.start(svc, dataDir: Application.dataPath);
+			until(() => World.state() == "ActivationReminder");
+			click("I'll do it later");
+			until(() => World.state() == "News");
+		}
+
 		// runs frames until the condition holds; fails with the screen shown when it does not
 		static void until(Func<bool> done, int maxFrames = 5000)
 		{
@@ -398,13 +408,7 @@ namespace OGAT.Tests
 				Assert.False(control("Team deathmatch [TDM]").Enabled);
 				Assert.True(control("GaT map 1").Enabled);
 				Assert.False(control("GaT map 2").Enabled);
-				string data = Application.dataPath;
-
-				svc.post("/_admin/setAccountType", "u", "una", "at", "OGAT_supporter");
-				World.start(svc, dataDir: data);
-				until(() => World.state() == "ActivationReminder");
-				click("I'll do it later");
-				until(() => World.state() == "News");
+				toNewsAsSupporter(svc, "una");
 				host("Una's room");
 				click("Guards and Thieves");
 				until(() => GUIHost.Has("Game modes"));
@@ -793,12 +797,7 @@ namespace OGAT.Tests
 			using (Services svc = new Services())
 			{
 				toNews(svc, "mapa");
-				string data = Application.dataPath;
-				svc.post("/_admin/setAccountType", "u", "mapa", "at", "OGAT_supporter");
-				World.start(svc, dataDir: data);
-				until(() => World.state() == "ActivationReminder");
-				click("I'll do it later");
-				until(() => World.state() == "News");
+				toNewsAsSupporter(svc, "mapa");
 				Assert.Contains("MapID", svc.get("/game-service.example/api/createMap?uid=" + me.uid + "&tok=" + me.session_token));
 				List<string> exceptions = new List<string>();
 				Application.logMessageReceived += (c, st, t) => { if (t == LogType.Exception) lock (exceptions) exceptions.Add(c); };
@@ -842,11 +841,7 @@ namespace OGAT.Tests
 			using (Services svc = new Services())
 			{
 				toNews(svc, "mapb");
-				svc.post("/_admin/setAccountType", "u", "mapb", "at", "OGAT_supporter");
-				World.start(svc, dataDir: Application.dataPath);
-				until(() => World.state() == "ActivationReminder");
-				click("I'll do it later");
-				until(() => World.state() == "News");
+				toNewsAsSupporter(svc, "mapb");
 				List<string> log = new List<string>();
 				Application.logMessageReceived += (c, st, t) => { if (t != LogType.Log && t != LogType.Warning) lock (log) log.Add(c); };
 
